@@ -1,0 +1,18 @@
+/*
+ * Code-behind for an optimizer tab that only loads its XAML, which holds an empty Grid.
+ */
+using System.Windows.Controls;
+
+namespace AlmeVan.Data.Views
+{
+    /// <summary>
+    /// OptimizerTabView.xaml에 대한 상호 작용 논리
+    /// </summary>
+    public partial class OptimizerTabView : UserControl
+    {
+        public OptimizerTabView()
+        {
+            this.InitializeComponent();
+        }
+    }
+}
