@@ -18,7 +18,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using AlmeVan.Data.Models;
-using AlmeVan.Data.Services.Logging;
 using AlmeVan.Data.ViewModels;
 
 namespace AlmeVan.Data;

@@ -18,7 +18,7 @@ namespace AlmeVan
         // whether an update is offered, and download_url points at the release zip.
         // A staged release is unpacked into this folder and installed on a later launch
         // instead of over the running build.
-        private const string StagingFolderName = "Update";
+        internal const string StagingFolderName = "Update";
         private const string StagingManifestName = "update.json";
 
         // Outcome of a budgeted online check. DllHasUpdate means a newer release zip is
@@ -43,7 +43,7 @@ namespace AlmeVan
         public static readonly TimeSpan OnlineCheckBudget = TimeSpan.FromMilliseconds(1500);
 
         #region UpdateInfos
-        class UpdateInfos
+        internal class UpdateInfos
         {
             public string LatestVersion { get; set; } = string.Empty;
             public string ReleaseDate { get; set; } = string.Empty;
@@ -79,9 +79,10 @@ namespace AlmeVan
         }
 
         private static async Task<bool> DownloadUpdate(HttpClient client, string url,
-            IProgress<double>? progress = null, string? targetFolder = null, bool silent = false)
+            IProgress<double>? progress = null, string? targetFolder = null, bool silent = false, CancellationToken token = default)
         {
-            using var cts = new CancellationTokenSource(TimeSpan.FromMinutes(5));
+            using var cts = CancellationTokenSource.CreateLinkedTokenSource(token);
+            cts.CancelAfter(TimeSpan.FromMinutes(5));
 
             try
             {
@@ -237,40 +238,46 @@ namespace AlmeVan
                 if (onlineVersion == null)
                     return null;
 
-                bool mainHasUpdate = Version.TryParse(mainVersion, out var current)
-                                     && Version.TryParse(onlineVersion.MinimumSupportedVersion, out var minimumSupported)
-                                     && current < minimumSupported;
-
-                // Only flag a dll update when the main exe is still supported and the dll file
-                // exists but reports an older FileVersion than the remote latest_version.
-                bool dllHasUpdate = false;
-                if (!mainHasUpdate && File.Exists(dllPath))
-                {
-                    // Version.TryParse returns false for "" / null, so no extra null-guard
-                    // is needed here beyond the TryParse calls below.
-                    if (Version.TryParse(FileVersionInfo.GetVersionInfo(dllPath).FileVersion?.Trim(), out var localDllVersion)
-                        && Version.TryParse(onlineVersion.LatestVersion, out var latestVersion)
-                        && localDllVersion < latestVersion)
-                        dllHasUpdate = true;
-                }
-
-                string downloadUrl = onlineVersion.DownloadUrl;
-                string releaseNotesUrl = onlineVersion.ReleaseNotesUrl;
-                string latestVersionStr = onlineVersion.LatestVersion;
-
-                return new OnlineCheck
-                {
-                    MainHasUpdate = mainHasUpdate,
-                    DllHasUpdate = dllHasUpdate,
-                    DownloadUrl = downloadUrl,
-                    ReleaseNotesUrl = releaseNotesUrl,
-                    LatestVersion = latestVersionStr
-                };
+                return Evaluate(onlineVersion, dllPath, mainVersion);
             }
             catch (Exception)
             {
                 return null;
             }
+        }
+
+        // The decision CheckAsync takes on a fetched version.json.
+        internal static OnlineCheck Evaluate(UpdateInfos onlineVersion, string dllPath, string mainVersion)
+        {
+            bool mainHasUpdate = Version.TryParse(mainVersion, out var current)
+                                 && Version.TryParse(onlineVersion.MinimumSupportedVersion, out var minimumSupported)
+                                 && current < minimumSupported;
+
+            // Only flag a dll update when the main exe is still supported and the dll file
+            // exists but reports an older FileVersion than the remote latest_version.
+            bool dllHasUpdate = false;
+            if (!mainHasUpdate && File.Exists(dllPath))
+            {
+                // Version.TryParse returns false for "" / null, so no extra null-guard
+                // is needed here beyond the TryParse calls below.
+                if (Version.TryParse(FileVersionInfo.GetVersionInfo(dllPath).FileVersion?.Trim(), out var localDllVersion)
+                    && Version.TryParse(onlineVersion.LatestVersion, out var latestVersion)
+                    && localDllVersion < latestVersion)
+                    dllHasUpdate = true;
+            }
+
+            string downloadUrl = onlineVersion.DownloadUrl;
+            string releaseNotesUrl = onlineVersion.ReleaseNotesUrl;
+            string latestVersionStr = onlineVersion.LatestVersion;
+
+            return new OnlineCheck
+            {
+                MainHasUpdate = mainHasUpdate,
+                DllHasUpdate = dllHasUpdate,
+                DownloadUrl = downloadUrl,
+                ReleaseNotesUrl = releaseNotesUrl,
+                LatestVersion = latestVersionStr
+            };
         }
 
         // Downloads and installs the update in place right away, showing a progress window.
@@ -303,7 +310,8 @@ namespace AlmeVan
 
         // Downloads the update into the staging folder without any window or MessageBox;
         // clears any partial staging content on failure.
-        public static async Task<bool> StageAsync(OnlineCheck check, string mainVersion)
+        public static async Task<bool> StageAsync(OnlineCheck check, string mainVersion,
+            IProgress<double>? progress = null, CancellationToken token = default)
         {
             if (!check.DllHasUpdate)
                 return true; // nothing to stage; caller decides based on MainHasUpdate alone
@@ -319,7 +327,7 @@ namespace AlmeVan
                 using var client = new HttpClient();
                 client.DefaultRequestHeaders.UserAgent.ParseAdd($@"AlmeVan/{mainVersion} (Peldetix Tools)");
 
-                var ok = await DownloadUpdate(client, check.DownloadUrl, null, targetFolder: staging, silent: true);
+                var ok = await DownloadUpdate(client, check.DownloadUrl, progress, targetFolder: staging, silent: true, token: token);
                 if (!ok)
                 {
                     Directory.Delete(staging, recursive: true);

@@ -7,7 +7,6 @@ using System.Text.Json;
 using System.Text.Json.Serialization;
 using System.Windows;
 using System.Windows.Threading;
-using AlmeVan.UI;
 
 namespace AlmeVan
 {

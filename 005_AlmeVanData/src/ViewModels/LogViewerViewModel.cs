@@ -58,6 +58,31 @@ public class LogViewerViewModel : ViewModelBase, ILogViewerViewModel
     private ObservableCollection<LogEntry>? _loadLogs;
     private string? _selectedLog;
 
+    public LogViewerViewModel(IWindowService windowService)
+    {
+        _windowService = windowService;
+        LogsFolder = [];
+        LoadedLogs = [];
+        // The watcher raises its events on pool threads.
+        System.Windows.Data.BindingOperations.EnableCollectionSynchronization(LogsFolder, _syncLockLogsFolder);
+        SearchLogs();
+        Directory.CreateDirectory(_path);
+        Watch = new FileSystemWatcher(_path, "*.log");
+        Watch.Created += FileChanged;
+        Watch.Changed += FileChanged;
+        Watch.Renamed += FileRenamed;
+        Watch.Deleted += FileChanged;
+        Watch.EnableRaisingEvents = true;
+        CurrentLogs!.CollectionChanged += OnCollectionChanged;
+        Messenger.Instance.AppClosing += OnCloseWindow;
+        CloseWindowCommand = new RelayCommand(OnCloseWindow);
+        MaximizeCommand = new RelayCommand(window =>
+        {
+            if (window is Window w)
+                w.WindowState = w.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+        });
+    }
+
     public FileSystemWatcher Watch { get; }
 
     public ObservableCollection<LogEntry> LoadedLogs

@@ -11,7 +11,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Navigation;
 using AlmeVan.Data.Localization;
-using AlmeVan.Data.Service;
 
 namespace AlmeVan.Data.Views
 {

@@ -1,0 +1,11 @@
+using System.Windows.Controls;
+
+namespace AlmeVan.Data.Views;
+
+public partial class DpcMonitoringTabView : UserControl
+{
+    public DpcMonitoringTabView()
+    {
+        InitializeComponent();
+    }
+}
