@@ -1,7 +1,7 @@
 /*
- * Reads what the Home tab shows about the machine. GetAllInfoAsync fills App.AppData.SysInfo and
- * MainDrive from WMI and logs the specs once; GetDriveInfo refreshes App.AppData.DriveCollection in
- * place (matched by drive letter, so a selection and a trim value survive the four-second refresh).
+ * Reads what the Home tab shows about the machine. GetAllInfoAsync fills App.AppData.SysInfo from
+ * WMI and logs the specs once; GetDriveInfo refreshes App.AppData.DriveCollection in place
+ * (matched by drive letter, so a selection and a trim value survive the four-second refresh).
  */
 using System.Management;
 using AlmeVan.Data.Models;
@@ -12,13 +12,13 @@ public static class SystemInfo
 {
     public static async Task GetAllInfoAsync()
     {
-        var info = App.AppData.SysInfo ??= new SysInfo();
+        var info = App.AppData.SysInfo;
         var specs = await Task.Run(() =>
         {
             var cpu = First("SELECT Name, NumberOfCores, NumberOfLogicalProcessors FROM Win32_Processor");
             var gpu = First("SELECT Name, DriverVersion FROM Win32_VideoController");
             var board = First("SELECT Manufacturer, Product FROM Win32_BaseBoard");
-            var os = First("SELECT Caption, Version, TotalVisibleMemorySize, SystemDrive FROM Win32_OperatingSystem");
+            var os = First("SELECT Caption, Version, TotalVisibleMemorySize FROM Win32_OperatingSystem");
             return (cpu, gpu, board, os);
         });
         info.CpuName = Text(specs.cpu, "Name");
@@ -33,7 +33,6 @@ public static class SystemInfo
         // TotalVisibleMemorySize is in KiB.
         if (ulong.TryParse(Text(specs.os, "TotalVisibleMemorySize"), out var kib))
             info.Ram = $"{Math.Round(kib / 1048576.0)} GB";
-        App.AppData.MainDrive = Text(specs.os, "SystemDrive");
 
         NewLogs.AddMessages(LogEntry.ActionType.Specs,
         [
