@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Threading;
 
-namespace VramDoctor.Localization;
+namespace AlmeVan.Data.Localization;
 
 public sealed partial class Loc : INotifyPropertyChanged
 {

@@ -5,7 +5,8 @@ namespace AlmeVan.Data.Localization;
 
 public sealed partial class Loc : INotifyPropertyChanged
 {
-    public static Loc Instance { get; } = new();
+    /// <summary>Set by the static constructor beside the table, once Codes holds the table's languages.</summary>
+    public static Loc Instance { get; }
 
     public IReadOnlyList<LanguageOption> AvailableLanguages { get; } = new[]
     {

@@ -1,0 +1,7 @@
+namespace AlmeVan.Data.Interfaces;
+
+/// <summary>Runs the program's shutdown.</summary>
+public interface IApplicationService
+{
+    Task ShutDownAsync();
+}
