@@ -582,7 +582,7 @@ namespace AlmeVan.Data
                         }
                         break;
                     }
-                    else if (status == 0xC0000004) // STATUS_INFO_LENGTH_MISMATCH
+                    else if (status == unchecked((int)0xC0000004)) // STATUS_INFO_LENGTH_MISMATCH
                     {
                         Marshal.FreeHGlobal(buffer);
                         // Example: a required size of 300000 bytes leads to a retry with 301024

@@ -7,12 +7,15 @@
 using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Windows;
+using LibreHardwareMonitor.Hardware;
 using Microsoft.Extensions.DependencyInjection;
 using AlmeVan.Data;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Localization;
 using AlmeVan.Data.Models;
+using AlmeVan.Data.Services;
 using AlmeVan.Data.Theming;
+using AlmeVan.Data.ViewModels;
 using AlmeVan.Data.Views;
 
 namespace AlmeVan;
@@ -35,8 +38,19 @@ public partial class App : Application
         ConfigureServices(services);
         ServiceProvider = services.BuildServiceProvider();
 
-        ServiceProvider.GetRequiredService<IWindowService>().ShowMainWindow();
+        var windows = ServiceProvider.GetRequiredService<IWindowService>();
+        windows.ShowMainWindow();
         UiScale.ApplyAll();
+        if (AppData.Options.FirstLaunch)
+            windows.ShowFirstLaunchWindow();
+        _ = ServiceProvider.GetRequiredService<AppUpdater>().CheckAtStartupAsync();
+    }
+
+    protected override void OnExit(ExitEventArgs e)
+    {
+        if (ServiceProvider?.GetService<Computer>() is { } computer)
+            ComputerGate.CloseIfOpen(computer);
+        base.OnExit(e);
     }
 
     /// <summary>Registers every service, view model and window; one group per area of the program.</summary>
@@ -50,6 +64,21 @@ public partial class App : Application
         // Repair, tools, optimizer and their windows
 
         // Home, monitoring, DPC latency, about, log viewer, first launch and updates
+        services.AddSingleton(new Computer { IsCpuEnabled = true, IsGpuEnabled = true, IsMemoryEnabled = true, IsMotherboardEnabled = true });
+        services.AddSingleton<Monitoring>();
+        services.AddSingleton(_ => new DpcMonitor());
+        services.AddSingleton<IApplicationService, ApplicationService>();
+        services.AddSingleton<AppUpdater>();
+        services.AddSingleton<IHomeTabViewModel, HomeTabViewModel>();
+        services.AddSingleton<IMonitoringTabViewModel, MonitoringTabViewModel>();
+        services.AddSingleton<IDpcMonitoringTabViewModel, DpcMonitoringTabViewModel>();
+        services.AddSingleton<IAboutTabViewModel, AboutTabViewModel>();
+        services.AddTransient<ILogViewerViewModel, LogViewerViewModel>();
+        services.AddTransient<LogsViewerView>();
+        services.AddTransient<IFirstLaunchViewModel, FirstLaunchViewModel>();
+        services.AddTransient<FirstLaunchView>();
+        services.AddTransient<IUpdateWindowViewModel, UpdateWindowViewModel>();
+        services.AddTransient<UpdateWindowView>();
 
         // VRAM and overlay
     }

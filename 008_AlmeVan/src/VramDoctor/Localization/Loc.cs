@@ -263,6 +263,19 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("Upd_DllUpdate", new[] { "AlmeVan update is ready.\nThe app needs to restart to complete the update.", "La mise à jour de AlmeVan est prête.\nL'application doit redémarrer pour terminer la mise à jour.", "La actualización de AlmeVan está lista.\nLa aplicación debe reiniciarse para completar la actualización.", "Das AlmeVan-Update ist bereit.\nDie App muss neu starten, um das Update abzuschließen.", "A atualização do AlmeVan está pronta.\nO aplicativo precisa reiniciar para concluir a atualização.", "Обновление AlmeVan готово.\nДля завершения обновления приложение нужно перезапустить.", "AlmeVan 更新已就绪。\n应用需要重启以完成更新。", "AlmeVan の更新の準備ができました。\n更新を完了するにはアプリの再起動が必要です。", "AlmeVan 업데이트가 준비되었습니다.\n업데이트를 완료하려면 앱을 다시 시작해야 합니다." });
         A("Upd_CheckFailed", new[] { "Failed to check for updates. Check your Internet connection or try again later.", "Échec de la vérification des mises à jour. Vérifiez votre connexion Internet ou réessayez plus tard.", "No se pudo comprobar si hay actualizaciones. Compruebe su conexión a Internet o inténtelo más tarde.", "Fehler bei der Updateprüfung. Prüfen Sie Ihre Internetverbindung oder versuchen Sie es später erneut.", "Falha ao verificar atualizações. Verifique sua conexão com a Internet ou tente novamente mais tarde.", "Не удалось проверить обновления. Проверьте подключение к Интернету или повторите попытку позже.", "检查更新失败。请检查网络连接或稍后再试。", "更新の確認に失敗しました。インターネット接続を確認するか、後でもう一度お試しください。", "업데이트 확인에 실패했습니다. 인터넷 연결을 확인하거나 나중에 다시 시도하세요." });
         A("Upd_UpToDate", new[] { "AlmeVan is up to date.", "AlmeVan est à jour.", "AlmeVan está actualizado.", "AlmeVan ist auf dem neuesten Stand.", "O AlmeVan está atualizado.", "AlmeVan обновлён до последней версии.", "AlmeVan 已是最新版本。", "AlmeVan は最新です。", "WTools가 최신 상태입니다." });
+        A("Upd_Available", new[] { "AlmeVan {0} is available." });
+        A("Upd_Install", new[] { "Install" });
+        A("Upd_Downloading", new[] { "Downloading… {0} %" });
+        A("Upd_Installing", new[] { "Installing, AlmeVan restarts…" });
+        A("Upd_DownloadFailed", new[] { "The update could not be downloaded here. Get it from the website?" });
+        A("Upd_VerifyFailed", new[] { "The downloaded update is not signed by the AlmeVan publisher and was deleted. Get it from the website?" });
+        A("Upd_NotVerifiable", new[] { "This copy of AlmeVan is not signed, so an update cannot be verified. Get it from the website?" });
+        A("Upd_OpenWebsite", new[] { "Open website" });
+        A("Upd_Updated", new[] { "AlmeVan has been updated to v{0}." });
+        A("Log_Limit_50", new[] { "Keep 50 logs" });
+        A("Log_Limit_100", new[] { "Keep 100 logs" });
+        A("Log_Limit_200", new[] { "Keep 200 logs" });
+        A("Log_Limit_Unlimited", new[] { "Keep all logs" });
 
         // This is a five-line message split with \n. Quotes inside the string are escaped as \"
         // where the language uses straight quotes. The German line pairs a low opening quote with
@@ -464,6 +477,8 @@ public sealed partial class Loc : INotifyPropertyChanged
         // {0} receives a single value. Every translation must keep one {0}.
         A("Status_Updated", new[] { "Updated: {0}", "Mis à jour : {0}", "Actualizado: {0}", "Aktualisiert: {0}", "Atualizado: {0}", "Обновлено: {0}", "已更新：{0}", "更新：{0}", "업데이트: {0}" });
         A("Status_Error", new[] { "Error: {0}", "Erreur : {0}", "Error: {0}", "Fehler: {0}", "Erro: {0}", "Ошибка: {0}", "错误：{0}", "エラー：{0}", "오류: {0}" });
+        A("Status_Enabled", new[] { "Enabled" });
+        A("Status_Disabled", new[] { "Disabled" });
         // "2–3 cycles" and "10s" describe expected timing. Keep the numbers identical across
         // translations if the polling changes.
         A("Proc_NoneHint", new[] { "No process detected — PDH counters stabilize after 2–3 cycles. If still empty after 10s, click “Report”.", "Aucun processus détecté — les compteurs PDH se stabilisent après 2–3 cycles. Si vide après 10s, cliquez « Rapport ».", "No se detectó ningún proceso — los contadores PDH se estabilizan tras 2–3 ciclos. Si sigue vacío tras 10 s, haga clic en «Informe».", "Kein Prozess erkannt — PDH-Zähler stabilisieren sich nach 2–3 Zyklen. Wenn nach 10 s leer, auf „Bericht“ klicken.", "Nenhum processo detectado — os contadores PDH se estabilizam após 2–3 ciclos. Se continuar vazio após 10 s, clique em “Relatório”.", "Процессы не обнаружены — счётчики PDH стабилизируются через 2–3 цикла. Если через 10 с пусто, нажмите «Отчёт».", "未检测到进程 — PDH 计数器需 2–3 个周期稳定。若 10 秒后仍为空，请点击“报告”。", "プロセスが検出されません — PDH カウンターは 2～3 サイクルで安定します。10 秒後も空の場合は「レポート」をクリックしてください。", "프로세스가 감지되지 않음 — PDH 카운터는 2~3주기 후 안정화됩니다. 10초 후에도 비어 있으면 “보고서”를 클릭하세요." });

@@ -1,3 +1,4 @@
+// Kept as UpdateWindowView; the file is named apart from Views/UpdateWindowView.xaml because WPF generates both into one flat obj folder.
 using System.Windows;
 using System.Windows.Input;
 
