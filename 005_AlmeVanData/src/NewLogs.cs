@@ -28,9 +28,7 @@ public static class NewLogs
     private static void Add(LogEntry.LogType type, LogEntry.ActionType action, List<string> messages)
     {
         var entry = new LogEntry { Log_Type = type, Time = DateTime.Now, Action_Type = action, Message = messages };
-        // The log is bound to the log viewer, so entries from worker threads are added on the UI thread.
-        var dispatcher = System.Windows.Application.Current?.Dispatcher;
-        if (dispatcher is null || dispatcher.CheckAccess()) App.AppData.NewLog.Add(entry);
-        else dispatcher.Invoke(() => App.AppData.NewLog.Add(entry));
+        // Entries come from worker threads too; the start lets WPF bind the log under this same lock.
+        lock (App.AppData.NewLog) App.AppData.NewLog.Add(entry);
     }
 }

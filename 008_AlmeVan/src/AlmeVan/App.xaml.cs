@@ -1,17 +1,15 @@
 /*
  * The program's start. OnStartup makes the settings, logs and export folders and loads the saved
  * options, applies their language, theme and UI scale, builds the DI container and shows the main
- * window. AppData holds the state that the whole program shares. The program ends through
+ * window. The shared state lives in AlmeVan.Data.App. The program ends through
  * ApplicationService.ShutDownAsync, which the main window's closing starts.
  */
-using System.Collections.ObjectModel;
-using System.Reflection;
 using System.Windows;
+using System.Windows.Data;
 using Microsoft.Extensions.DependencyInjection;
 using AlmeVan.Data;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Localization;
-using AlmeVan.Data.Models;
 using AlmeVan.Data.Theming;
 using AlmeVan.Data.Views;
 
@@ -19,23 +17,23 @@ namespace AlmeVan;
 
 public partial class App : Application
 {
-    public static AppData AppData { get; } = new();
-
-    public static IServiceProvider? ServiceProvider { get; private set; }
-
     protected override void OnStartup(StartupEventArgs e)
     {
         base.OnStartup(e);
         ManageOptions.CheckFolder();
-        Loc.Instance.CurrentLanguage = AppData.Options.Language;
-        Theme.Apply(AppData.Options.Theme);
-        UiScale.Restore(AppData.Options.UiScale);
+        var options = Data.App.AppData.Options;
+        Loc.Instance.CurrentLanguage = options.Language;
+        Theme.Apply(options.Theme);
+        UiScale.Restore(options.UiScale);
+        // NewLogs adds to the session log from any thread under the log's own lock.
+        BindingOperations.EnableCollectionSynchronization(Data.App.AppData.NewLog, Data.App.AppData.NewLog);
 
         var services = new ServiceCollection();
         ConfigureServices(services);
-        ServiceProvider = services.BuildServiceProvider();
+        var provider = services.BuildServiceProvider();
+        Data.App.ServiceProvider = provider;
 
-        ServiceProvider.GetRequiredService<IWindowService>().ShowMainWindow();
+        provider.GetRequiredService<IWindowService>().ShowMainWindow();
         UiScale.ApplyAll();
     }
 
@@ -53,22 +51,4 @@ public partial class App : Application
 
         // VRAM and overlay
     }
-}
-
-/// <summary>The state the whole program shares, reached through App.AppData.</summary>
-public class AppData
-{
-    public Options Options { get; set; } = new();
-    public SysInfo SysInfo { get; set; } = new();
-    public ObservableCollection<Drives> DriveCollection { get; } = [];
-    public ObservableCollection<LogEntry> NewLog { get; } = [];
-    public string Version { get; } = Assembly.GetExecutingAssembly().GetName().Version?.ToString() ?? string.Empty;
-    /// <summary>The system drive's root, e.g. "C:\".</summary>
-    public string MainDrive { get; } = Path.GetPathRoot(Environment.SystemDirectory) ?? string.Empty;
-    public bool AppClose { get; set; }
-    public bool BlockEvent { get; set; }
-    public bool InitialGlobalTimerChecked { get; set; }
-    public bool AppUpdate { get; set; }
-    public string RegError { get; set; } = string.Empty;
-    public string RegDel { get; set; } = string.Empty;
 }
