@@ -2,8 +2,9 @@
  * The in-app side of updating, built on the start-up updater (AlmeVan.UpdateCheck): the same
  * version.json check, the same download into the Update staging folder that the next launch
  * moves into place, and WinTrust to check that the staged files carry this program's signature.
- * CheckAtStartupAsync applies a staged release and offers a new one; CheckManuallyAsync is the
- * Home tab's button; DownloadAndInstallAsync is the update prompt's Install button.
+ * CheckAtStartupAsync applies a staged release and, when automatic checks are on (UpdateCheck
+ * reads options.cfg), offers a new one; CheckManuallyAsync is the Home tab's button;
+ * DownloadAndInstallAsync is the update prompt's Install button.
  */
 using System.Diagnostics;
 using AlmeVan.Data.Interfaces;
@@ -35,8 +36,7 @@ public class AppUpdater
     private static string DllPath => typeof(AppUpdater).Assembly.Location;
 
     /// <summary>
-    /// Moves a release staged by the last run into place and says so, then checks for a newer one
-    /// when automatic checks are on.
+    /// Moves a release staged by the last run into place and says so, then checks for a newer one.
     /// </summary>
     public async Task CheckAtStartupAsync()
     {
@@ -59,8 +59,6 @@ public class AppUpdater
             ManageOptions.SaveAll(false);
         }
 
-        if (!options.AutoUpdate)
-            return;
         var check = await UpdateCheck.CheckAsync(DllPath, App.AppData.Version);
         if (check is { MainHasUpdate: true } or { DllHasUpdate: true })
             _windowService.ShowUpdateWindow(new UpdateInfo(check));
@@ -68,7 +66,7 @@ public class AppUpdater
 
     public async Task CheckManuallyAsync()
     {
-        var check = await UpdateCheck.CheckAsync(DllPath, App.AppData.Version);
+        var check = await UpdateCheck.CheckAsync(DllPath, App.AppData.Version, manual: true);
         if (check == null)
             _windowService.ShowInfoWindow(Loc.T("Upd_CheckFailed"));
         else if (check.MainHasUpdate || check.DllHasUpdate)

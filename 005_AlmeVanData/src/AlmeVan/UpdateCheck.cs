@@ -221,10 +221,11 @@ namespace AlmeVan
 
         // Budgeted, non-UI check (decision only). Returns null on any error/timeout or when
         // updates are disabled; the caller proceeds with the already-running version.
-        // Does NOT download anything itself.
-        public static async Task<OnlineCheck?> CheckAsync(string dllPath, string mainVersion)
+        // Does NOT download anything itself. A manual check (the Home tab's button) runs whatever
+        // the automatic-check setting says.
+        public static async Task<OnlineCheck?> CheckAsync(string dllPath, string mainVersion, bool manual = false)
         {
-            if (!AutoUpdate())
+            if (!manual && !AutoUpdate())
                 return null;
 
             try
