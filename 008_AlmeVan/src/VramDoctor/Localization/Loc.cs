@@ -44,6 +44,7 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("Nav_Vram", new[] { "VRAM", "VRAM", "VRAM", "VRAM", "VRAM", "VRAM", "显存", "VRAM", "VRAM" });
         A("Nav_About", new[] { "About", "À propos", "Acerca de", "Über", "Sobre", "О программе", "关于", "情報", "정보" });
         A("Nav_Subtitle", new[] { "System Utility", "Utilitaire système", "Utilidad del sistema", "Systemdienstprogramm", "Utilitário do sistema", "Системная утилита", "系统工具", "システムユーティリティ", "시스템 유틸리티" });
+        A("Nav_Overlay", new[] { "Overlay" });
         A("Tip_OpenLogs", new[] { "Open Logs Viewer", "Ouvrir le visualiseur de journaux", "Abrir el visor de registros", "Protokoll-Viewer öffnen", "Abrir o visualizador de logs", "Открыть просмотр журналов", "打开日志查看器", "ログビューアーを開く", "로그 뷰어 열기" });
         // The server name is a proper noun. It stays untranslated in every language.
         A("Tip_Discord", new[] { "Join Peldetix Discord server", "Rejoindre le serveur Discord Peldetix", "Unirse al servidor de Discord de Peldetix", "Peldetix-Discord-Server beitreten", "Entrar no servidor Discord da Peldetix", "Присоединиться к серверу Discord Peldetix", "加入 Peldetix Discord 服务器", "Peldetix の Discord サーバーに参加", "Peldetix Discord 서버 참여" });
@@ -144,6 +145,22 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("File_FilterBy", new[] { "Filter by", "Filtrer par", "Filtrar por", "Filtern nach", "Filtrar por", "Фильтр по", "筛选依据", "フィルター条件", "필터 기준" });
         A("File_SearchButton", new[] { "Search Files for Cleaning", "Rechercher des fichiers à nettoyer", "Buscar archivos para limpiar", "Dateien zum Bereinigen suchen", "Procurar arquivos para limpeza", "Искать файлы для очистки", "搜索可清理的文件", "クリーニング対象のファイルを検索", "정리할 파일 검색" });
         A("File_RemoveSelected", new[] { "Remove Selected File(s)", "Supprimer les fichiers sélectionnés", "Eliminar archivos seleccionados", "Ausgewählte Dateien entfernen", "Remover arquivos selecionados", "Удалить выбранные файлы", "删除选定的文件", "選択したファイルを削除", "선택한 파일 제거" });
+        A("File_CustomAdd", new[] { "Add a custom folder" });
+        A("File_MinAge_Off", new[] { "No minimum age" });
+        A("File_MinAge_H", new[] { "Older than {0} h" });
+        A("File_MinAge_D", new[] { "Older than {0} days" });
+        A("File_CookieWhitelist", new[] { "Cookie whitelist" });
+        A("File_CookieKept", new[] { "kept (whitelisted)" });
+        A("File_CookieErr_Invalid", new[] { "Enter a domain such as example.com." });
+        A("File_CookieScanLocked", new[] { "The Firefox cookie databases could not be read. Close Firefox and try again." });
+        A("File_CookieScanEmpty", new[] { "No Firefox cookies were found." });
+        A("File_CookieScanDone", new[] { "{0} cookies found in {1} Firefox profile(s)." });
+        A("File_Schedule", new[] { "Scheduled cleaning" });
+        A("File_ScheduleRunStarted", new[] { "The scheduled cleaning has been started." });
+        A("File_ScheduleError", new[] { "The scheduled cleaning task could not be changed." });
+        A("File_ShellMenu", new[] { "Explorer menu" });
+        A("File_ShellMenuVerb", new[] { "Clean with AlmeVan" });
+        A("File_ShellMenuError", new[] { "The Explorer menu entry could not be changed." });
 
         A("Repair_Title", new[] { "Repair Windows System Files", "Réparer les fichiers système Windows", "Reparar archivos de sistema de Windows", "Windows-Systemdateien reparieren", "Reparar arquivos de sistema do Windows", "Восстановление системных файлов Windows", "修复 Windows 系统文件", "Windows システムファイルを修復", "Windows 시스템 파일 복구" });
         A("Repair_Step1", new[] { "Step 1", "Étape 1", "Paso 1", "Schritt 1", "Etapa 1", "Шаг 1", "步骤 1", "ステップ 1", "1단계" });
@@ -245,6 +262,10 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("Logs_TabCurrent", new[] { "Current Logs", "Journaux actuels", "Registros actuales", "Aktuelle Protokolle", "Logs atuais", "Текущие журналы", "当前日志", "現在のログ", "현재 로그" });
         A("Logs_TabFiles", new[] { "Log Files", "Fichiers journaux", "Archivos de registro", "Protokolldateien", "Arquivos de log", "Файлы журналов", "日志文件", "ログファイル", "로그 파일" });
         A("Logs_AvailableFiles", new[] { "AVAILABLE FILES", "FICHIERS DISPONIBLES", "ARCHIVOS DISPONIBLES", "VERFÜGBARE DATEIEN", "ARQUIVOS DISPONÍVEIS", "ДОСТУПНЫЕ ФАЙЛЫ", "可用文件", "利用可能なファイル", "사용 가능한 파일" });
+        A("Log_Limit_50", new[] { "Keep 50 logs" });
+        A("Log_Limit_100", new[] { "Keep 100 logs" });
+        A("Log_Limit_200", new[] { "Keep 200 logs" });
+        A("Log_Limit_Unlimited", new[] { "Keep all logs" });
 
         A("FL_DontShow", new[] { "Don't show again", "Ne plus afficher", "No volver a mostrar", "Nicht mehr anzeigen", "Não mostrar novamente", "Больше не показывать", "不再显示", "今後表示しない", "다시 표시 안 함" });
         A("FL_IUnderstand", new[] { "I Understand", "J'ai compris", "Entiendo", "Ich verstehe", "Eu entendo", "Понятно", "我明白", "了解しました", "이해했습니다" });
@@ -263,6 +284,15 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("Upd_DllUpdate", new[] { "AlmeVan update is ready.\nThe app needs to restart to complete the update.", "La mise à jour de AlmeVan est prête.\nL'application doit redémarrer pour terminer la mise à jour.", "La actualización de AlmeVan está lista.\nLa aplicación debe reiniciarse para completar la actualización.", "Das AlmeVan-Update ist bereit.\nDie App muss neu starten, um das Update abzuschließen.", "A atualização do AlmeVan está pronta.\nO aplicativo precisa reiniciar para concluir a atualização.", "Обновление AlmeVan готово.\nДля завершения обновления приложение нужно перезапустить.", "AlmeVan 更新已就绪。\n应用需要重启以完成更新。", "AlmeVan の更新の準備ができました。\n更新を完了するにはアプリの再起動が必要です。", "AlmeVan 업데이트가 준비되었습니다.\n업데이트를 완료하려면 앱을 다시 시작해야 합니다." });
         A("Upd_CheckFailed", new[] { "Failed to check for updates. Check your Internet connection or try again later.", "Échec de la vérification des mises à jour. Vérifiez votre connexion Internet ou réessayez plus tard.", "No se pudo comprobar si hay actualizaciones. Compruebe su conexión a Internet o inténtelo más tarde.", "Fehler bei der Updateprüfung. Prüfen Sie Ihre Internetverbindung oder versuchen Sie es später erneut.", "Falha ao verificar atualizações. Verifique sua conexão com a Internet ou tente novamente mais tarde.", "Не удалось проверить обновления. Проверьте подключение к Интернету или повторите попытку позже.", "检查更新失败。请检查网络连接或稍后再试。", "更新の確認に失敗しました。インターネット接続を確認するか、後でもう一度お試しください。", "업데이트 확인에 실패했습니다. 인터넷 연결을 확인하거나 나중에 다시 시도하세요." });
         A("Upd_UpToDate", new[] { "AlmeVan is up to date.", "AlmeVan est à jour.", "AlmeVan está actualizado.", "AlmeVan ist auf dem neuesten Stand.", "O AlmeVan está atualizado.", "AlmeVan обновлён до последней версии.", "AlmeVan 已是最新版本。", "AlmeVan は最新です。", "WTools가 최신 상태입니다." });
+        A("Upd_Available", new[] { "Version {0} is available." });
+        A("Upd_Install", new[] { "Install" });
+        A("Upd_Downloading", new[] { "Downloading… {0} %" });
+        A("Upd_Installing", new[] { "Installing…" });
+        A("Upd_DownloadFailed", new[] { "The download failed." });
+        A("Upd_VerifyFailed", new[] { "The downloaded update failed its signature check and was not installed." });
+        A("Upd_NotVerifiable", new[] { "The downloaded update could not be verified and was not installed." });
+        A("Upd_OpenWebsite", new[] { "Open website" });
+        A("Upd_Updated", new[] { "AlmeVan has been updated to version {0}." });
 
         // This is a five-line message split with \n. Quotes inside the string are escaped as \"
         // where the language uses straight quotes. The German line pairs a low opening quote with
@@ -270,6 +300,7 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("FL_WarningBody", new[] { "Use at your own risk:\nEven if AlmeVan should be safe to use, we are not responsible for any potential issues after usage.\nRegistry Cleaning should not delete important Registry keys.\nBe sure to select the appropriate Search options to prevent unexpected personal data loss when using File Cleaning.\nUse the \"Tools\" section only if you know what you are doing.", "À utiliser à vos propres risques :\nMême si AlmeVan est censé être sûr, nous ne sommes pas responsables des problèmes éventuels après utilisation.\nLe nettoyage du registre ne devrait pas supprimer de clés de registre importantes.\nVeillez à sélectionner les bonnes options de recherche pour éviter toute perte de données personnelles lors du nettoyage de fichiers.\nN'utilisez la section « Outils » que si vous savez ce que vous faites.", "Úselo bajo su propia responsabilidad:\nAunque AlmeVan debería ser seguro, no nos hacemos responsables de posibles problemas tras su uso.\nLa limpieza del Registro no debería eliminar claves importantes del Registro.\nAsegúrese de seleccionar las opciones de búsqueda adecuadas para evitar la pérdida inesperada de datos personales al limpiar archivos.\nUse la sección «Herramientas» solo si sabe lo que hace.", "Nutzung auf eigene Gefahr:\nAuch wenn AlmeVan sicher sein sollte, übernehmen wir keine Verantwortung für mögliche Probleme nach der Nutzung.\nDie Registry-Bereinigung sollte keine wichtigen Registry-Schlüssel löschen.\nWählen Sie die passenden Suchoptionen, um unerwarteten Verlust persönlicher Daten bei der Dateibereinigung zu vermeiden.\nVerwenden Sie den Bereich „Werkzeuge\" nur, wenn Sie wissen, was Sie tun.", "Use por sua conta e risco:\nMesmo que o AlmeVan deva ser seguro, não nos responsabilizamos por eventuais problemas após o uso.\nA limpeza do Registro não deve excluir chaves importantes do Registro.\nCertifique-se de selecionar as opções de busca adequadas para evitar a perda inesperada de dados pessoais ao limpar arquivos.\nUse a seção \"Ferramentas\" apenas se souber o que está fazendo.", "Используйте на свой страх и риск:\nДаже если AlmeVan должен быть безопасным, мы не несём ответственности за возможные проблемы после использования.\nОчистка реестра не должна удалять важные ключи реестра.\nОбязательно выбирайте подходящие параметры поиска, чтобы избежать неожиданной потери личных данных при очистке файлов.\nИспользуйте раздел «Инструменты», только если знаете, что делаете.", "使用风险自负：\n即使 AlmeVan 应当是安全的，我们也不对使用后可能出现的任何问题负责。\n注册表清理不应删除重要的注册表项。\n清理文件时，请务必选择合适的搜索选项，以防意外丢失个人数据。\n只有在你清楚自己在做什么时，才使用“工具”部分。", "自己責任でご使用ください：\nAlmeVan は安全であるはずですが、使用後に生じる可能性のある問題について当社は責任を負いません。\nレジストリのクリーニングで重要なレジストリキーが削除されることはありません。\nファイルのクリーニング時は、予期しない個人データの損失を防ぐため、適切な検索オプションを選択してください。\n「ツール」セクションは、内容を理解している場合にのみ使用してください。", "사용에 따른 책임은 본인에게 있습니다:\nWTools가 안전하더라도 사용 후 발생할 수 있는 문제에 대해 당사는 책임지지 않습니다.\n레지스트리 정리로 중요한 레지스트리 키가 삭제되지 않아야 합니다.\n파일 정리 시 예기치 않은 개인 데이터 손실을 방지하려면 적절한 검색 옵션을 선택하세요.\n무엇을 하는지 정확히 알 때만 \"도구\" 섹션을 사용하세요." });
 
         A("Common_Refresh", new[] { "Refresh", "Actualiser", "Actualizar", "Aktualisieren", "Atualizar", "Обновить", "刷新", "更新", "새로 고침" });
+        A("Common_CommandFailed", new[] { "The command failed." });
         A("WuHide_Title", new[] { "Windows Update — Hide / Unhide", "Windows Update — Masquer / Réafficher", "Windows Update — Ocultar / Mostrar", "Windows Update — Ausblenden / Einblenden", "Windows Update — Ocultar / Reexibir", "Центр обновления Windows — Скрыть / Показать", "Windows 更新 — 隐藏 / 取消隐藏", "Windows Update — 非表示 / 再表示", "Windows 업데이트 — 숨기기 / 표시" });
         // Like the other column headers, these keep a leading space for padding.
         A("WuHide_Col_Title", new[] { " Title", " Titre", " Título", " Titel", " Título", " Название", " 标题", " タイトル", " 제목" });
@@ -285,6 +316,9 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("AppX_Col_Publisher", new[] { "Publisher", "Éditeur", "Editor", "Herausgeber", "Editor", "Издатель", "发布者", "発行元", "게시자" });
         A("AppX_RemoveSelection", new[] { "Remove Selection", "Supprimer la sélection", "Eliminar selección", "Auswahl entfernen", "Remover seleção", "Удалить выбранное", "移除所选", "選択を削除", "선택 제거" });
         A("AppX_SelectAll", new[] { "Select all / none", "Tout / rien sélectionner", "Seleccionar todo / nada", "Alle / keine auswählen", "Selecionar tudo / nada", "Выбрать все / ничего", "全选 / 全不选", "すべて / なしを選択", "모두 / 없음 선택" });
+        A("AppX_Status_Optional", new[] { "Optional" });
+        A("AppX_Status_Risky", new[] { "Risky" });
+        A("AppX_Status_Protected", new[] { "Protected" });
         A("OEM_Title", new[] { "Driver Store Manager", "Gestionnaire du Driver Store", "Administrador del almacén de controladores", "Treiberspeicher-Manager", "Gerenciador do repositório de drivers", "Менеджер хранилища драйверов", "驱动程序存储管理器", "ドライバーストアマネージャー", "드라이버 저장소 관리자" });
         // These are file-type or technical labels. They are identical in all languages but still
         // need nine slots.
@@ -464,6 +498,8 @@ public sealed partial class Loc : INotifyPropertyChanged
         // {0} receives a single value. Every translation must keep one {0}.
         A("Status_Updated", new[] { "Updated: {0}", "Mis à jour : {0}", "Actualizado: {0}", "Aktualisiert: {0}", "Atualizado: {0}", "Обновлено: {0}", "已更新：{0}", "更新：{0}", "업데이트: {0}" });
         A("Status_Error", new[] { "Error: {0}", "Erreur : {0}", "Error: {0}", "Fehler: {0}", "Erro: {0}", "Ошибка: {0}", "错误：{0}", "エラー：{0}", "오류: {0}" });
+        A("Status_Enabled", new[] { "Enabled" });
+        A("Status_Disabled", new[] { "Disabled" });
         // "2–3 cycles" and "10s" describe expected timing. Keep the numbers identical across
         // translations if the polling changes.
         A("Proc_NoneHint", new[] { "No process detected — PDH counters stabilize after 2–3 cycles. If still empty after 10s, click “Report”.", "Aucun processus détecté — les compteurs PDH se stabilisent après 2–3 cycles. Si vide après 10s, cliquez « Rapport ».", "No se detectó ningún proceso — los contadores PDH se estabilizan tras 2–3 ciclos. Si sigue vacío tras 10 s, haga clic en «Informe».", "Kein Prozess erkannt — PDH-Zähler stabilisieren sich nach 2–3 Zyklen. Wenn nach 10 s leer, auf „Bericht“ klicken.", "Nenhum processo detectado — os contadores PDH se estabilizam após 2–3 ciclos. Se continuar vazio após 10 s, clique em “Relatório”.", "Процессы не обнаружены — счётчики PDH стабилизируются через 2–3 цикла. Если через 10 с пусто, нажмите «Отчёт».", "未检测到进程 — PDH 计数器需 2–3 个周期稳定。若 10 秒后仍为空，请点击“报告”。", "プロセスが検出されません — PDH カウンターは 2～3 サイクルで安定します。10 秒後も空の場合は「レポート」をクリックしてください。", "프로세스가 감지되지 않음 — PDH 카운터는 2~3주기 후 안정화됩니다. 10초 후에도 비어 있으면 “보고서”를 클릭하세요." });
@@ -499,6 +535,8 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("Overlay_Discord_Active_Tip", new[] { "Discord overlay injected into the game — can cause stutters and consume extra VRAM.", "Overlay Discord injecté dans le jeu — peut causer des stutters et consommer de la VRAM supplémentaire.", "Overlay de Discord inyectado en el juego — puede causar stutters y consumir VRAM adicional.", "Discord-Overlay ins Spiel injiziert — kann Stutter verursachen und zusätzlichen VRAM verbrauchen.", "Overlay do Discord injetado no jogo — pode causar stutters e consumir VRAM adicional.", "Оверлей Discord внедрён в игру — может вызывать заикания и потреблять дополнительный VRAM.", "Discord 覆盖层已注入游戏 — 可能导致卡顿并占用额外显存。", "Discord オーバーレイがゲームに注入されています — スタッターの原因や追加の VRAM 消費の可能性。", "Discord 오버레이가 게임에 주입됨 — 스터터를 유발하고 추가 VRAM을 소비할 수 있습니다." });
         A("Overlay_Discord_Heavy_Tip", new[] { "Discord uses the GPU for its Electron interface. The overlay is not active (DiscordHook not injected).", "Discord utilise le GPU pour son interface Electron. L'overlay n'est pas actif (DiscordHook non injecté).", "Discord usa la GPU para su interfaz Electron. El overlay no está activo (DiscordHook no inyectado).", "Discord nutzt die GPU für seine Electron-Oberfläche. Das Overlay ist nicht aktiv (DiscordHook nicht injiziert).", "O Discord usa a GPU para sua interface Electron. O overlay não está ativo (DiscordHook não injetado).", "Discord использует GPU для своего интерфейса Electron. Оверлей не активен (DiscordHook не внедрён).", "Discord 使用 GPU 渲染其 Electron 界面。覆盖层未激活（未注入 DiscordHook）。", "Discord は Electron インターフェースに GPU を使用します。オーバーレイは非アクティブ（DiscordHook 未注入）。", "Discord는 Electron 인터페이스에 GPU를 사용합니다. 오버레이는 비활성 상태입니다 (DiscordHook 미주입)." });
         A("Overlay_Known_Tip", new[] { "{0} uses the GPU for its interface.", "{0} utilise le GPU pour son interface.", "{0} usa la GPU para su interfaz.", "{0} nutzt die GPU für seine Oberfläche.", "{0} usa a GPU para sua interface.", "{0} использует GPU для своего интерфейса.", "{0} 使用 GPU 渲染其界面。", "{0} はインターフェースに GPU を使用します。", "{0}은(는) 인터페이스에 GPU를 사용합니다." });
+        A("Ov_Excluded", new[] { "Exclude an application from the overlay" });
+        A("Ov_ExcludedFilter", new[] { "Applications" });
         A("Health_Excellent", new[] { "Excellent", "Excellent", "Excelente", "Ausgezeichnet", "Excelente", "Отлично", "优秀", "優秀", "우수" });
         A("Health_Good", new[] { "Good", "Bon", "Bueno", "Gut", "Bom", "Хорошо", "良好", "良好", "양호" });
         A("Health_Fair", new[] { "Fair", "Moyen", "Regular", "Mittel", "Razoável", "Средне", "一般", "普通", "보통" });
