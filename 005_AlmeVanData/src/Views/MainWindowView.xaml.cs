@@ -1,14 +1,17 @@
 /*
  * The main window: the tab strip, the selected tab's view and the header commands of
  * MainWindowViewModel. It is the application's MainWindow (owner of dialogs and of the overlay
- * hotkey), and its closing starts the program's shutdown through the messenger.
+ * hotkey), and its closing starts the program's shutdown through the messenger. The language,
+ * theme and scale pickers keep their choice in the options, which the start applies.
  */
 using System.ComponentModel;
 using System.Globalization;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Data;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Localization;
+using AlmeVan.Data.Theming;
 
 namespace AlmeVan.Data.Views;
 
@@ -23,6 +26,20 @@ public partial class MainWindowView : Window
     }
 
     private void Window_Closing(object? sender, CancelEventArgs e) => Messenger.Instance.AppIsClosing();
+
+    private void Language_Changed(object sender, SelectionChangedEventArgs e)
+    {
+        if (((ComboBox)sender).SelectedValue is string code) Loc.Instance.CurrentLanguage = code;
+        App.AppData.Options.Language = Loc.Instance.CurrentLanguage;
+    }
+
+    private void Theme_Click(object sender, RoutedEventArgs e) => App.AppData.Options.Theme = Theme.Instance.Current;
+
+    private void Scale_Changed(object sender, SelectionChangedEventArgs e)
+    {
+        if (((ComboBox)sender).SelectedItem is string percent) UiScale.Instance.Percent = percent;
+        App.AppData.Options.UiScale = UiScale.Instance.Scale;
+    }
 }
 
 /// <summary>Shows a tab's HeaderText key in the current language; the second value is Loc's
