@@ -6,6 +6,22 @@ namespace CyvoMex.Hardware.Chipset.Models;
 
 public sealed class AmdPmtClockLayoutInfo
 {
+    /// <summary>
+    /// Tables that hold only the memory clock; the other offsets are -1, which readers treat as absent.
+    /// </summary>
+    internal AmdPmtClockLayoutInfo(uint version, int tableLength, int memoryClockOffset)
+        : this(version, tableLength, -1, -1, memoryClockOffset)
+    {
+    }
+
+    /// <summary>
+    /// Tables that hold the Infinity Fabric and memory clocks but no memory controller clock.
+    /// </summary>
+    internal AmdPmtClockLayoutInfo(uint version, int tableLength, int infinityFabricClockOffset, int memoryClockOffset)
+        : this(version, tableLength, infinityFabricClockOffset, -1, memoryClockOffset)
+    {
+    }
+
     internal AmdPmtClockLayoutInfo(uint version, int tableLength, int infinityFabricClockOffset, int memoryControllerClockOffset, int memoryClockOffset)
     {
         Version = version;

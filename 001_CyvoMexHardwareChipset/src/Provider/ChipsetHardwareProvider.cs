@@ -103,7 +103,7 @@ public sealed class ChipsetHardwareProvider : IHardwareProvider, IPeriodicHardwa
             {
                 HardwareAssemblyLog<ChipsetHardwareProvider>.Debug("Intel PCH discovery skipped because the driver access is unavailable.");
             }
-            else if (!_driver.TryReadIntelPchTemperature(ref packet, ref failure))
+            else if (!_driver.TryReadIntelPchTemperature(out packet, out failure))
             {
                 HardwareAssemblyLog<ChipsetHardwareProvider>.Debug("Intel PCH temperature IOCTL returned no readable PCI device.");
             }
@@ -257,12 +257,12 @@ public sealed class ChipsetHardwareProvider : IHardwareProvider, IPeriodicHardwa
         catch (IOException exception)
         {
             // Enumeration failure is limited to the provider's diagnostics channel.
-            HardwareAssemblyLog<ChipsetHardwareProvider>.Log(Core.Logging.LogLevel.Warning, "Linux Intel PCH PCI enumeration failed.", exception);
+            HardwareAssemblyLog<ChipsetHardwareProvider>.Log(Core.Logging.LogLevel.Warn, "Linux Intel PCH PCI enumeration failed.", exception);
         }
         catch (UnauthorizedAccessException exception)
         {
             // Access restrictions do not terminate the enclosing monitoring operation.
-            HardwareAssemblyLog<ChipsetHardwareProvider>.Log(Core.Logging.LogLevel.Warning, "Linux Intel PCH PCI enumeration was denied.", exception);
+            HardwareAssemblyLog<ChipsetHardwareProvider>.Log(Core.Logging.LogLevel.Warn, "Linux Intel PCH PCI enumeration was denied.", exception);
         }
 
         // After an IO or access failure, the IDs gathered before it are still returned, sorted
@@ -276,7 +276,7 @@ public sealed class ChipsetHardwareProvider : IHardwareProvider, IPeriodicHardwa
         {
             // Reads four bytes at the fixed MMIO address; a missing driver or a failed read gives
             // null.
-            if (_driver is null || !_driver.TryReadHardwareAccessValue(DriverHardwareAccessSpace.Mmio, FixedPWRMTemperatureAddress, 0, 4, out var raw, out _))
+            if (_driver is null || !_driver.TryReadHardwareAccessValue(DriverHardwareAccessSpace.PhysicalMemory, FixedPWRMTemperatureAddress, 0, 4, out var raw, out _))
             {
                 return null;
             }
@@ -304,7 +304,7 @@ public sealed class ChipsetHardwareProvider : IHardwareProvider, IPeriodicHardwa
         DriverIoctlFailure? failure = null;
         // Each Windows refresh issues the same IOCTL used for discovery and decodes the new
         // packet.
-        if (_driver is null || !_driver.TryReadIntelPchTemperature(ref packet, ref failure))
+        if (_driver is null || !_driver.TryReadIntelPchTemperature(out packet, out failure))
         {
             return null;
         }

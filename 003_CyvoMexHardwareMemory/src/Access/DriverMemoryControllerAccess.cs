@@ -56,13 +56,13 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
         out MemoryCpuidRegisters registers,
         out DriverIoctlFailure? failure)
     {
-        // The driver fills this zero-initialised packet in place through the ref argument; only
+        // The driver fills this packet through the out argument; only
         // its four register fields are read back.
         DriverCPUCpuidPacket driverRegisters = default;
 
         // The memory-layer target is turned into the driver's group/number pair before the call;
         // the failure output comes straight from the device call.
-        if (_device.TryExecuteCPUID(MapTarget(target), leaf, subleaf, ref driverRegisters, out failure))
+        if (_device.TryExecuteCPUID(MapTarget(target), leaf, subleaf, out driverRegisters, out failure))
         {
             registers = new MemoryCpuidRegisters(
                 driverRegisters.Eax,
@@ -154,7 +154,7 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
     {
         CPUAmdPmtConfigurationPacket driverConfiguration = default;
 
-        if (_device.TryGetAmdPMTConfiguration(hostBridgeIndex, ref driverConfiguration, out failure))
+        if (_device.TryGetAmdPMTConfiguration(hostBridgeIndex, out driverConfiguration, out failure))
         {
             // The argument-register array is cloned, so the returned configuration never shares
             // its array with the driver packet; a null array becomes an empty one, so callers can
@@ -220,11 +220,11 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
             request.AddressMessage,
             request.AddressArgument);
 
-        // Starts as null and is passed by ref, so the driver supplies the buffer for the table
+        // Starts as null and is passed as out, so the driver supplies the buffer for the table
         // bytes.
         byte[]? rawData = default;
 
-        if (!_device.TryReadAmdPMT(ref driverRequest, ref rawData, out failure))
+        if (!_device.TryReadAmdPMT(ref driverRequest, out rawData, out failure))
             return false;
 
         // The version is read from the request packet because the driver writes it back into that
@@ -285,7 +285,7 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
         // Uses the driver's generic hardware-access read with the PCI space selected, so the
         // address must already be packed and the result is widened to 64 bits.
         return _device.TryReadHardwareAccessValue(
-            DriverHardwareAccessSpace.PCI,
+            DriverHardwareAccessSpace.PciConfiguration,
             address,
             offset,
             width,

@@ -133,7 +133,7 @@ public sealed class DriverMemorySMBusTransport
             Address = address,
             Command = command,
             Length = length,
-            AccessKind = SMBusTransferAccessKind.Read,
+            AccessKind = SMBusTransferAccessKind.Default,
             Flags = MapFlags(flags)
         };
 
@@ -182,7 +182,7 @@ public sealed class DriverMemorySMBusTransport
             Length = (ushort)data.Length,
             AccessKind = accessKind == MemorySMBusTransferAccessKind.ProcessCallRead
                 ? SMBusTransferAccessKind.ProcessCallRead
-                : SMBusTransferAccessKind.Write,
+                : SMBusTransferAccessKind.Default,
             Flags = MapFlags(flags)
         };
         Array.Copy(data, 0, packet.Data, 0, data.Length);
@@ -211,7 +211,7 @@ public sealed class DriverMemorySMBusTransport
             PCIAddress = controller.PCIAddress,
             VendorID = controller.Descriptor.VendorID,
             DeviceID = controller.Descriptor.DeviceID,
-            IsEnabled = controller.Descriptor.Type == SMBusType.IntelSkylakeImc || controller.IsIOEnabled,
+            IsEnabled = controller.Descriptor.Type == SMBusType.SkylakeIMC || controller.IsIOEnabled,
             HasSPDWriteProtection = controller.HasSPDWriteProtection,
             SMBusBaseAddress = controller.SMBusBaseAddress,
             MaximumTransferLength = 32
@@ -234,7 +234,7 @@ public sealed class DriverMemorySMBusTransport
 
         return type switch
         {
-            SMBusType.IntelSkylakeImc => MemorySMBusControllerType.IntelSkylakeIMC,
+            SMBusType.SkylakeIMC => MemorySMBusControllerType.IntelSkylakeIMC,
             SMBusType.NuvotonNct679x => MemorySMBusControllerType.NuvotonNct679x,
             _ => MemorySMBusControllerType.Unknown
         };

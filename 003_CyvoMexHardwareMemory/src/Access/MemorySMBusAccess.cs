@@ -167,7 +167,7 @@ public class MemorySMBusAccess : IMemorySMBusAccess, IMemorySMBusWriteAccess, IM
         return TryReadSPDHubRegister(controllerIndex, address, command, length, flags, out data, out error);
       }
 
-      if (accessKind != MemorySMBusAccessKind.Default)
+      if (accessKind is not (MemorySMBusAccessKind.Default or MemorySMBusAccessKind.AutoOptimize or MemorySMBusAccessKind.BlockRead))
       {
         data = Array.Empty<byte>();
         error = MemoryAccessError.None;
@@ -210,7 +210,7 @@ public class MemorySMBusAccess : IMemorySMBusAccess, IMemorySMBusWriteAccess, IM
         return false;
       }
 
-      return TryReadSPDCore(controllerIndex, address, offset, length, systemMemoryType, flags, (ushort)Math.Max(1, Math.Min(maximumTransferLength, GetMaximumTransferLength(controllerIndex))), Math.Max(0, interTransferDelayMilliseconds), out data, out error);
+      return TryReadSPDCore(controllerIndex, address, offset, length, systemMemoryType, flags, (ushort)Math.Max(1, (int)Math.Min(maximumTransferLength, GetMaximumTransferLength(controllerIndex))), Math.Max(0, interTransferDelayMilliseconds), out data, out error);
     }
     catch (TimeoutException)
     {

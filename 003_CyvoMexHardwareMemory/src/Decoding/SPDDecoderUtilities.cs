@@ -98,7 +98,7 @@ internal static class SPDDecoderUtilities
     /// <summary>
     /// LPDDR codes fold into their DDR family, and any unlisted code maps to Other.
     /// </summary>
-    public static MemoryType ToPortableMemoryType(byte SPDMemoryTypeCode)
+    public static MemoryType ToPortableMemoryType(this byte SPDMemoryTypeCode)
     {
         return SPDMemoryTypeCode switch
         {

@@ -13,4 +13,12 @@ public enum MemorySMBusAccessKind : byte
     /// XMP/SPD hub register access.
     /// </summary>
     SPDHubRegister,
+    /// <summary>
+    /// Lets the access object choose the transfer, page-aware at SPD addresses.
+    /// </summary>
+    AutoOptimize,
+    /// <summary>
+    /// SPD block read in page-aware chunks.
+    /// </summary>
+    BlockRead,
 }

@@ -32,6 +32,11 @@ public enum MemoryVoltageRail
     VDDP,
 
     /// <summary>
+    /// Host rail.
+    /// </summary>
+    Host,
+
+    /// <summary>
     /// Memory controller rail.
     /// </summary>
     MemoryController,

@@ -89,7 +89,7 @@ public sealed class H13SRABmcSpdProvider : IHardwareProvider
         var capture = new StringBuilder();
         var logger = HardwareAssemblyLog<H13SRABmcSpdProvider>.Logger;
         // Full module reports are added to the trace only at Debug level, since they are large.
-        var capturePartialReport = logger.IsEnabled && logger.LogLevel == LogLevel.Debug;
+        var capturePartialReport = logger?.IsEnabled == true && logger.LogLevel == LogLevel.Debug;
         var transportAvailable = true;
 
         capture.AppendLine("H13SRA-TF BMC SPD");

@@ -230,7 +230,7 @@ internal sealed class DDR34MemoryModuleReader
             location.ThermalSensorAddress!.Value,
             register,
             accessKind: MemorySMBusAccessKind.Default,
-            transferFlags: MemorySMBusTransferFlags.WordSwap,
+            flags: MemorySMBusTransferFlags.WordSwap,
             retries: retries,
             value: out value);
     }

@@ -10,6 +10,6 @@ internal static class SMBusErrorCodeUtilities
 {
     public static bool IsDeviceMissing(this MemoryAccessError error)
     {
-        return error.Kind == Hardware.Memory.Enums.MemoryAccessErrorKind.DeviceMissing;
+        return error.Kind == Memory.Enums.MemoryAccessErrorKind.DeviceMissing;
     }
 }

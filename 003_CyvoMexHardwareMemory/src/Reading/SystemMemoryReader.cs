@@ -40,9 +40,9 @@ public sealed class SystemMemoryReader : ISystemMemoryReader
         return new SystemMemorySnapshot(
             physicalTotalBytes: null,
             physicalFreeBytes: null,
-            pagefileTotalBytes: null,
-            pagefileFreeBytes: null,
-            observedAt: DateTime.UtcNow);
+            virtualTotalBytes: null,
+            virtualFreeBytes: null,
+            timestampUtc: DateTime.UtcNow);
     }
 
     /// <summary>
@@ -199,9 +199,9 @@ public sealed class SystemMemoryReader : ISystemMemoryReader
             snapshot = new SystemMemorySnapshot(
                 physicalTotalBytes: status.TotalPhysical,
                 physicalFreeBytes: status.AvailablePhysical,
-                pagefileTotalBytes: status.TotalPageFile,
-                pagefileFreeBytes: status.AvailablePageFile,
-                observedAt: DateTime.UtcNow);
+                virtualTotalBytes: status.TotalPageFile,
+                virtualFreeBytes: status.AvailablePageFile,
+                timestampUtc: DateTime.UtcNow);
             return snapshot.HasAnyData;
         }
         catch
