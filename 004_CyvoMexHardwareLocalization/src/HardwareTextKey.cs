@@ -182,4 +182,8 @@ public enum HardwareTextKey
     /// comma lets a new line be added without editing this one.
     /// </summary>
     WarningTemperature,
+    GroupMemory,
+    GroupIdentification,
+    Host,
+    SupportedVoltages,
 }

@@ -470,18 +470,18 @@ public static class DDR5SPDDecoder
             new SPDFieldDefinition(52, 2, HardwareTextKey.Timings, HardwareTextKey.SameBankRefreshRecoveryTime3DSDifferentLogicalRank, null),
             new SPDFieldDefinition(54, 5, HardwareTextKey.Timings, MemoryTextKey.RefreshManagementAndAdaptiveRefreshManagement, null),
             new SPDFieldDefinition(60, 26, HardwareTextKey.Timings, MemoryTextKey.SecondaryTimingParameters, null),
-            new SPDFieldDefinition(192, 1, HardwareTextKey.ModuleConfiguration, MemoryTextKey.SPDRevisionForStandardModuleParameters, value => SPDDecoderUtilities.DecodeRevision(value[0])),
-            new SPDFieldDefinition(193, 47, HardwareTextKey.ModuleConfiguration, MemoryTextKey.CommonModuleParameters, null),
-            new SPDFieldDefinition(240, 208, HardwareTextKey.ModuleConfiguration, MemoryTextKey.StandardModuleParameters, null),
+            new SPDFieldDefinition(192, 1, HardwareTextKey.Module, MemoryTextKey.SPDRevisionForStandardModuleParameters, value => SPDDecoderUtilities.DecodeRevision(value[0])),
+            new SPDFieldDefinition(193, 47, HardwareTextKey.Module, MemoryTextKey.CommonModuleParameters, null),
+            new SPDFieldDefinition(240, 208, HardwareTextKey.Module, MemoryTextKey.StandardModuleParameters, null),
             new SPDFieldDefinition(510, 2, MemoryTextKey.CategoryBase, MemoryTextKey.CRCForSPDBytes0To509, null),
-            new SPDFieldDefinition(512, 2, HardwareTextKey.Manufacturer, MemoryTextKey.ModuleManufacturerID, value => SPDDecoderUtilities.DecodeManufacturerID(value, 0)),
-            new SPDFieldDefinition(514, 1, HardwareTextKey.Manufacturer, HardwareTextKey.ModuleManufacturingLocation, null),
-            new SPDFieldDefinition(515, 2, HardwareTextKey.Manufacturer, HardwareTextKey.ModuleManufacturingDate, value => SPDDecoderUtilities.DecodeManufacturingDate(value, 0)),
-            new SPDFieldDefinition(517, 4, HardwareTextKey.Manufacturer, HardwareTextKey.ModuleSerialNumber, value => SPDDecoderUtilities.DecodeSerialNumber(value, 0, 4)),
-            new SPDFieldDefinition(521, 30, HardwareTextKey.Manufacturer, HardwareTextKey.ModulePartNumber, value => StringUtilities.DecodeASCII(value, 0, value.Length)),
-            new SPDFieldDefinition(551, 1, HardwareTextKey.Manufacturer, HardwareTextKey.ModuleRevisionCode, null),
-            new SPDFieldDefinition(552, 2, HardwareTextKey.Manufacturer, MemoryTextKey.DRAMManufacturerID, value => SPDDecoderUtilities.DecodeManufacturerID(value, 0)),
-            new SPDFieldDefinition(554, 1, HardwareTextKey.Manufacturer, HardwareTextKey.DRAMStepping, null)
+            new SPDFieldDefinition(512, 2, HardwareTextKey.Manufacturing, MemoryTextKey.ModuleManufacturerID, value => SPDDecoderUtilities.DecodeManufacturerID(value, 0)),
+            new SPDFieldDefinition(514, 1, HardwareTextKey.Manufacturing, HardwareTextKey.ModuleManufacturingLocation, null),
+            new SPDFieldDefinition(515, 2, HardwareTextKey.Manufacturing, HardwareTextKey.ModuleManufacturingDate, value => SPDDecoderUtilities.DecodeManufacturingDate(value, 0)),
+            new SPDFieldDefinition(517, 4, HardwareTextKey.Manufacturing, HardwareTextKey.ModuleSerialNumber, value => SPDDecoderUtilities.DecodeSerialNumber(value, 0, 4)),
+            new SPDFieldDefinition(521, 30, HardwareTextKey.Manufacturing, HardwareTextKey.ModulePartNumber, value => StringUtilities.DecodeASCII(value, 0, value.Length)),
+            new SPDFieldDefinition(551, 1, HardwareTextKey.Manufacturing, HardwareTextKey.ModuleRevisionCode, null),
+            new SPDFieldDefinition(552, 2, HardwareTextKey.Manufacturing, MemoryTextKey.DRAMManufacturerID, value => SPDDecoderUtilities.DecodeManufacturerID(value, 0)),
+            new SPDFieldDefinition(554, 1, HardwareTextKey.Manufacturing, HardwareTextKey.DRAMStepping, null)
         };
 
     #endregion

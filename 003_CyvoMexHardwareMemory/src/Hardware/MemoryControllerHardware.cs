@@ -74,7 +74,7 @@ public sealed class MemoryControllerHardware : MemoryHardwareBase<MemoryControll
         AddSensor(
             sensors,
             "Clock/MemoryRatio",
-            SensorNameKey.MemoryClockRatio,
+            SensorNameKey.MemoryRatio,
             SensorType.Timing,
             snapshot.MemoryClockRatio,
             "x");
@@ -102,7 +102,7 @@ public sealed class MemoryControllerHardware : MemoryHardwareBase<MemoryControll
         AddSensor(
             sensors,
             "Clock/MemoryControllerRatio",
-            SensorNameKey.MemoryControllerClockRatio,
+            SensorNameKey.MemoryControllerRatio,
             SensorType.Timing,
             snapshot.MemoryControllerClockRatio,
             "x");

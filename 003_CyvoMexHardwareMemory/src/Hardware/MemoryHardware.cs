@@ -64,7 +64,7 @@ public sealed class MemoryHardware : IHardware, IHardwareRefreshStatus, IHardwar
         // Without a slot name, the sensor uses a localized template filled with the slot index;
         // otherwise the slot name is used as fixed default text.
         var temperatureName = Snapshot.Location.SlotName is null
-            ? new LocalizedSensorName(SensorNameKey.DynamicMemorySlot, Snapshot.Location.SlotIndex)
+            ? new LocalizedSensorName(SensorNameKey.DimmNumber, Snapshot.Location.SlotIndex)
             : LocalizedSensorName.FromDefaultText(Snapshot.Location.SlotName);
         // Created once with no value; SynchronizeSensors assigns its reading from the volatile
         // data.
@@ -93,7 +93,7 @@ public sealed class MemoryHardware : IHardware, IHardwareRefreshStatus, IHardwar
     /// example, a slot named DIMM_A1 gives "&lt;type&gt; DIMM_A1".
     /// </summary>
     public string Name => string.IsNullOrWhiteSpace(Snapshot.StaticData.ModulePartNumber)
-        ? $"{Snapshot.MemoryType} {Snapshot.Location.SlotName ?? SensorNameTranslation.GetText(SensorNameKey.DynamicMemorySlot, Snapshot.Location.SlotIndex)}"
+        ? $"{Snapshot.MemoryType} {Snapshot.Location.SlotName ?? SensorNameTranslation.GetText(SensorNameKey.DimmNumber, Snapshot.Location.SlotIndex)}"
         : Snapshot.StaticData.ModulePartNumber;
 
     public HardwareType HardwareType => HardwareType.Memory;
@@ -257,37 +257,37 @@ public sealed class MemoryHardware : IHardware, IHardwareRefreshStatus, IHardwar
 
         AddThermalConfigurationSensorCandidate(
             "Temperature/Resolution",
-            SensorNameKey.TemperatureResolution,
+            SensorNameKey.TemperatureSensorResolution,
             SensorType.Temperature,
             data.TemperatureResolutionCelsius,
             "°C");
         AddThermalConfigurationSensorCandidate(
             "Temperature/LowLimit",
-            SensorNameKey.LowLimit,
+            SensorNameKey.ThermalSensorLowLimit,
             SensorType.Temperature,
             data.ThermalSensorLowLimitCelsius,
             "°C");
         AddThermalConfigurationSensorCandidate(
             "Temperature/HighLimit",
-            SensorNameKey.HighLimit,
+            SensorNameKey.ThermalSensorHighLimit,
             SensorType.Temperature,
             data.ThermalSensorHighLimitCelsius,
             "°C");
         AddThermalConfigurationSensorCandidate(
             "Temperature/CriticalLimit",
-            SensorNameKey.CriticalLimit,
+            SensorNameKey.ThermalSensorCriticalLimit,
             SensorType.Temperature,
             data.ThermalSensorCriticalLimitCelsius,
             "°C");
         AddThermalConfigurationSensorCandidate(
             "Temperature/CriticalLowLimit",
-            SensorNameKey.CriticalLowLimit,
+            SensorNameKey.ThermalSensorCriticalLowLimit,
             SensorType.Temperature,
             data.ThermalSensorCriticalLowLimitCelsius,
             "°C");
         AddThermalConfigurationSensorCandidate(
             "Temperature/CriticalHighLimit",
-            SensorNameKey.CriticalHighLimit,
+            SensorNameKey.ThermalSensorCriticalHighLimit,
             SensorType.Temperature,
             data.ThermalSensorCriticalHighLimitCelsius,
             "°C");

@@ -76,29 +76,29 @@ internal static class MemoryHardwareInformationFactory
         Add(result, prefix, HardwareTextKey.ModuleRevisionCode,
             HardwareTextKey.GroupIdentification, HardwareInformationKind.Identifier,
             module.ModuleRevisionCode, "");
-        Add(result, prefix, HardwareTextKey.DramManufacturer,
+        Add(result, prefix, HardwareTextKey.DRAMManufacturer,
             HardwareTextKey.GroupIdentification, HardwareInformationKind.Identifier,
             module.DRAMManufacturer, "");
-        Add(result, prefix, HardwareTextKey.DramStepping,
+        Add(result, prefix, HardwareTextKey.DRAMStepping,
             HardwareTextKey.GroupIdentification, HardwareInformationKind.Identifier,
             module.DRAMStepping, "");
 
         Add(result, prefix, HardwareTextKey.ModuleOrganization,
-            HardwareTextKey.GroupCapabilities, HardwareInformationKind.Number,
+            HardwareTextKey.Capabilities, HardwareInformationKind.Identifier,
             module.ModuleOrganization, "");
         Add(result, prefix, HardwareTextKey.ModuleMemoryBusWidth,
-            HardwareTextKey.GroupCapabilities, HardwareInformationKind.Number,
+            HardwareTextKey.Capabilities, HardwareInformationKind.Identifier,
             module.ModuleMemoryBusWidth, "");
         // The summary holds only entries of the Voltage kind, joined by semicolons. Regulator
         // entries appear only in the per-entry rows added next.
         Add(result, prefix, HardwareTextKey.SupportedVoltages,
-            HardwareTextKey.GroupCapabilities, HardwareInformationKind.Date,
+            HardwareTextKey.Capabilities, HardwareInformationKind.Date,
             FormatVoltageSummary(module.Voltages), "");
         // This ID prefix is only the key name, while the extension profile voltage rows also carry
         // the profile kind and offset, so the two sets of IDs stay apart.
         AddVoltages(result, prefix, module.Voltages,
             HardwareTextKey.Voltages,
-            nameof(HardwareTextKey.VoltageEntry));
+            nameof(HardwareTextKey.Voltage));
 
         AddTimings(result, prefix, module.SDRAMTimings);
         double? capacity = module.CapacityGB;
@@ -110,7 +110,7 @@ internal static class MemoryHardwareInformationFactory
             // overload would build.
             Add(result, prefix,
                 "CapacityGB", HardwareTextTranslation.GetText(HardwareTextKey.Capacity),
-                HardwareTextKey.GroupCapabilities,
+                HardwareTextKey.Capabilities,
                 HardwareInformationKind.Capacity,
                 module.CapacityGB.Value.ToString("0.###", CultureInfo.InvariantCulture),
                 module.CapacityGB.Value.ToString(CultureInfo.InvariantCulture));
@@ -121,8 +121,8 @@ internal static class MemoryHardwareInformationFactory
             // The label comes from the sensor name table, not the hardware text table, and the raw
             // value stays empty.
             Add(result, prefix, "SlotName",
-                SensorNameTranslation.GetText(SensorNameKey.MemorySlotName),
-                HardwareTextKey.GroupCapabilities,
+                SensorNameTranslation.GetText(SensorNameKey.Dimm),
+                HardwareTextKey.Capabilities,
                 HardwareInformationKind.Identifier, snapshot.Location.SlotName);
         }
 
@@ -132,19 +132,19 @@ internal static class MemoryHardwareInformationFactory
         if (thermalCapability != null)
         {
             Add(result, prefix, HardwareTextKey.HasThermalSensor,
-                HardwareTextKey.GroupCapabilities,
+                HardwareTextKey.Capabilities,
                 HardwareInformationKind.Boolean,
                 HardwareTextTranslation.GetBoolean(thermalCapability.Value), "");
         }
 
         // Value and raw value are the same decimal byte count.
-        Add(result, prefix, HardwareTextKey.SpdBytesRead,
-            HardwareTextKey.GroupCapacity, HardwareInformationKind.Size,
+        Add(result, prefix, HardwareTextKey.SPDLength,
+            HardwareTextKey.Capacity, HardwareInformationKind.Size,
             module.SPDLength.ToString(CultureInfo.InvariantCulture),
             module.SPDLength.ToString(CultureInfo.InvariantCulture));
         // The raw value is the text of the validity flag, or empty when validity is unknown.
-        Add(result, prefix, HardwareTextKey.BaseCrc,
-            HardwareTextKey.GroupCapacity,
+        Add(result, prefix, HardwareTextKey.BaseCRC,
+            HardwareTextKey.Capacity,
             HardwareInformationKind.Identifier,
             module.BaseCRC, module.BaseCRCValid?.ToString()
             ?? string.Empty);
@@ -157,20 +157,20 @@ internal static class MemoryHardwareInformationFactory
             Add(result, prefix,
                 HardwareIDUtilities.CombineSegments(
                 [
-                    nameof(HardwareTextKey.ExtensionProfile),
+                    nameof(HardwareTextKey.Profile),
                     profile.ProfileKind.ToString(),
                     profile.Offset.ToString("X3", CultureInfo.InvariantCulture)
                 ]),
-                HardwareTextTranslation.GetText(HardwareTextKey.ExtensionProfile) + " "
+                HardwareTextTranslation.GetText(HardwareTextKey.Profile) + " "
                     + profile.ProfileKind,
-                HardwareTextKey.GroupSpd,
+                HardwareTextKey.SPD,
                 HardwareInformationKind.Date,
                 FormatProfileName(profile), FormatProfileDetails(profile));
             AddVoltages(result, prefix, profile.Voltages,
-                HardwareTextKey.ExtensionProfileVoltage,
+                HardwareTextKey.ProfileVoltages,
                 HardwareIDUtilities.CombineSegments(
                 [
-                    nameof(HardwareTextKey.ExtensionProfileVoltage),
+                    nameof(HardwareTextKey.ProfileVoltages),
                     profile.ProfileKind.ToString(),
                     profile.Offset.ToString("X3", CultureInfo.InvariantCulture)
                 ]));
@@ -225,11 +225,11 @@ internal static class MemoryHardwareInformationFactory
             Add(result, prefix,
                 HardwareIDUtilities.CombineSegments([idPrefix,
                     index.ToString(CultureInfo.InvariantCulture)]),
-                HardwareTextTranslation.GetText(HardwareTextKey.VoltageEntry) + " "
+                HardwareTextTranslation.GetText(HardwareTextKey.Voltage) + " "
                     + (index + 1).ToString(CultureInfo.InvariantCulture),
                 category, HardwareInformationKind.Date,
                 FormatVoltageData(voltage),
-                HardwareTextTranslation.GetText(HardwareTextKey.SpdOffset) + " "
+                HardwareTextTranslation.GetText(HardwareTextKey.SPDByte) + " "
                     + voltage.SPDByteOffset.ToString(
                         CultureInfo.InvariantCulture) + " "
                     + StringUtilities.FormatHex(voltage.RawByte));
@@ -267,7 +267,7 @@ internal static class MemoryHardwareInformationFactory
         List<string> values = [];
         if (profile.HasASCIISignature)
         {
-            values.Add(HardwareTextTranslation.GetText(HardwareTextKey.Signature) + ": 0x"
+            values.Add(HardwareTextTranslation.GetText(HardwareTextKey.ASCIISignature) + ": 0x"
                 + profile.Offset.ToString("X3", CultureInfo.InvariantCulture));
         }
 
@@ -279,7 +279,7 @@ internal static class MemoryHardwareInformationFactory
 
         if (profile.PMICVoltageStepMillivolts != null)
         {
-            values.Add(HardwareTextTranslation.GetText(HardwareTextKey.PMICVoltageStep) + ": "
+            values.Add(HardwareTextTranslation.GetText(HardwareTextKey.PMICVoltageStepSize) + ": "
                 + profile.PMICVoltageStepMillivolts.Value.ToString(CultureInfo.InvariantCulture)
                 + " mV");
         }
@@ -306,7 +306,7 @@ internal static class MemoryHardwareInformationFactory
     private static string FormatProfileName(MemoryExtensionProfile profile)
     {
         string value = profile.ProfileKind + " "
-            + HardwareTextTranslation.GetText(HardwareTextKey.ExtensionProfile);
+            + HardwareTextTranslation.GetText(HardwareTextKey.Profile);
         if (profile.ProfileIndex != null)
         {
             value += " " + profile.ProfileIndex.Value.ToString(CultureInfo.InvariantCulture);
@@ -340,7 +340,7 @@ internal static class MemoryHardwareInformationFactory
         // regulator index shows as 0, and an empty rail list shows the translated Present text.
         if (voltage.DataKind == MemoryVoltageDataKind.RegulatorSourcing)
         {
-            string regulator = HardwareTextTranslation.GetText(HardwareTextKey.RegulatorN) + " "
+            string regulator = HardwareTextTranslation.GetText(HardwareTextKey.VoltageRegulator) + " "
                 + voltage.RegulatorIndex.GetValueOrDefault().ToString(CultureInfo.InvariantCulture);
             string rails = voltage.SuppliedRails.Count == 0
                 ? HardwareTextTranslation.GetText(HardwareTextKey.Present)
@@ -397,9 +397,9 @@ internal static class MemoryHardwareInformationFactory
             return;
         }
 
-        AddTiming(result, prefix, HardwareTextKey.MediumTimebase,
+        AddTiming(result, prefix, HardwareTextKey.MediumTimeBase,
             timings.MediumTimeBaseNanoseconds);
-        AddTiming(result, prefix, HardwareTextKey.FineTimebase,
+        AddTiming(result, prefix, HardwareTextKey.FineTimeBase,
             timings.FineTimeBaseNanoseconds);
         AddTiming(result, prefix, HardwareTextKey.MinimumCycleTime,
             timings.MinimumCycleTimeNanoseconds);
@@ -411,17 +411,17 @@ internal static class MemoryHardwareInformationFactory
             && timings.CASLatenciesSupported.Count > 0)
         {
             Add(result, prefix, HardwareTextKey.CASLatenciesSupported,
-                HardwareTextKey.GroupTiming, HardwareInformationKind.Date,
+                HardwareTextKey.Timings, HardwareInformationKind.Date,
                 string.Join(", ", timings.CASLatenciesSupported
                     .Select(value => "CL"
                         + value.ToString(CultureInfo.InvariantCulture)).ToArray()));
         }
 
-        AddTiming(result, prefix, HardwareTextKey.MinimumCasLatencyTime,
+        AddTiming(result, prefix, HardwareTextKey.MinimumCASLatencyTime,
             timings.MinimumCASLatencyTimeNanoseconds);
         AddTiming(result, prefix, HardwareTextKey.MinimumWriteRecoveryTime,
             timings.MinimumWriteRecoveryTimeNanoseconds);
-        AddTiming(result, prefix, HardwareTextKey.MinimumRasToCasDelayTime,
+        AddTiming(result, prefix, HardwareTextKey.MinimumRASToCASDelayTime,
             timings.MinimumRASToCASDelayTimeNanoseconds);
         AddTiming(result, prefix,
             HardwareTextKey.MinimumActivateToActivateDelayTime,
@@ -447,29 +447,29 @@ internal static class MemoryHardwareInformationFactory
             HardwareTextKey.MinimumRefreshRecoveryDelayTime4,
             timings.MinimumRefreshRecoveryDelayTime4Nanoseconds);
         AddTiming(result, prefix,
-            HardwareTextKey.MinimumWriteToReadTimeCommandLogic,
+            HardwareTextKey.MinimumWriteToReadTime,
             timings.MinimumWriteToReadTimeNanoseconds);
         AddTiming(result, prefix, HardwareTextKey.MinimumReadToPrechargeTime,
             timings.MinimumReadToPrechargeTimeNanoseconds);
         AddTiming(result, prefix,
-            HardwareTextKey.MinimumActivateOfFourBanksWindowTime,
+            HardwareTextKey.MinimumFourActivateWindowTime,
             timings.MinimumFourActivateWindowTimeNanoseconds);
         AddTiming(result, prefix,
             HardwareTextKey
-                .MinimumActivateToActivateDelayBetweenBankGroupsTime,
+                .MinimumActivateToActivateDelayDifferentBankGroup,
             timings.MinimumActivateToActivateDelayDifferentBankGroupNanoseconds);
         AddTiming(result, prefix,
             HardwareTextKey
-                .MinimumActivateToActivateDelayWithinBankGroupTime,
+                .MinimumActivateToActivateDelaySameBankGroup,
             timings.MinimumActivateToActivateDelaySameBankGroupNanoseconds);
         AddTiming(result, prefix,
-            HardwareTextKey.MinimumCasToCasDelayWithinBankGroupTime,
+            HardwareTextKey.MinimumCASToCASDelaySameBankGroup,
             timings.MinimumCASToCASDelaySameBankGroupNanoseconds);
         AddTiming(result, prefix,
-            HardwareTextKey.MinimumWriteToReadTimeBetweenBankGroups,
+            HardwareTextKey.MinimumWriteToReadTimeDifferentBankGroup,
             timings.MinimumWriteToReadTimeDifferentBankGroupNanoseconds);
         AddTiming(result, prefix,
-            HardwareTextKey.MinimumWriteToReadTimeWithinBankGroup,
+            HardwareTextKey.MinimumWriteToReadTimeSameBankGroup,
             timings.MinimumWriteToReadTimeSameBankGroupNanoseconds);
         AddTiming(result, prefix,
             HardwareTextKey.SameBankRefreshRecoveryTime,
@@ -497,7 +497,7 @@ internal static class MemoryHardwareInformationFactory
             return;
         }
 
-        Add(result, prefix, name, HardwareTextKey.GroupTiming,
+        Add(result, prefix, name, HardwareTextKey.Timings,
             HardwareInformationKind.Capacity, FormatTiming(value.Value),
             value.Value.ToString(CultureInfo.InvariantCulture));
     }

@@ -60,7 +60,7 @@ public sealed class SystemMemoryHardware
         => HardwareIDUtilities.CombineSegments("Memory", "System");
 
     public override string Name
-        => SensorNameTranslation.GetText(SensorNameKey.MemorySystemName);
+        => SensorNameTranslation.GetText(SensorNameKey.SystemMemory);
 
     public SystemMemorySnapshot Snapshot
         => CurrentSnapshot;
@@ -79,7 +79,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Physical("Total"),
-                SensorNameKey.MemoryPhysicalTotal,
+                SensorNameKey.PhysicalTotal,
                 SensorType.Data,
                 ToNullableDouble(snapshot.PhysicalTotalBytes),
                 "B");
@@ -87,7 +87,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Physical("Used"),
-                SensorNameKey.MemoryPhysicalUsed,
+                SensorNameKey.PhysicalUsed,
                 SensorType.Data,
                 ToNullableDouble(snapshot.PhysicalUsedBytes),
                 "B");
@@ -95,7 +95,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Physical("Free"),
-                SensorNameKey.MemoryPhysicalFree,
+                SensorNameKey.PhysicalFree,
                 SensorType.Data,
                 ToNullableDouble(snapshot.PhysicalFreeBytes),
                 "B");
@@ -104,7 +104,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Physical("Load"),
-                SensorNameKey.MemoryPhysicalLoad,
+                SensorNameKey.PhysicalLoad,
                 SensorType.Load,
                 snapshot.PhysicalLoadPercent,
                 "%");
@@ -115,7 +115,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Virtual("Total"),
-                SensorNameKey.MemoryVirtualTotal,
+                SensorNameKey.VirtualTotal,
                 SensorType.Data,
                 ToNullableDouble(snapshot.VirtualTotalBytes),
                 "B");
@@ -123,7 +123,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Virtual("Used"),
-                SensorNameKey.MemoryVirtualUsed,
+                SensorNameKey.VirtualUsed,
                 SensorType.Data,
                 ToNullableDouble(snapshot.VirtualUsedBytes),
                 "B");
@@ -131,7 +131,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Virtual("Free"),
-                SensorNameKey.MemoryVirtualFree,
+                SensorNameKey.VirtualFree,
                 SensorType.Data,
                 ToNullableDouble(snapshot.VirtualFreeBytes),
                 "B");
@@ -139,7 +139,7 @@ public sealed class SystemMemoryHardware
             AddSensor(
                 sensors,
                 HardwareSensorID.Virtual("Load"),
-                SensorNameKey.MemoryVirtualLoad,
+                SensorNameKey.VirtualLoad,
                 SensorType.Load,
                 snapshot.VirtualLoadPercent,
                 "%");

@@ -718,7 +718,7 @@ public sealed partial class DDR5MemoryModuleReader
         return new MemoryPMICTelemetryData(
             CreatePMICTelemetryName(
                 PMICLocation,
-                new LocalizedSensorName(SensorNameKey.PMICModuleTotalPower)),
+                new LocalizedSensorName(SensorNameKey.TotalPower)),
             SensorType.Power,
             rawPower * 0.125,
             "W",
@@ -750,7 +750,7 @@ public sealed partial class DDR5MemoryModuleReader
         return PMICLocation.Index == 0
             ? name
             : new LocalizedSensorName(
-                SensorNameKey.PrefixedMessage,
+                SensorNameKey.CombinedName,
                 "PMIC" + PMICLocation.Index.ToString(System.Globalization.CultureInfo.InvariantCulture),
                 name);
     }
@@ -758,7 +758,7 @@ public sealed partial class DDR5MemoryModuleReader
     internal static LocalizedSensorName CreatePMICVoltageName(string railName)
     {
         return new LocalizedSensorName(
-            SensorNameKey.PrefixedMessage,
+            SensorNameKey.CombinedName,
             railName,
             new LocalizedSensorName(SensorNameKey.Voltage));
     }
