@@ -6,7 +6,7 @@ using System;
 using System.Globalization;
 using CyvoMex.Core.Extensions;
 
-namespace CyvoMex.Hardware.Abstractions.Monitoring;
+namespace CyvoMex.Hardware.Abstractions;
 
 /// <summary>
 /// Describes one provider or driver operation measured for diagnostics.

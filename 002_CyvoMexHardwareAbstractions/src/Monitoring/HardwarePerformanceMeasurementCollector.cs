@@ -7,7 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 
-namespace CyvoMex.Hardware.Abstractions.Monitoring;
+namespace CyvoMex.Hardware.Abstractions;
 
 /// <summary>
 /// Collects diagnostic timings for provider and driver operations.

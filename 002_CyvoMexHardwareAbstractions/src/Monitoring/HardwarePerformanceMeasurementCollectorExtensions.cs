@@ -4,7 +4,7 @@
  */
 using System;
 
-namespace CyvoMex.Hardware.Abstractions.Monitoring;
+namespace CyvoMex.Hardware.Abstractions;
 
 /// <summary>
 /// Provides convenience helpers for optional measurement collection.

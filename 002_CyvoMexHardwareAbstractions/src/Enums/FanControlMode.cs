@@ -1,0 +1,9 @@
+namespace CyvoMex.Hardware.Abstractions.Enums;
+
+public enum FanControlMode
+{
+    Automatic,
+    ManualDuty,
+    Curve,
+    Off
+}

@@ -1,0 +1,6 @@
+namespace CyvoMex.Hardware.Abstractions.Enums;
+
+public enum HardwareStateKind
+{
+    List
+}

@@ -1,0 +1,7 @@
+namespace CyvoMex.Hardware.Abstractions.Enums;
+
+public enum HardwareType
+{
+    Chipset,
+    Memory
+}

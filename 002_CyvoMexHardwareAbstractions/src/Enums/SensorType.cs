@@ -1,0 +1,12 @@
+namespace CyvoMex.Hardware.Abstractions.Enums;
+
+public enum SensorType
+{
+    Temperature,
+    Clock,
+    Data,
+    Load,
+    Power,
+    Voltage,
+    Timing
+}

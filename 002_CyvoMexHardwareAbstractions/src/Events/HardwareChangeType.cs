@@ -1,0 +1,7 @@
+namespace CyvoMex.Hardware.Abstractions.Events;
+
+public enum HardwareChangeType
+{
+    Added,
+    Removed
+}

@@ -1,0 +1,6 @@
+namespace CyvoMex.Hardware.Abstractions.Interfaces;
+
+public interface IHardwarePerformanceDiagnosticProvider
+{
+    IReadOnlyList<HardwarePerformanceMeasurement> GetPerformanceMeasurements();
+}

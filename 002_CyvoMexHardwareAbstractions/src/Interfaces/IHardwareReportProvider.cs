@@ -1,0 +1,6 @@
+namespace CyvoMex.Hardware.Abstractions.Interfaces;
+
+public interface IHardwareReportProvider
+{
+    string GetReport();
+}
