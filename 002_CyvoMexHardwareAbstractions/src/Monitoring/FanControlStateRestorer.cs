@@ -151,7 +151,9 @@ public sealed class FanControlStateRestorer
         {
             lock (_syncRoot)
             {
-                // Only the failed entries survive; successful ones are forgotten.
+                // Only the failed entries survive; successful ones are forgotten. They were
+                // collected newest first, so they are put back in capture order.
+                failed.Reverse();
                 _states.Clear();
                 _states.AddRange(failed);
                 _restoring = false;
