@@ -14,7 +14,6 @@ using CyvoMex.Driver.Backends.Linux;
 using CyvoMex.Driver.Backends.Windows;
 using CyvoMex.Driver.Configuration;
 using CyvoMex.Driver.Diagnostics.Windows;
-using CyvoMex.Driver.Exceptions;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Driver.Interop.Models;
 using CyvoMex.Driver.Interop.Structures;
@@ -22,7 +21,6 @@ using CyvoMex.Driver.Logging;
 using CyvoMex.Driver.Models;
 using CyvoMex.Driver.Resources;
 using CyvoMex.Core.Platform;
-using CyvoMex.Core.Security.Cryptography;
 using CyvoMex.Core.Utilities;
 using System;
 using System.Collections.Generic;
@@ -424,7 +422,7 @@ namespace CyvoMex.Driver.Devices
         /// These four wrappers pass _backend directly, which is the same object as Handle, so they
         /// behave the same as the others.
         /// </summary>
-        public bool TryGetVersion(out DriverVersion? value, out DriverIoctlFailure? failure)
+        public bool TryGetVersion(out DriverVersion value, out DriverIoctlFailure? failure)
         {
             ThrowIfDisposed();
             return DriverAPI.TryGetVersion(_backend, out value, out failure);

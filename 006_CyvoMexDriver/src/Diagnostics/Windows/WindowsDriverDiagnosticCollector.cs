@@ -17,7 +17,6 @@ using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security.Cryptography.X509Certificates;
-using CyvoMex.Core.Constants;
 using CyvoMex.Core.Extensions;
 using CyvoMex.Core.Interop.Windows.Native;
 using CyvoMex.Core.Interop.Windows.Structures;
