@@ -116,7 +116,7 @@ internal sealed class SuperIoRegister : ISuperIoRegister
         using (lease)
         {
             // The lease is disposed even if the driver call throws.
-            return lease.Driver.TryReadMainboardChipRegister(_chipHandle, MainboardChipRegisterSpace.Indexed, register, bank, CreateAccessFlags(), out value, out _);
+            return lease.Driver.TryReadMainboardChipRegister(_chipHandle, MainboardChipRegisterSpace.Runtime, register, bank, CreateAccessFlags(), out value, out _);
         }
     }
 
@@ -130,7 +130,7 @@ internal sealed class SuperIoRegister : ISuperIoRegister
         using (lease)
         {
             // The driver's success result is ignored, so a failed write goes unreported.
-            lease.Driver.TryWriteMainboardChipRegister(_chipHandle, MainboardChipRegisterSpace.Indexed, register, value, bank, flags, out _);
+            lease.Driver.TryWriteMainboardChipRegister(_chipHandle, MainboardChipRegisterSpace.Runtime, register, value, bank, flags, out _);
         }
     }
 
@@ -139,9 +139,9 @@ internal sealed class SuperIoRegister : ISuperIoRegister
         switch (_registration.AccessKind)
         {
             case SuperIoRuntimeKind.BankedIndexedIo:
-                return MainboardChipRegisterAccessFlags.BankSelect;
+                return MainboardChipRegisterAccessFlags.UseBank;
             case SuperIoRuntimeKind.NuvotonEsio:
-                return MainboardChipRegisterAccessFlags.NuvotonEsio;
+                return MainboardChipRegisterAccessFlags.UseEsioPageMutex;
             default:
                 return MainboardChipRegisterAccessFlags.None;
         }
