@@ -6,10 +6,8 @@ public static class DataUnitConverter
 {
     public static decimal ToByte(decimal value, DataUnit unit) => unit switch
     {
-        DataUnit.Byte => value,
         DataUnit.KB => value * 1024m,
         DataUnit.MebiByte => value * 1024m * 1024m,
-        DataUnit.GibiByte => value * 1024m * 1024m * 1024m,
         _ => throw new ArgumentOutOfRangeException(nameof(unit))
     };
 

@@ -11,11 +11,6 @@ public sealed class Logger : ILogger
 {
     private readonly object _syncRoot = new();
 
-    public Logger(string? filePath = null)
-    {
-        FilePath = filePath;
-    }
-
     public string? FilePath { get; set; }
 
     public bool IsEnabled => !string.IsNullOrWhiteSpace(FilePath);

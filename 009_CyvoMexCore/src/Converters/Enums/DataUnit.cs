@@ -1,12 +1,10 @@
 namespace CyvoMex.Core.Converters.Enums;
 
 /// <summary>
-/// Data size units: KB as the kernel reports it (1024 bytes), MebiByte, GibiByte.
+/// Units of a data size: KB as the kernel reports it (1024 bytes) and MebiByte.
 /// </summary>
 public enum DataUnit
 {
-    Byte,
     KB,
-    MebiByte,
-    GibiByte
+    MebiByte
 }
