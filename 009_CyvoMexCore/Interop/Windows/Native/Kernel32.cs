@@ -1,5 +1,6 @@
 using System.Runtime.InteropServices;
 using CyvoMex.Core.Interop.Windows.Enums;
+using CyvoMex.Core.Interop.Windows.Structures;
 using Microsoft.Win32.SafeHandles;
 
 namespace CyvoMex.Core.Interop.Windows.Native;
@@ -33,4 +34,7 @@ public static class Kernel32
         FileCreationDisposition creationDisposition,
         FileFlagsAndAttributes flagsAndAttributes,
         nint templateFile);
+
+    [DllImport("kernel32.dll", SetLastError = true)]
+    public static extern bool GlobalMemoryStatusEx(ref MemoryStatusEx buffer);
 }

@@ -80,3 +80,25 @@ public struct WinTrustData
     public uint UIContext;
     public IntPtr SignatureSettings;
 }
+
+/// <summary>
+/// MEMORYSTATUSEX: memory load in percent and physical, page file and virtual sizes in bytes.
+/// </summary>
+[StructLayout(LayoutKind.Sequential)]
+public struct MemoryStatusEx
+{
+    public uint Length;
+    public uint MemoryLoad;
+    public ulong TotalPhysical;
+    public ulong AvailablePhysical;
+    public ulong TotalPageFile;
+    public ulong AvailablePageFile;
+    public ulong TotalVirtual;
+    public ulong AvailableVirtual;
+    public ulong AvailableExtendedVirtual;
+
+    /// <summary>
+    /// Sets Length, which GlobalMemoryStatusEx requires before it fills the rest.
+    /// </summary>
+    public static MemoryStatusEx Create() => new() { Length = (uint)Marshal.SizeOf<MemoryStatusEx>() };
+}
