@@ -87,7 +87,7 @@ public sealed class StandInDevice : NativeHardwareBackend
     /// (registers 0x00-0x7F, the EEPROM in eight 128-byte pages behind commands 0x80-0xFF, page
     /// selected by register 0x0B). A 512-byte image sits in a two-page EEPROM whose page is chosen
     /// for the whole bus by writes to 0x36 or 0x37, as DDR4 modules do. Smaller images are plain
-    /// 256-byte EEPROMs.
+    /// 256-byte EEPROMs, which also serve as the register file of a device such as a PMIC.
     /// </summary>
     public void AddSPDImage(uint controllerIndex, byte address, byte[] image)
     {
