@@ -125,7 +125,7 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
                 MapTarget(target),
                 (CPUClockMeasurementKind)kind,
                 durationMicroseconds,
-                ref packet,
+                out packet,
                 out failure))
         {
             return false;
