@@ -99,6 +99,15 @@ public sealed class StandInDevice : NativeHardwareBackend
         AddSPDImage(controllerIndex, address, File.ReadAllBytes(path));
 
     /// <summary>
+    /// Takes the device at the address off the bus, as when a module is pulled.
+    /// </summary>
+    public void RemoveSMBusDevice(uint controllerIndex, byte address)
+    {
+        lock (_syncRoot)
+            _smbusDevices.Remove((controllerIndex, address));
+    }
+
+    /// <summary>
     /// Sets a register of the DDR5 SPD hub at the address, such as its thermal sensor registers.
     /// </summary>
     public void SetSPDHubRegister(uint controllerIndex, byte address, byte register, byte value)
