@@ -31,6 +31,10 @@ namespace CyvoMex.Driver.Resources
 
             try
             {
+                // An earlier copy may be hidden or read-only, which would refuse the overwrite.
+                if (File.Exists(filePath))
+                    File.SetAttributes(filePath, FileAttributes.Normal);
+
                 using var target = new FileStream(filePath, FileMode.Create, FileAccess.Write, FileShare.None);
                 source.CopyTo(target);
                 return true;
