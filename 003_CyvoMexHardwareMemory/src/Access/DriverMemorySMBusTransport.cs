@@ -270,21 +270,22 @@ public sealed class DriverMemorySMBusTransport
     /// <summary>
     /// None is returned only when there is neither a native error nor a driver failure. A driver
     /// failure with native code 0 therefore becomes TransportFailure, since 0 is not among the
-    /// timeout codes.
+    /// no-device codes.
     /// </summary>
     private static MemoryAccessError MapError(int nativeError, DriverIoctlFailure? driverFailure)
     {
         if (nativeError == 0 && driverFailure is null)
             return MemoryAccessError.None;
 
-        // The codes treated as timeouts depend on the operating system; any other code is reported
-        // as a transport failure, and the native code and failure are kept in the error.
-        bool isTimeout = CyvoMex.Core.Platform.OperatingSystem.IsLinux()
+        // The codes for an address that no device answers depend on the operating system; any
+        // other code is reported as a transport failure, and the native code and failure are kept
+        // in the error.
+        bool isDeviceMissing = CyvoMex.Core.Platform.OperatingSystem.IsLinux()
             ? nativeError is 19 or 6 or 121
             : nativeError == 433;
 
-        MemoryAccessErrorKind kind = isTimeout
-            ? MemoryAccessErrorKind.Timeout
+        MemoryAccessErrorKind kind = isDeviceMissing
+            ? MemoryAccessErrorKind.DeviceMissing
             : MemoryAccessErrorKind.TransportFailure;
 
         return new MemoryAccessError(kind, nativeError, driverFailure);
