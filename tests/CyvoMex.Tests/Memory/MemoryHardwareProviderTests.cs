@@ -2,6 +2,8 @@ using CyvoMex.Driver.Devices;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Hardware.Abstractions.Enums;
 using CyvoMex.Hardware.Abstractions.Events;
+using CyvoMex.Hardware.Memory.Access;
+using CyvoMex.Hardware.Memory.Enums;
 using CyvoMex.Hardware.Memory.Hardware;
 using CyvoMex.Hardware.Memory.Provider;
 using CyvoMexDevice;
@@ -66,5 +68,17 @@ public class MemoryHardwareProviderTests
         Assert.Equal(partNumber, module.Name);
         Assert.Equal(2, module.Snapshot.Location.SlotIndex);
         Assert.True(module.Snapshot.StaticData.BaseCRCValid);
+    }
+
+    [Fact]
+    public void BlockReadAtAnSPDAddressSelectsTheDDR4Page()
+    {
+        using var device = new DriverDevice(CreateBackend("ddr4.bin", 0x50));
+        var access = new DriverSMBusAccess(device);
+
+        // Offset 320 lies on page 1; the module manufacturer and serial number start there.
+        Assert.True(access.TryReadSMBus(0, 0x50, 320, 32, MemorySMBusAccessKind.BlockRead, MemorySMBusTransferFlags.None, out byte[] data, out _));
+
+        Assert.Equal(SPDDecoderTests.Image("ddr4.bin").Skip(320).Take(32), data);
     }
 }
