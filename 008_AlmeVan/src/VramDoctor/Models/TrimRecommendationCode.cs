@@ -1,0 +1,7 @@
+namespace VramDoctor.Models;
+
+/// <summary>The structured outcome of a trim analysis (TrimRecommendation.Code).</summary>
+public enum TrimRecommendationCode
+{
+    NothingToTrim,
+}
