@@ -1,7 +1,4 @@
 namespace VramDoctor.Models;
 
-/// <summary>The structured outcome of a trim analysis (TrimRecommendation.Code).</summary>
-public enum TrimRecommendationCode
-{
-    NothingToTrim,
-}
+/// <summary>The outcome of a trim analysis (TrimRecommendation.Code).</summary>
+public enum TrimRecommendationCode { NothingToTrim, TrimRecommended }
