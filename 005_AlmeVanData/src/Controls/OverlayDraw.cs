@@ -15,6 +15,7 @@ using Vortice.Mathematics;
 using FontStyle = Vortice.DirectWrite.FontStyle;
 using FontWeight = Vortice.DirectWrite.FontWeight;
 using TextAlignment = Vortice.DirectWrite.TextAlignment;
+using DashStyle = Vortice.Direct2D1.DashStyle;
 
 namespace AlmeVan.Data.Controls;
 
@@ -61,24 +62,24 @@ public sealed class OverlayDraw : IDisposable
     }
 
     /// <summary>Width and height of one line of text.</summary>
-    public (float, float) Measure(string text, double size, bool bold)
+    public (float, float) Measure(string? text, double size, bool bold)
     {
-        var ft = new FormattedText(text, CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
+        var ft = new FormattedText(text ?? string.Empty, CultureInfo.InvariantCulture, FlowDirection.LeftToRight,
             bold ? BoldFace : RegularFace, size, Brushes.White, 1.0);
         return ((float)ft.WidthIncludingTrailingWhitespace, (float)ft.Height);
     }
 
     public float LineHeight(double size, bool bold = false) => Measure("Ag", size, bold).Item2;
 
-    public float Width(string text, double size) => Measure(text, size, false).Item1;
+    public float Width(string? text, double size) => Measure(text, size, false).Item1;
 
-    public void Text(string text, double size, bool bold, uint color, float x, float y, float maxWidth) =>
-        _target!.DrawText(text, Format(size, bold, TextAlignment.Leading),
+    public void Text(string? text, double size, bool bold, uint color, float x, float y, float maxWidth) =>
+        _target!.DrawText(text ?? string.Empty, Format(size, bold, TextAlignment.Leading),
             new RawRectF(x, y, x + maxWidth, y + LineHeight(size, bold)), Brush(color));
 
     /// <summary>Text whose right edge sits at <paramref name="right"/>, inside a box of that width.</summary>
-    public void TextRight(string text, double size, bool bold, uint color, float right, float y, float width) =>
-        _target!.DrawText(text, Format(size, bold, TextAlignment.Trailing),
+    public void TextRight(string? text, double size, bool bold, uint color, float right, float y, float width) =>
+        _target!.DrawText(text ?? string.Empty, Format(size, bold, TextAlignment.Trailing),
             new RawRectF(right - width, y, right, y + LineHeight(size, bold)), Brush(color));
 
     public void Rect(float x, float y, float width, float height, uint color) =>
