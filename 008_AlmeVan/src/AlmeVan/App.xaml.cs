@@ -52,6 +52,7 @@ public partial class App : Application
         // Home, monitoring, DPC latency, about, log viewer, first launch and updates
 
         // VRAM and overlay
+        services.AddSingleton<IVramTabViewModel, AlmeVan.Data.ViewModels.VramTabViewModel>();
     }
 }
 
