@@ -32,8 +32,7 @@ public sealed class VramProcessAnalyzer : IDisposable
 
     public IReadOnlyList<ProcessVramInfo> GetHeavyProcesses(VramInfo info, LUID? luid)
     {
-        var dedicated = ReadMemory("Dedicated Usage", luid);
-        var shared = ReadMemory("Shared Usage", luid);
+        var (dedicated, shared) = ReadMemory(luid);
         var gpu = ReadEngines(luid);
 
         var result = new List<ProcessVramInfo>();
@@ -85,23 +84,30 @@ public sealed class VramProcessAnalyzer : IDisposable
         return m.Success && int.TryParse(m.Groups[1].Value, out pid);
     }
 
-    /// <summary>Bytes per process id, summed over the process's instances on the adapter.</summary>
-    private static Dictionary<int, ulong> ReadMemory(string counter, LUID? luid)
+    /// <summary>Dedicated and shared bytes per process id, summed over the process's instances on the adapter.</summary>
+    private static (Dictionary<int, ulong> Dedicated, Dictionary<int, ulong> Shared) ReadMemory(LUID? luid)
     {
-        var result = new Dictionary<int, ulong>();
+        var dedicated = new Dictionary<int, ulong>();
+        var shared = new Dictionary<int, ulong>();
         try
         {
-            if (!PerformanceCounterCategory.Exists(MemoryCategory)) return result;
-            var data = new PerformanceCounterCategory(MemoryCategory).ReadCategory()[counter];
-            if (data is null) return result;
-            foreach (InstanceData inst in data.Values)
-            {
-                if (!Matches(inst.InstanceName, luid) || !TryPid(inst.InstanceName, out var pid) || inst.RawValue <= 0) continue;
-                result[pid] = result.GetValueOrDefault(pid) + (ulong)inst.RawValue;
-            }
+            if (!PerformanceCounterCategory.Exists(MemoryCategory)) return (dedicated, shared);
+            var data = new PerformanceCounterCategory(MemoryCategory).ReadCategory();
+            Sum(data["Dedicated Usage"], dedicated);
+            Sum(data["Shared Usage"], shared);
         }
         catch { }
-        return result;
+        return (dedicated, shared);
+
+        void Sum(InstanceDataCollection? counter, Dictionary<int, ulong> into)
+        {
+            if (counter is null) return;
+            foreach (InstanceData inst in counter.Values)
+            {
+                if (!Matches(inst.InstanceName, luid) || !TryPid(inst.InstanceName, out var pid) || inst.RawValue <= 0) continue;
+                into[pid] = into.GetValueOrDefault(pid) + (ulong)inst.RawValue;
+            }
+        }
     }
 
     /// <summary>
