@@ -38,6 +38,7 @@ public partial class App : Application
 
         var windows = provider.GetRequiredService<IWindowService>();
         windows.ShowMainWindow();
+        provider.GetRequiredService<OverlayService>().Initialize();
         UiScale.ApplyAll();
         if (options.FirstLaunch)
             windows.ShowFirstLaunchWindow();
@@ -46,6 +47,7 @@ public partial class App : Application
 
     protected override void OnExit(ExitEventArgs e)
     {
+        Data.App.ServiceProvider?.GetService<OverlayService>()?.Dispose();
         if (Data.App.ServiceProvider?.GetService<Computer>() is { } computer)
             ComputerGate.CloseIfOpen(computer);
         base.OnExit(e);
@@ -79,5 +81,8 @@ public partial class App : Application
         services.AddTransient<UpdateWindowView>();
 
         // VRAM and overlay
+        services.AddSingleton<IVramTabViewModel, AlmeVan.Data.ViewModels.VramTabViewModel>();
+        services.AddSingleton<OverlayService>();
+        services.AddSingleton<IOverlayTabViewModel, OverlayTabViewModel>();
     }
 }
