@@ -1,5 +1,5 @@
 /*
- * Code-behind for an optimizer tab that only loads its XAML, which holds an empty Grid.
+ * Code-behind for the optimizer tab; its XAML binds everything to OptimizerTabViewModel.
  */
 using System.Windows.Controls;
 

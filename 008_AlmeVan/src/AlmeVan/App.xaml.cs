@@ -62,6 +62,7 @@ public partial class App : Application
         // Registry and file cleaning
 
         // Repair, tools, optimizer and their windows
+        services.AddSingleton<IOptimizerTabViewModel, OptimizerTabViewModel>();
 
         // Home, monitoring, DPC latency, about, log viewer, first launch and updates
         services.AddSingleton(new Computer { IsCpuEnabled = true, IsGpuEnabled = true, IsMemoryEnabled = true, IsMotherboardEnabled = true });
