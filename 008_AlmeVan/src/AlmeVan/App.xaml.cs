@@ -62,6 +62,9 @@ public partial class App : Application
         // Registry and file cleaning
 
         // Repair, tools, optimizer and their windows
+        services.AddSingleton<IWindowService, WindowService>();
+        services.AddTransient<IWuHideWindowViewModel, WuHideWindowViewModel>();
+        services.AddTransient<WuHideWindowView>();
         services.AddSingleton<IOptimizerTabViewModel, OptimizerTabViewModel>();
 
         // Home, monitoring, DPC latency, about, log viewer, first launch and updates
