@@ -13,7 +13,6 @@ using System.Diagnostics;
 using System.Linq;
 using System.Windows.Data;
 using System.Windows.Input;
-using AlmeVan.Data.Extentions;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Models;
 using AlmeVan.Data.Win32;

@@ -65,6 +65,12 @@ public partial class App : Application
         services.AddSingleton<IWindowService, WindowService>();
         services.AddTransient<IWuHideWindowViewModel, WuHideWindowViewModel>();
         services.AddTransient<WuHideWindowView>();
+        services.AddTransient<ITimerResolutionViewModel, TimerResolutionViewModel>();
+        services.AddTransient<TimerResolutionView>();
+        services.AddTransient<IOEMWindowViewModel, OEMWindowViewModel>();
+        services.AddTransient<OEMWindowView>();
+        services.AddTransient<IAppX_WindowViewModel, AppX_WindowViewModel>();
+        services.AddTransient<AppX_WindowView>();
         services.AddSingleton<IOptimizerTabViewModel, OptimizerTabViewModel>();
 
         // Home, monitoring, DPC latency, about, log viewer, first launch and updates
