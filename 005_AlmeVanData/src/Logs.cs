@@ -20,7 +20,7 @@ internal class Logs
 
     public static void RepairLogs(string path, ToolsTabViewModel viewModel)
     {
-        File.AppendAllText(path, viewModel.RepairResult);
+        File.AppendAllText(path, viewModel.WinsxsResult);
     }
 
     public static void RegistryLogs()

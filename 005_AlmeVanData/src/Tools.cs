@@ -18,7 +18,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using Microsoft.Win32;
 using static System.Environment;
-using static AlmeVan.Data.Models;
+using AlmeVan.Data.Models;
 using static AlmeVan.Data.MyRegistry;
 using static AlmeVan.Data.Win32.ACL.Priviliges;
 using static AlmeVan.Data.Win32Native;

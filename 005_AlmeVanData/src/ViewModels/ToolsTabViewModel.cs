@@ -16,7 +16,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Models;
-using AlmeVan.Data.Configuration;
 using AlmeVan.Data.Views;
 using AlmeVan.Data.Localization;
 
@@ -651,7 +650,7 @@ namespace AlmeVan.Data.ViewModels
         {
             if (selectedTab is ToolsTabViewModel)
             {
-                RegTools.IsMSIEnabled(this);
+                RegTools.IsMSIEnabled(this, false);
                 CheckService();
             }
         }

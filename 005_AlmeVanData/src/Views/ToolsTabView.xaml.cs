@@ -20,7 +20,6 @@ using Microsoft.Win32;
 using AlmeVan.Data.Theming;
 using AlmeVan.Data.Localization;
 using AlmeVan.Data.Models;
-using AlmeVan.Data.Service;
 using AlmeVan.Data.ViewModels;
 using AlmeVan.Data.Win32;
 

@@ -71,6 +71,8 @@ public partial class App : Application
         services.AddTransient<OEMWindowView>();
         services.AddTransient<IAppX_WindowViewModel, AppX_WindowViewModel>();
         services.AddTransient<AppX_WindowView>();
+        services.AddSingleton<IRepairTabViewModel, RepairTabViewModel>();
+        services.AddSingleton<IToolsTabViewModel, ToolsTabViewModel>();
         services.AddSingleton<IOptimizerTabViewModel, OptimizerTabViewModel>();
 
         // Home, monitoring, DPC latency, about, log viewer, first launch and updates
