@@ -22,7 +22,6 @@ using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Localization;
 using AlmeVan.Data.Models;
 using AlmeVan.Data.Win32;
-using AlmeVan.Forms;
 
 namespace AlmeVan.Data.ViewModels;
 

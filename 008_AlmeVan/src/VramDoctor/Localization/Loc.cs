@@ -144,6 +144,27 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("File_FilterBy", new[] { "Filter by", "Filtrer par", "Filtrar por", "Filtern nach", "Filtrar por", "Фильтр по", "筛选依据", "フィルター条件", "필터 기준" });
         A("File_SearchButton", new[] { "Search Files for Cleaning", "Rechercher des fichiers à nettoyer", "Buscar archivos para limpiar", "Dateien zum Bereinigen suchen", "Procurar arquivos para limpeza", "Искать файлы для очистки", "搜索可清理的文件", "クリーニング対象のファイルを検索", "정리할 파일 검색" });
         A("File_RemoveSelected", new[] { "Remove Selected File(s)", "Supprimer les fichiers sélectionnés", "Eliminar archivos seleccionados", "Ausgewählte Dateien entfernen", "Remover arquivos selecionados", "Удалить выбранные файлы", "删除选定的文件", "選択したファイルを削除", "선택한 파일 제거" });
+        // English only (Translate falls back to it): cookie whitelist, custom folders, age filter, schedule, Explorer entry.
+        A("File_CookieWhitelist", "Cookie whitelist");
+        A("File_CookieKept", "kept by the whitelist");
+        A("File_CookieErr_Invalid", "This is not a valid domain name.");
+        A("File_CookieScanDone", "{0} site(s) found in {1} Firefox profile(s).");
+        A("File_CookieScanEmpty", "No cookies were found in the Firefox profiles.");
+        A("File_CookieScanLocked", "The Firefox cookie database could not be read. Close Firefox and try again.");
+        A("File_CustomAdd", "Add a custom folder");
+        A("File_CustomErr_Invalid", "The folder must be given as a full path.");
+        A("File_CustomErr_Missing", "The folder does not exist.");
+        A("File_CustomErr_Link", "The folder is a link or junction to another place.");
+        A("File_CustomErr_Protected", "This folder holds system, program or profile files and cannot be cleaned.");
+        A("File_MinAge_Off", "Any age");
+        A("File_MinAge_H", "Older than {0} hour(s)");
+        A("File_MinAge_D", "Older than {0} day(s)");
+        A("File_Schedule", "Scheduled cleaning");
+        A("File_ScheduleError", "The scheduled cleaning task could not be changed.");
+        A("File_ScheduleRunStarted", "The scheduled cleaning has been started.");
+        A("File_ShellMenu", "Recycle Bin menu entry");
+        A("File_ShellMenuError", "The Explorer menu entry could not be changed.");
+        A("File_ShellMenuVerb", "Clean with AlmeVan");
 
         A("Repair_Title", new[] { "Repair Windows System Files", "Réparer les fichiers système Windows", "Reparar archivos de sistema de Windows", "Windows-Systemdateien reparieren", "Reparar arquivos de sistema do Windows", "Восстановление системных файлов Windows", "修复 Windows 系统文件", "Windows システムファイルを修復", "Windows 시스템 파일 복구" });
         A("Repair_Step1", new[] { "Step 1", "Étape 1", "Paso 1", "Schritt 1", "Etapa 1", "Шаг 1", "步骤 1", "ステップ 1", "1단계" });
