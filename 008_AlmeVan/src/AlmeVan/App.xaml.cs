@@ -57,9 +57,12 @@ public partial class App : Application
     private static void ConfigureServices(IServiceCollection services)
     {
         // Main window and the services every area uses
+        services.AddSingleton<IMainWindowViewModel, MainWindowViewModel>();
         services.AddSingleton<MainWindowView>();
 
         // Registry and file cleaning
+        services.AddSingleton<IRegistryTabViewModel, RegistryTabViewModel>();
+        services.AddSingleton<IFileTabViewModel, FileTabViewModel>();
 
         // Repair, tools, optimizer and their windows
         services.AddSingleton<IWindowService, WindowService>();

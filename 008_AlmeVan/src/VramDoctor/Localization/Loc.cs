@@ -161,6 +161,10 @@ public sealed partial class Loc : INotifyPropertyChanged
         A("File_ShellMenu", new[] { "Explorer menu" });
         A("File_ShellMenuVerb", new[] { "Clean with AlmeVan" });
         A("File_ShellMenuError", new[] { "The Explorer menu entry could not be changed." });
+        A("File_CustomErr_Invalid", new[] { "The folder must be given as a full path." });
+        A("File_CustomErr_Missing", new[] { "The folder does not exist." });
+        A("File_CustomErr_Link", new[] { "The folder is a link or junction to another place." });
+        A("File_CustomErr_Protected", new[] { "This folder holds system, program or profile files and cannot be cleaned." });
 
         A("Repair_Title", new[] { "Repair Windows System Files", "Réparer les fichiers système Windows", "Reparar archivos de sistema de Windows", "Windows-Systemdateien reparieren", "Reparar arquivos de sistema do Windows", "Восстановление системных файлов Windows", "修复 Windows 系统文件", "Windows システムファイルを修復", "Windows 시스템 파일 복구" });
         A("Repair_Step1", new[] { "Step 1", "Étape 1", "Paso 1", "Schritt 1", "Etapa 1", "Шаг 1", "步骤 1", "ステップ 1", "1단계" });
