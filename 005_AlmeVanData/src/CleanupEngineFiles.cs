@@ -508,7 +508,7 @@ namespace AlmeVan.Data
         /// History, cookie and Recycle Bin rows (HistoryTypes) are never filtered.
         /// Items whose timestamps cannot be read are kept.
         /// </summary>
-        private static ConcurrentBag<FileTabModel> ApplyMinAge(ConcurrentBag<FileTabModel> files, int minAgeHours)
+        internal static ConcurrentBag<FileTabModel> ApplyMinAge(ConcurrentBag<FileTabModel> files, int minAgeHours)
         {
             // Zero or a negative hour count returns the same bag untouched, as does an empty bag.
             if (minAgeHours <= 0 || files.IsEmpty)

@@ -25,7 +25,7 @@ namespace AlmeVan.Data;
 internal static class RecycleBinMenu {
     private const string RecycleBinClsid = "{645FF040-5081-101B-9F08-00AA002F954E}";
     private const string VerbName = "AlmeVanClean";
-    private const string TaskName = "AlmeVan Cleaning (context menu)";
+    internal const string TaskName = "AlmeVan Cleaning (context menu)";
 
     /// <summary>
     /// Path relative to HKEY_CURRENT_USER, so writing it needs no elevation and affects only the

@@ -4,6 +4,7 @@ using AlmeVan.Data.Models;
 namespace AlmeVan.Tests;
 
 // ManageOptions works beside the test assembly (AppContext.BaseDirectory): settings/options.cfg and logs/.
+[Collection("Options")]
 public class ManageOptionsTests
 {
     [Fact]

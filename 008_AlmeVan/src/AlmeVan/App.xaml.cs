@@ -2,7 +2,9 @@
  * The program's start. OnStartup makes the settings, logs and export folders and loads the saved
  * options, applies their language, theme and UI scale, builds the DI container and shows the main
  * window. The shared state lives in AlmeVan.Data.App. The program ends through
- * ApplicationService.ShutDownAsync, which the main window's closing starts.
+ * ApplicationService.ShutDownAsync, which the main window's closing starts. Started with
+ * --silent-clean (the scheduled tasks) or --clean (the Explorer entry), it cleans without a window
+ * and ends.
  */
 using System.Windows;
 using System.Windows.Data;
@@ -11,6 +13,7 @@ using Microsoft.Extensions.DependencyInjection;
 using AlmeVan.Data;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.Localization;
+using AlmeVan.Data.Models;
 using AlmeVan.Data.Services;
 using AlmeVan.Data.Theming;
 using AlmeVan.Data.ViewModels;
@@ -30,6 +33,11 @@ public partial class App : Application
         UiScale.Restore(options.UiScale);
         // NewLogs adds to the session log from any thread under the log's own lock.
         BindingOperations.EnableCollectionSynchronization(Data.App.AppData.NewLog, Data.App.AppData.NewLog);
+        if (e.Args.Contains(CleaningSchedule.SilentCleanArgument) || e.Args.Contains("--clean"))
+        {
+            RunSilentClean(e.Args.Contains("--clean"));
+            return;
+        }
 
         var services = new ServiceCollection();
         ConfigureServices(services);
@@ -43,6 +51,28 @@ public partial class App : Application
         if (options.FirstLaunch)
             windows.ShowFirstLaunchWindow();
         _ = provider.GetRequiredService<AppUpdater>().CheckAtStartupAsync();
+    }
+
+    /// <summary>
+    /// --clean hands the work to the Explorer entry's on-demand task, which runs with the user's
+    /// highest rights, and cleans in this process only when that task cannot be started.
+    /// </summary>
+    private async void RunSilentClean(bool fromExplorer)
+    {
+        try
+        {
+            if (!fromExplorer || CleaningSchedule.RunNow(RecycleBinMenu.TaskName) != null)
+            {
+                var (files, bytes) = await CleanupEngineFiles.RunSilentCleanAsync();
+                NewLogs.AddMessage(LogEntry.ActionType.FileClean, $"Silent cleaning: {files} file(s), {CleanupEngineFiles.SetSize(bytes)} removed.");
+            }
+        }
+        catch (Exception ex)
+        {
+            NewLogs.AddCritical(LogEntry.ActionType.FileClean, "Silent cleaning failed: " + ex.Message);
+        }
+        ManageOptions.SaveLog();
+        Shutdown();
     }
 
     protected override void OnExit(ExitEventArgs e)

@@ -4,6 +4,7 @@ using AlmeVan.Data.ViewModels;
 
 namespace AlmeVan.Tests.Monitoring;
 
+[Collection("Options")]
 public class FirstLaunchAndInstallTests
 {
     private sealed class Windows : IWindowService, IApplicationService
