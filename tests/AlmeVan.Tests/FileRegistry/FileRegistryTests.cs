@@ -66,6 +66,7 @@ public class FileRegistryTests
             return Data.App.AppData.Options.Registry;
         }
 
+        ManageOptions.CheckFolder();
         Data.App.AppData.Options = new Options();
         Data.App.AppData.Options.Registry.OptionFalse();
         Assert.All(Flags(RoundTrip()), Assert.False);
