@@ -33,9 +33,10 @@ public partial class App : Application
         UiScale.Restore(options.UiScale);
         // NewLogs adds to the session log from any thread under the log's own lock.
         BindingOperations.EnableCollectionSynchronization(Data.App.AppData.NewLog, Data.App.AppData.NewLog);
-        if (e.Args.Contains(CleaningSchedule.SilentCleanArgument) || e.Args.Contains("--clean"))
+        var fromExplorer = e.Args.Contains("--clean");
+        if (fromExplorer || e.Args.Contains(CleaningSchedule.SilentCleanArgument))
         {
-            RunSilentClean(e.Args.Contains("--clean"));
+            RunSilentClean(fromExplorer);
             return;
         }
 
