@@ -26,7 +26,7 @@ public sealed class OverlayDraw : IDisposable
     private static readonly Typeface RegularFace = new(Family, FontStyles.Normal, FontWeights.Normal, FontStretches.Normal);
     private static readonly Typeface BoldFace = new(Family, FontStyles.Normal, FontWeights.Bold, FontStretches.Normal);
 
-    private readonly IDWriteFactory _dwrite = DWrite.DWriteCreateFactory();
+    private readonly IDWriteFactory _dwrite = DWrite.DWriteCreateFactory<IDWriteFactory>();
     private readonly Dictionary<(double Size, bool Bold, TextAlignment Align), IDWriteTextFormat> _formats = new();
     private readonly Dictionary<uint, ID2D1SolidColorBrush> _brushes = new();
     private readonly ID2D1StrokeStyle _dash;

@@ -8,6 +8,7 @@
 using System.Runtime.InteropServices;
 using AlmeVan.Data.Interfaces;
 using Vortice;
+using Vortice.DCommon;
 using Vortice.Direct2D1;
 using Vortice.Mathematics;
 
@@ -26,8 +27,11 @@ public sealed unsafe class OverlaySurface : IOverlaySurface
     public OverlaySurface()
     {
         Handle = OverlayNative.CreateOverlayWindow();
-        Factory = D2D1.D2D1CreateFactory();
-        _target = Factory.CreateDCRenderTarget(new RenderTargetProperties { AlphaMode = AlphaMode.Premultiplied, DpiX = 96, DpiY = 96 });
+        Factory = D2D1.D2D1CreateFactory<ID2D1Factory>();
+        _target = Factory.CreateDCRenderTarget(new RenderTargetProperties
+        {
+            PixelFormat = new PixelFormat(Vortice.DXGI.Format.B8G8R8A8_UNorm, AlphaMode.Premultiplied), DpiX = 96, DpiY = 96,
+        });
         _screenDc = OverlayNative.GetDC(0);
         _memDc = OverlayNative.CreateCompatibleDC(_screenDc);
     }
@@ -94,8 +98,9 @@ public sealed unsafe class OverlaySurface : IOverlaySurface
     public void Hide() => OverlayNative.ShowWindow(Handle, OverlayNative.SW_HIDE);
 
     /// <summary>
-    /// A DC target renders through GDI interop and exposes no DXGI device whose GPU thread
-    /// priority could be set, so the value has nothing to apply to here.
+    /// Like the WPF overlay, this surface has no device of its own: the DC target renders through
+    /// GDI interop and exposes no DXGI device whose GPU thread priority could be set, so the value
+    /// has nothing to apply to here.
     /// </summary>
     public void SetGpuPriority(int priority) { }
 
