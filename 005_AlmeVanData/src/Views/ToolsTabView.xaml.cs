@@ -240,16 +240,19 @@ namespace AlmeVan.Data.Views
 
         private void Checked_GlobalTimerResolutionRequests(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Unlike the Unchecked handler, this one runs regardless of InitialGlobalTimerChecked.
-            Tools.GlobalTimerResolution(false);
+            // Ticking turns the requests on (the value 1 that CheckKey reads as ticked). Unlike the
+            // Unchecked handler, this one runs regardless of InitialGlobalTimerChecked, so CheckKey's
+            // tick writes back the 1 it has just read.
+            Tools.GlobalTimerResolution(true);
         }
 
         private void Unchecked_GlobalTimerResolutionRequests(object sender, System.Windows.RoutedEventArgs e)
         {
-            // Ignored until CheckKey has finished, so an uncheck during setup writes nothing.
+            // Unticking deletes the value (the default, off). Ignored until CheckKey has finished,
+            // so an uncheck during setup writes nothing.
             if (App.AppData.InitialGlobalTimerChecked)
             {
-                Tools.GlobalTimerResolution(true);
+                Tools.GlobalTimerResolution(false);
             }
         }
 
