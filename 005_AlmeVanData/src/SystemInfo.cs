@@ -21,10 +21,10 @@ public static class SystemInfo
             var os = First("SELECT Caption, Version, TotalVisibleMemorySize FROM Win32_OperatingSystem");
             return (cpu, gpu, board, os);
         });
-        info.CpuName = Text(specs.cpu, "Name");
+        info.CpuName = Text(specs.cpu, "Name") ?? "";
         info.Core = Text(specs.cpu, "NumberOfCores");
         info.CoreCount = Text(specs.cpu, "NumberOfLogicalProcessors");
-        info.GpuName = Text(specs.gpu, "Name");
+        info.GpuName = Text(specs.gpu, "Name") ?? "";
         info.GpuDriver = Text(specs.gpu, "DriverVersion");
         info.BoardBrand = Text(specs.board, "Manufacturer");
         info.BoardModel = Text(specs.board, "Product");

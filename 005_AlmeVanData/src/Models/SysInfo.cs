@@ -1,9 +1,10 @@
 /*
  * Holds system description values as nullable strings for display binding: processor, cores,
- * memory, graphics card and driver, board and operating system. Every value starts as null. Each
- * setter raises PropertyChanged on every assignment, so the view refreshes whenever a value is
- * written, even with the same text. Numeric values such as memory are stored as already formatted
- * text.
+ * memory, graphics card and driver, board and operating system. Every value starts as null but the
+ * processor and graphics card names, which start empty because the Tools tab and the monitoring
+ * test them with Contains before the WMI query answers. Each setter raises PropertyChanged on
+ * every assignment, so the view refreshes whenever a value is written, even with the same text.
+ * Numeric values such as memory are stored as already formatted text.
  */
 using AlmeVan.Data.ViewModels;
 
@@ -15,13 +16,13 @@ namespace AlmeVan.Data.Models
     public class SysInfo : ViewModelBase
     {
         /// <summary>
-        /// Null marks a value that has not been set yet.
+        /// Null, or empty for the two names, marks a value that has not been set yet.
         /// </summary>
-        private string? _cpuName;
+        private string? _cpuName = "";
         private string? _core;
         private string? _coreCount;
         private string? _ram;
-        private string? _gpuName;
+        private string? _gpuName = "";
         private string? _gpuDriver;
         private string? _boardBrand;
         private string? _boardModel;
