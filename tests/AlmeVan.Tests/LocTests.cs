@@ -21,6 +21,13 @@ public class LocTests
             // A code the table lacks leaves the language as it was.
             loc.CurrentLanguage = "xx";
             Assert.Equal("fr", loc.CurrentLanguage);
+
+            // Each language the picker lists is one the table holds.
+            foreach (var option in loc.AvailableLanguages)
+            {
+                loc.CurrentLanguage = option.Code;
+                Assert.Equal(option.Code, loc.CurrentLanguage);
+            }
         }
         finally
         {

@@ -21,7 +21,7 @@ public sealed partial class Loc : INotifyPropertyChanged
         new LanguageOption { Code = "zh", Name = "\u4e2d\u6587" },
         new LanguageOption { Code = "ja", Name = "\u65e5\u672c\u8a9e" },
         new LanguageOption { Code = "ko", Name = "\ud55c\uad6d\uc5b4" },
-    };
+    }.Where(o => Codes.Contains(o.Code)).ToArray();
 
     /// <summary>
     /// Indexes into each translation array, so the order must match the argument order of A.
