@@ -12,6 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Extensions.DependencyInjection;
 using AlmeVan.Data.Interfaces;
+using AlmeVan.Data.Theming;
 using AlmeVan.Data.ViewModels;
 using AlmeVan.Data.Views;
 
@@ -43,7 +44,12 @@ namespace AlmeVan.Data.Services
             vm?.SetUpdate(update); // Set _updateData within the UpdateWindowViewModel instance
         });
 
-        public void ShowInfoWindow(string message, string changeUrl = "") => new UpdateInfoView(changeUrl, message).Show();
+        public void ShowInfoWindow(string message, string changeUrl = "")
+        {
+            var view = new UpdateInfoView(changeUrl, message);
+            UiScale.Apply(view);
+            view.Show();
+        }
 
         public void ShowAppxWindow() => ShowWindow<AppX_WindowView>();
 
@@ -68,6 +74,7 @@ namespace AlmeVan.Data.Services
             if (!_openWindows.ContainsKey(viewModelType))
             {
                 _openWindows.Add(view.DataContext.GetType(), view);
+                UiScale.Apply(view);
                 // ShowDialog blocks this call until the window closes, while Show returns at once.
                 if (isDialog)
                 {
@@ -90,6 +97,7 @@ namespace AlmeVan.Data.Services
             {
                 initialize?.Invoke(view); // Initialize the view before showing it
                 _openWindows.Add(view.DataContext.GetType(), view);
+                UiScale.Apply(view);
                 if (isDialog)
                 {
                     view.ShowDialog();
