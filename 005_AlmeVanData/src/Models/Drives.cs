@@ -9,9 +9,18 @@ namespace AlmeVan.Data.Models
     public class Drives : ViewModelBase
     {
         private int _trimValue = 50;
+        private long _freeSpace;
 
         public string Letter { get; set; } = string.Empty;
-        public long FreeSpace { get; set; }
+        public long FreeSpace
+        {
+            get => _freeSpace;
+            set
+            {
+                _freeSpace = value;
+                OnPropertyChanged(nameof(FreeSpace));
+            }
+        }
         public bool Ssd { get; set; }
 
         public int TrimValue
