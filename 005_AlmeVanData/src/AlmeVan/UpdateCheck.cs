@@ -355,8 +355,13 @@ namespace AlmeVan
         // Returns the release notes URL captured in the staging manifest
         // (the caller is responsible for opening it in a browser once the UI can handle it),
         // or null if nothing was applied.
+        // Each file it replaces is renamed to name.old first (Windows refuses to overwrite a running
+        // or loaded image, but lets it be renamed); the next start deletes those.
         public static string? TryApplyStaged()
         {
+            foreach (var old in Directory.EnumerateFiles(AppContext.BaseDirectory, "*.old", SearchOption.AllDirectories))
+                try { File.Delete(old); } catch (Exception) { } // still loaded: the next start retries
+
             var staging = Path.Combine(AppContext.BaseDirectory, StagingFolderName);
             if (!Directory.Exists(staging))
                 return null;
@@ -386,6 +391,8 @@ namespace AlmeVan
                         continue;
 
                     Directory.CreateDirectory(Path.GetDirectoryName(destination)!);
+                    if (File.Exists(destination))
+                        File.Move(destination, destination + ".old", overwrite: true);
                     File.Move(file, destination, overwrite: true);
                 }
 

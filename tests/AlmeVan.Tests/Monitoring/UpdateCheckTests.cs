@@ -51,18 +51,24 @@ public class UpdateCheckTests
             Assert.False(Directory.Exists(staging));
             Assert.False(File.Exists(target));
 
+            // The file it replaces is moved aside (Windows cannot overwrite a running image) and
+            // removed at the next start.
+            File.WriteAllText(target, "old");
             Directory.CreateDirectory(staging);
             File.WriteAllText(Path.Combine(staging, "issue8-staged.txt"), "new");
             File.WriteAllText(Path.Combine(staging, "update.json"),
                 JsonSerializer.Serialize(new { LatestVersion = "2.0", ReleaseNotesUrl = "http://127.0.0.1/notes" }));
             Assert.Equal("http://127.0.0.1/notes", UpdateCheck.TryApplyStaged());
             Assert.Equal("new", File.ReadAllText(target));
+            Assert.Equal("old", File.ReadAllText(target + ".old"));
             Assert.False(Directory.Exists(staging));
             Assert.Null(UpdateCheck.TryApplyStaged());
+            Assert.False(File.Exists(target + ".old"));
         }
         finally
         {
             File.Delete(target);
+            File.Delete(target + ".old");
             if (Directory.Exists(staging)) Directory.Delete(staging, true);
         }
     }
