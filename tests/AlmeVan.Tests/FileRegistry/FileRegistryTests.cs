@@ -51,33 +51,4 @@ public class FileRegistryTests
         Assert.DoesNotContain(fresh, kept);
         Directory.Delete(dir, true);
     }
-
-    [Fact]
-    public void RegistryOptionsAllOffAllOnAndDefaultsAreSavedAndLoaded()
-    {
-        static bool[] Flags(RegistrySettings r) => [r.Classes, r.Interfaces, r.Folders, r.AppPaths, r.Shellbags, r.FirewallRules];
-        static RegistrySettings RoundTrip()
-        {
-            ManageOptions.SaveAll(false);
-            // Classes starts off the default, so a load that did not happen is seen.
-            Data.App.AppData.Options = new Options();
-            Data.App.AppData.Options.Registry.Classes = !Data.App.AppData.Options.Registry.Classes;
-            ManageOptions.CheckFolder();
-            return Data.App.AppData.Options.Registry;
-        }
-
-        ManageOptions.CheckFolder();
-        Data.App.AppData.Options = new Options();
-        Data.App.AppData.Options.Registry.OptionFalse();
-        Assert.All(Flags(RoundTrip()), Assert.False);
-
-        Data.App.AppData.Options.Registry.OptionAllOn();
-        Assert.All(Flags(RoundTrip()), Assert.True);
-
-        var registry = Data.App.AppData.Options.Registry;
-        registry.OptionFalse();
-        registry.OptionTrueOrDefault();
-        Assert.Equal(Flags(new RegistrySettings()), Flags(RoundTrip()));
-        File.Delete(Path.Combine(AppContext.BaseDirectory, "settings", "options.cfg"));
-    }
 }

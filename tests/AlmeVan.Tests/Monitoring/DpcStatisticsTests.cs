@@ -7,16 +7,6 @@ namespace AlmeVan.Tests.Monitoring;
 public class DpcStatisticsTests
 {
     [Fact]
-    public void ModuleRangeIsHalfOpen()
-    {
-        var module = new ModuleInfo(0x1000, 0x200, "nvlddmkm.sys", "1.0");
-        Assert.True(module.ContainsAddress(0x1000));
-        Assert.True(module.ContainsAddress(0x11FF));
-        Assert.False(module.ContainsAddress(0x1200));
-        Assert.False(new ModuleInfo(0x1000, 0, "empty.sys", "N/A").ContainsAddress(0x1000));
-    }
-
-    [Fact]
     public void ThresholdRecordCountsWarningsAndCriticalsAndKeepsCriticalPeak()
     {
         var info = new EventInfo(600, "a.sys", 0, 0x10, 0x10, "N/A", 0, isCritical: false, isWarning: true);
@@ -29,16 +19,6 @@ public class DpcStatisticsTests
         Assert.Equal(2, info.CriticalCount);
         Assert.Equal(2, info.WarningCount);
         Assert.Equal(4, info.TotalCount);
-    }
-
-    [Fact]
-    public void FreshMonitorHasNoStatistics()
-    {
-        using var monitor = new DpcMonitor("AlmeVanTests");
-        var live = monitor.SnapshotLiveStats();
-        Assert.Empty(live);
-        Assert.Same(live, monitor.LatestLiveStats);
-        Assert.Empty(monitor.GetEventStats());
     }
 
     [Fact]

@@ -1,7 +1,7 @@
 using System.Text.Json;
 using AlmeVan;
 
-namespace AlmeVan.Tests.Monitoring;
+namespace AlmeVan.Tests;
 
 // UpdateCheck's decisions on a version.json and on a staged release, without the network.
 public class UpdateCheckTests
@@ -41,12 +41,12 @@ public class UpdateCheckTests
     public void StagedReleaseMovesIntoPlaceOnlyWithItsManifest()
     {
         var staging = Path.Combine(AppContext.BaseDirectory, UpdateCheck.StagingFolderName);
-        var target = Path.Combine(AppContext.BaseDirectory, "issue8-staged.txt");
+        var target = Path.Combine(AppContext.BaseDirectory, "staged-release-file.txt");
         try
         {
             // Interrupted staging (no manifest) is thrown away.
             Directory.CreateDirectory(staging);
-            File.WriteAllText(Path.Combine(staging, "issue8-staged.txt"), "half");
+            File.WriteAllText(Path.Combine(staging, "staged-release-file.txt"), "half");
             Assert.Null(UpdateCheck.TryApplyStaged());
             Assert.False(Directory.Exists(staging));
             Assert.False(File.Exists(target));
@@ -55,7 +55,7 @@ public class UpdateCheckTests
             // removed at the next start.
             File.WriteAllText(target, "old");
             Directory.CreateDirectory(staging);
-            File.WriteAllText(Path.Combine(staging, "issue8-staged.txt"), "new");
+            File.WriteAllText(Path.Combine(staging, "staged-release-file.txt"), "new");
             File.WriteAllText(Path.Combine(staging, "update.json"),
                 JsonSerializer.Serialize(new { LatestVersion = "2.0", ReleaseNotesUrl = "http://127.0.0.1/notes" }));
             Assert.Equal("http://127.0.0.1/notes", UpdateCheck.TryApplyStaged());

@@ -2,7 +2,7 @@ using AlmeVan.Data;
 using AlmeVan.Data.Interfaces;
 using AlmeVan.Data.ViewModels;
 
-namespace AlmeVan.Tests.Monitoring;
+namespace AlmeVan.Tests;
 
 [Collection("Options")]
 public class FirstLaunchAndInstallTests
