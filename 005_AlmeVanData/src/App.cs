@@ -29,7 +29,6 @@ public class AppData
     public bool AppClose { get; set; }
     public bool BlockEvent { get; set; }
     public bool InitialGlobalTimerChecked { get; set; }
-    public bool AppUpdate { get; set; }
     public string RegError { get; set; } = string.Empty;
     public string RegDel { get; set; } = string.Empty;
 }
