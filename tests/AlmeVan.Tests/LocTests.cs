@@ -2,6 +2,8 @@ using AlmeVan.Data.Localization;
 
 namespace AlmeVan.Tests;
 
+// The language is shared state: tests that switch it or read translated text run one at a time.
+[Collection("Loc")]
 public class LocTests
 {
     [Fact]

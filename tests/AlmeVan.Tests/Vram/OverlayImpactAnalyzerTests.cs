@@ -4,6 +4,7 @@ using static AlmeVan.Tests.Vram.VramFakes;
 
 namespace AlmeVan.Tests.Vram;
 
+[Collection("Loc")]
 public class OverlayImpactAnalyzerTests
 {
     // Process ids that belong to no running process, so no module scan can find an overlay hook.

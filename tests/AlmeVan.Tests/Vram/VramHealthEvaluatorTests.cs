@@ -4,6 +4,7 @@ using static AlmeVan.Tests.Vram.VramFakes;
 
 namespace AlmeVan.Tests.Vram;
 
+[Collection("Loc")]
 public class VramHealthEvaluatorTests
 {
     [Fact]
