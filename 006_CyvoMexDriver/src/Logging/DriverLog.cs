@@ -1,6 +1,7 @@
 /*
- * The driver assembly's log: one file logger that stays silent until a file path is configured.
- * Failed control requests are written at warning level with their full record.
+ * The driver assembly's log: one file logger that stays silent until a file path is configured,
+ * and then writes every entry from trace level up. Failed control requests are written at warning
+ * level with their full record.
  */
 using CyvoMex.Core.Logging;
 using CyvoMex.Driver.Models;
@@ -10,7 +11,7 @@ namespace CyvoMex.Driver.Logging
     public static class DriverLog
     {
         private const string Source = "CyvoMex.Driver";
-        private static readonly Logger s_logger = new();
+        private static readonly Logger s_logger = new() { LogLevel = LogLevel.Trace };
 
         public static void ConfigureFilePath(string? filePath) => s_logger.FilePath = filePath;
 
