@@ -2,11 +2,13 @@
  * Stand-in for the HAWK kernel driver (Windows) and its Linux native library: a device, whose
  * binaries do not ship. It is a NativeHardwareBackend that answers the control codes the CyvoMex
  * jobs send, byte for byte in the driver's packet layouts, from state its creator loads: SMBus
- * controllers with SPD EEPROMs and DDR5 SPD hubs behind their addresses, CPUID leaves, MSRs,
- * hardware-access bytes (PCI configuration, physical memory, I/O ports), Intel MCHBAR bytes, the
- * Intel PCH temperature and mainboard chips with their registers. It decodes nothing: the
- * project's code makes sense of what it returns. A code it does not serve fails with "invalid
- * function"; a device or register that was not loaded answers as empty hardware does.
+ * controllers with SPD EEPROMs, DDR5 SPD hubs and DDR3/DDR4 thermal sensors behind their
+ * addresses, CPUID leaves, MSRs, clock measurements, hardware-access bytes (PCI configuration,
+ * physical memory, I/O ports), Intel MCHBAR bytes, AMD SMN registers and PMT tables, the SPD pages
+ * and thermal registers a board management controller answers, and mainboard chips with their
+ * registers. It decodes nothing: the project's code makes sense of what it returns. A code it does
+ * not serve fails with "invalid function"; a device or register that was not loaded answers as
+ * empty hardware does.
  */
 using System.Runtime.InteropServices;
 using CyvoMex.Core.Interop.Windows.Enums;
@@ -26,18 +28,31 @@ public sealed class StandInDevice : NativeHardwareBackend
     private const byte DDR4PageZeroAddress = 0x36;
     private const byte DDR4PageOneAddress = 0x37;
     private const byte HubPageRegister = 0x0B;
+    private const int BMCSPDPageLength = 128;
+
+    /// <summary>
+    /// The IPMI completion code "requested data not present", for a slot, page or register that
+    /// was not loaded.
+    /// </summary>
+    private const byte BMCDataNotPresent = 0xCB;
 
     private static readonly uint SMBusRead = Code(2208, IoControlAccess.Read);
     private static readonly uint SMBusIdentify = Code(2209, IoControlAccess.Read);
     private static readonly uint SMBusWrite = Code(2210, IoControlAccess.Write);
     private static readonly uint SMBusActivateExperimental = Code(2212, IoControlAccess.Write);
     private static readonly uint HardwareAccess = Code(2051, IoControlAccess.ReadWrite);
+    private static readonly uint AmdPciConfigRead = Code(2112 + 2, IoControlAccess.Read);
+    private static readonly uint AmdPmtConfiguration = Code(2112 + 3, IoControlAccess.Read);
+    private static readonly uint AmdPmtRead = Code(2112 + 4, IoControlAccess.ReadWrite);
+    private static readonly uint AmdSmnRead = Code(2112 + 5, IoControlAccess.Read);
     private static readonly uint Cpuid = Code(2112 + 8, IoControlAccess.Read);
     private static readonly uint IntelMchbarRead = Code(2112 + 15, IoControlAccess.Read);
+    private static readonly uint MeasureClock = Code(2112 + 21, IoControlAccess.ReadWrite);
     private static readonly uint ReadMsr = Code(2112 + 24, IoControlAccess.Read);
     private static readonly uint WriteMsr = Code(2112 + 27, IoControlAccess.Write);
-    private static readonly uint IntelPchTemperature = Code(2112 + 29, IoControlAccess.Read);
     private static readonly uint ReadMsrBatch = Code(2112 + 30, IoControlAccess.Read);
+    private static readonly uint BMCSPDPageRead = Code(2150, IoControlAccess.Read);
+    private static readonly uint BMCSPDThermalRead = Code(2151, IoControlAccess.Read);
     private static readonly uint MainboardChipDetect = Code(2176, IoControlAccess.Read);
     private static readonly uint MainboardChipIdentify = Code(2177, IoControlAccess.Read);
     private static readonly uint MainboardChipRegisterAccess = Code(2178, IoControlAccess.ReadWrite);
@@ -55,11 +70,16 @@ public sealed class StandInDevice : NativeHardwareBackend
     private readonly Dictionary<uint, int> _ddr4Pages = new();
     private readonly Dictionary<(uint Leaf, uint Subleaf), uint[]> _cpuid = new();
     private readonly Dictionary<uint, ulong> _msrs = new();
+    private readonly Dictionary<CPUClockMeasurementKind, (ulong Start, ulong End, ulong ElapsedNanoseconds)> _clockMeasurements = new();
     private readonly Dictionary<(DriverHardwareAccessSpace Space, ulong Address, ulong Offset), byte> _hardwareBytes = new();
     private readonly Dictionary<(byte Bus, byte Device, byte Function, ulong Offset), byte> _mchbarBytes = new();
+    private readonly Dictionary<(uint HostBridge, uint Register), uint> _amdSmnValues = new();
+    private readonly Dictionary<uint, CPUAmdPmtConfigurationPacket> _amdPmtConfigurations = new();
+    private readonly Dictionary<(byte Bus, byte Device, byte Function), (uint Version, byte[] Table)> _amdPmtTables = new();
+    private readonly Dictionary<byte, byte[]> _bmcSpdImages = new();
+    private readonly Dictionary<(byte Slot, byte Register), byte[]> _bmcThermalRegisters = new();
     private readonly List<MainboardChipInfo> _mainboardChips = new();
     private readonly Dictionary<(uint Chip, MainboardChipRegisterSpace Space, byte Bank, byte Register), byte> _chipRegisters = new();
-    private CPUIntelPchTemperaturePacket? _pchTemperature;
     private bool _disposed;
 
     public override bool IsAvailable => !_disposed;
@@ -116,6 +136,22 @@ public sealed class StandInDevice : NativeHardwareBackend
             _smbusDevices[(controllerIndex, address)].Registers[register & 0x7F] = value;
     }
 
+    /// <summary>
+    /// Sets a 16-bit register of the DDR3/DDR4 thermal sensor at the address (0x18 plus the slot),
+    /// adding the sensor on first use. Its registers are words addressed by number: a transfer from
+    /// register n reads or writes whole registers, each high byte first as the sensor sends it.
+    /// </summary>
+    public void SetThermalSensorRegister(uint controllerIndex, byte address, byte register, ushort value)
+    {
+        lock (_syncRoot)
+        {
+            if (!_smbusDevices.TryGetValue((controllerIndex, address), out SMBusDevice? sensor))
+                _smbusDevices[(controllerIndex, address)] = sensor = new SMBusDevice(new byte[512], false, true);
+            sensor.Write(0, register, 0, (byte)(value >> 8));
+            sensor.Write(0, register, 1, (byte)value);
+        }
+    }
+
     public void SetCPUID(uint leaf, uint subleaf, uint eax, uint ebx, uint ecx, uint edx)
     {
         lock (_syncRoot)
@@ -128,10 +164,14 @@ public sealed class StandInDevice : NativeHardwareBackend
             _msrs[register] = value;
     }
 
-    public ulong? GetMSR(uint register)
+    /// <summary>
+    /// Sets what a clock measurement of the kind returns: the counter at its start and end and the
+    /// nanoseconds that passed between them.
+    /// </summary>
+    public void SetCPUClockMeasurement(CPUClockMeasurementKind kind, ulong timestampStart, ulong timestampEnd, ulong elapsedNanoseconds)
     {
         lock (_syncRoot)
-            return _msrs.TryGetValue(register, out ulong value) ? value : null;
+            _clockMeasurements[kind] = (timestampStart, timestampEnd, elapsedNanoseconds);
     }
 
     /// <summary>
@@ -156,14 +196,61 @@ public sealed class StandInDevice : NativeHardwareBackend
                 _mchbarBytes[(bus, device, function, offset + (ulong)index)] = (byte)(value >> (8 * index));
     }
 
-    public void SetIntelPchTemperature(ushort deviceID, byte route, uint raw)
+    /// <summary>
+    /// Sets a 32-bit AMD SMN register behind the host bridge; one that was not loaded reads as all
+    /// ones.
+    /// </summary>
+    public void SetAmdSMNValue(uint hostBridgeIndex, uint register, uint value)
     {
-        var packet = CPUIntelPchTemperaturePacket.Create();
-        packet.DeviceID = deviceID;
-        packet.Route = route;
-        packet.Raw = raw;
         lock (_syncRoot)
-            _pchTemperature = packet;
+            _amdSmnValues[(hostBridgeIndex, register)] = value;
+    }
+
+    /// <summary>
+    /// Sets the PMT configuration the host bridge reports: the PCI function of the system
+    /// management unit and its message, response and argument registers.
+    /// </summary>
+    public void SetAmdPMTConfiguration(uint hostBridgeIndex, byte bus, byte device, byte function, uint messageRegister, uint responseRegister, uint[] argumentRegisters)
+    {
+        var packet = CPUAmdPmtConfigurationPacket.Create(hostBridgeIndex);
+        packet.Bus = bus;
+        packet.Device = device;
+        packet.Function = function;
+        packet.MessageRegister = messageRegister;
+        packet.ResponseRegister = responseRegister;
+        packet.ArgumentRegisters = argumentRegisters.Concat(new uint[6]).Take(6).ToArray();
+        lock (_syncRoot)
+            _amdPmtConfigurations[hostBridgeIndex] = packet;
+    }
+
+    /// <summary>
+    /// Sets the PMT table, with its version, that the system management unit at the PCI bus,
+    /// device and function hands over.
+    /// </summary>
+    public void SetAmdPMTTable(byte bus, byte device, byte function, uint version, byte[] table)
+    {
+        lock (_syncRoot)
+            _amdPmtTables[(bus, device, function)] = (version, (byte[])table.Clone());
+    }
+
+    /// <summary>
+    /// Puts an SPD image behind a DIMM slot of the board management controller, which hands it out
+    /// in 128-byte pages.
+    /// </summary>
+    public void AddBMCSPDImage(byte slot, byte[] image)
+    {
+        lock (_syncRoot)
+            _bmcSpdImages[slot] = (byte[])image.Clone();
+    }
+
+    /// <summary>
+    /// Sets the bytes the board management controller answers for a thermal register of the SPD
+    /// hub in the slot.
+    /// </summary>
+    public void SetBMCSPDThermalRegister(byte slot, byte register, params byte[] response)
+    {
+        lock (_syncRoot)
+            _bmcThermalRegisters[(slot, register)] = (byte[])response.Clone();
     }
 
     /// <summary>
@@ -214,12 +301,18 @@ public sealed class StandInDevice : NativeHardwareBackend
                 _ when controlCode == SMBusIdentify => AnswerList(request, _smbusControllers),
                 _ when controlCode == SMBusActivateExperimental => 0,
                 _ when controlCode == Cpuid => Answer<CPUCpuidPacket>(request, ExecuteCpuid),
+                _ when controlCode == MeasureClock => Answer<CPUClockMeasurementPacket>(request, ReadClockMeasurement),
                 _ when controlCode == ReadMsr => Answer<CPUMsrPacket>(request, ReadMsrValue),
                 _ when controlCode == WriteMsr => Answer<CPUMsrPacket>(request, WriteMsrValue),
                 _ when controlCode == ReadMsrBatch => ReadMsrs(request),
                 _ when controlCode == HardwareAccess => Answer<DriverHardwareAccessPacket>(request, AccessHardware),
                 _ when controlCode == IntelMchbarRead => Answer<CPUIntelMchbarReadPacket>(request, ReadMchbar),
-                _ when controlCode == IntelPchTemperature => Answer<CPUIntelPchTemperaturePacket>(request, ReadPchTemperature),
+                _ when controlCode == AmdSmnRead => Answer<CPUAmdSmnPacket>(request, ReadAmdSmn),
+                _ when controlCode == AmdPciConfigRead => Answer<CPUAmdPciConfigPacket>(request, ReadAmdPciConfig),
+                _ when controlCode == AmdPmtConfiguration => Answer<CPUAmdPmtConfigurationPacket>(request, ReadAmdPmtConfiguration),
+                _ when controlCode == AmdPmtRead => ReadAmdPmtTable(request),
+                _ when controlCode == BMCSPDPageRead => AnswerBMC(request, ReadBMCSPDPage),
+                _ when controlCode == BMCSPDThermalRead => AnswerBMC(request, (slot, register) => _bmcThermalRegisters.GetValueOrDefault((slot, register))),
                 _ when controlCode == MainboardChipDetect => Reply(request, (uint)_mainboardChips.Count),
                 _ when controlCode == MainboardChipIdentify => AnswerList(request, _mainboardChips),
                 _ when controlCode == MainboardChipRegisterAccess => Answer<MainboardChipRegisterAccessPacket>(request, AccessChipRegister),
@@ -290,7 +383,7 @@ public sealed class StandInDevice : NativeHardwareBackend
         {
             int command = packet.AccessKind == SMBusTransferAccessKind.ReceiveByte ? device.Pointer : packet.Command;
             for (int index = 0; index < length; index++)
-                data[index] = device.Read(GetDDR4Page(packet.Index), command + index);
+                data[index] = device.Read(GetDDR4Page(packet.Index), command, index);
             device.Pointer = (command + length) & 0xFF;
         }
         else if (!IsDDR4PageDeviceAnswering(packet.Index, packet.Address, packet.AccessKind))
@@ -314,7 +407,7 @@ public sealed class StandInDevice : NativeHardwareBackend
         if (_smbusDevices.TryGetValue((packet.Index, packet.Address), out SMBusDevice? device))
         {
             for (int index = 0; index < packet.Length; index++)
-                device.Write(GetDDR4Page(packet.Index), packet.Command + index, packet.Data[index]);
+                device.Write(GetDDR4Page(packet.Index), packet.Command, index, packet.Data[index]);
             device.Pointer = (packet.Command + packet.Length) & 0xFF;
             return (0, packet);
         }
@@ -374,6 +467,18 @@ public sealed class StandInDevice : NativeHardwareBackend
     }
 
     /// <summary>
+    /// A kind of measurement that was not loaded is not supported, so the request fails.
+    /// </summary>
+    private (int, CPUClockMeasurementPacket) ReadClockMeasurement(CPUClockMeasurementPacket packet)
+    {
+        if (!_clockMeasurements.TryGetValue(packet.Kind, out var measurement))
+            return (InvalidParameter, packet);
+
+        (packet.TimestampStart, packet.TimestampEnd, packet.ElapsedNanoseconds) = measurement;
+        return (0, packet);
+    }
+
+    /// <summary>
     /// Fills each slot after the batch header in place; one unknown MSR fails the whole batch.
     /// </summary>
     private int ReadMsrs(Request request)
@@ -381,8 +486,8 @@ public sealed class StandInDevice : NativeHardwareBackend
         if (request.Input == nint.Zero || request.Output == nint.Zero)
             return InvalidParameter;
 
-        var header = Marshal.PtrToStructure<CPUMsrPacketBatchHeader>(request.Input);
-        int headerSize = Marshal.SizeOf<CPUMsrPacketBatchHeader>();
+        var header = Marshal.PtrToStructure<CPUMsrReadBatchHeader>(request.Input);
+        int headerSize = Marshal.SizeOf<CPUMsrReadBatchHeader>();
         int slotSize = Marshal.SizeOf<CPUMsrReadResult>();
         if (request.InputSize < headerSize + header.Count * slotSize || request.OutputSize < request.InputSize)
             return InvalidParameter;
@@ -417,9 +522,12 @@ public sealed class StandInDevice : NativeHardwareBackend
             return (0, packet);
         }
 
-        packet.Value = ReadBytes(index => _hardwareBytes.GetValueOrDefault((packet.Space, packet.Address, packet.Offset + (ulong)index), (byte)0xFF), packet.Length);
+        packet.Value = ReadHardwareBytes(packet.Space, packet.Address, packet.Offset, packet.Length);
         return (0, packet);
     }
+
+    private ulong ReadHardwareBytes(DriverHardwareAccessSpace space, ulong address, ulong offset, int length) =>
+        ReadBytes(index => _hardwareBytes.GetValueOrDefault((space, address, offset + (ulong)index), (byte)0xFF), length);
 
     private (int, CPUIntelMchbarReadPacket) ReadMchbar(CPUIntelMchbarReadPacket packet)
     {
@@ -430,8 +538,80 @@ public sealed class StandInDevice : NativeHardwareBackend
         return (0, packet);
     }
 
-    private (int, CPUIntelPchTemperaturePacket) ReadPchTemperature(CPUIntelPchTemperaturePacket packet) =>
-        _pchTemperature.HasValue ? (0, _pchTemperature.Value) : (NoDevice, packet);
+    private (int, CPUAmdSmnPacket) ReadAmdSmn(CPUAmdSmnPacket packet)
+    {
+        packet.Value = _amdSmnValues.GetValueOrDefault((packet.HostBridgeIndex, packet.Register), 0xFFFFFFFFu);
+        return (0, packet);
+    }
+
+    /// <summary>
+    /// Reads the same PCI configuration space as hardware access, at address
+    /// (bus &lt;&lt; 8) | (device &lt;&lt; 3) | function.
+    /// </summary>
+    private (int, CPUAmdPciConfigPacket) ReadAmdPciConfig(CPUAmdPciConfigPacket packet)
+    {
+        if (packet.Width is not (1 or 2 or 4))
+            return (InvalidParameter, packet);
+
+        ulong address = ((ulong)packet.Bus << 8) | ((ulong)packet.Device << 3) | packet.Function;
+        packet.Value = (uint)ReadHardwareBytes(DriverHardwareAccessSpace.PciConfiguration, address, packet.Offset, packet.Width);
+        return (0, packet);
+    }
+
+    private (int, CPUAmdPmtConfigurationPacket) ReadAmdPmtConfiguration(CPUAmdPmtConfigurationPacket packet) =>
+        _amdPmtConfigurations.TryGetValue(packet.HostBridgeIndex, out CPUAmdPmtConfigurationPacket configuration)
+            ? (0, configuration)
+            : (NoDevice, packet);
+
+    /// <summary>
+    /// Answers the request header with the table's version and length, followed by the table in
+    /// the same buffer.
+    /// </summary>
+    private int ReadAmdPmtTable(Request request)
+    {
+        int headerSize = Marshal.SizeOf<CPUAmdPmtReadPacket>();
+        if (request.Input == nint.Zero || request.InputSize < headerSize)
+            return InvalidParameter;
+
+        var packet = Marshal.PtrToStructure<CPUAmdPmtReadPacket>(request.Input);
+        if (!_amdPmtTables.TryGetValue((packet.Bus, packet.Device, packet.Function), out var table))
+            return NoDevice;
+        if (request.Output == nint.Zero || request.OutputSize < headerSize + table.Table.Length)
+            return InvalidParameter;
+
+        packet.TableVersion = table.Version;
+        packet.TableLength = packet.BytesReturned = (uint)table.Table.Length;
+        Marshal.StructureToPtr(packet, request.Output, false);
+        Marshal.Copy(table.Table, 0, request.Output + headerSize, table.Table.Length);
+        request.BytesReturned = (uint)(headerSize + table.Table.Length);
+        return 0;
+    }
+
+    /// <summary>
+    /// Answers a request to the board management controller whose first two request bytes name
+    /// the slot and the page or register: with the loaded bytes, or with "data not present".
+    /// </summary>
+    private static int AnswerBMC(Request request, Func<byte, byte, byte[]?> lookup)
+    {
+        int size = Marshal.SizeOf<IPMIMonitoringPacket>();
+        if (request.Input == nint.Zero || request.InputSize < size)
+            return InvalidParameter;
+
+        var packet = Marshal.PtrToStructure<IPMIMonitoringPacket>(request.Input);
+        if (packet.RequestLength < 2)
+            return InvalidParameter;
+
+        byte[]? response = lookup(packet.Request[0], packet.Request[1]);
+        packet.CompletionCode = response is null ? BMCDataNotPresent : (byte)0;
+        packet.ResponseLength = (uint)(response?.Length ?? 0);
+        response?.CopyTo(packet.Response, 0);
+        return Reply(request, packet);
+    }
+
+    private byte[]? ReadBMCSPDPage(byte slot, byte page) =>
+        _bmcSpdImages.TryGetValue(slot, out byte[]? image) && (page + 1) * BMCSPDPageLength <= image.Length
+            ? image[(page * BMCSPDPageLength)..((page + 1) * BMCSPDPageLength)]
+            : null;
 
     /// <summary>
     /// Registers are kept per chip, space and bank; without UseBank the access goes to bank 0. An
@@ -459,18 +639,6 @@ public sealed class StandInDevice : NativeHardwareBackend
         return value;
     }
 
-    /// <summary>
-    /// The header of a batched MSR read as the driver receives it.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential, Pack = 4)]
-    private struct CPUMsrPacketBatchHeader
-    {
-        public uint Size;
-        public uint Version;
-        public CPULogicalProcessorTarget Target;
-        public int Count;
-    }
-
     private sealed class Request
     {
         public Request(nint input, uint inputSize, nint output, uint outputSize)
@@ -489,17 +657,19 @@ public sealed class StandInDevice : NativeHardwareBackend
     }
 
     /// <summary>
-    /// One device on an SMBus: an EEPROM (paged by the bus for 512-byte images) or a DDR5 SPD hub
-    /// with its register file, which reports the hub device type 0x5118 in registers 0 and 1.
+    /// One device on an SMBus: an EEPROM (paged by the bus for 512-byte images), a DDR5 SPD hub
+    /// with its register file, which reports the hub device type 0x5118 in registers 0 and 1, or a
+    /// thermal sensor whose 16-bit register n sits at bytes 2n (high) and 2n + 1 (low).
     /// </summary>
     private sealed class SMBusDevice
     {
         private readonly byte[] _image;
 
-        public SMBusDevice(byte[] image, bool isHub)
+        public SMBusDevice(byte[] image, bool isHub, bool hasWordRegisters = false)
         {
             _image = image;
             IsHub = isHub;
+            HasWordRegisters = hasWordRegisters;
             if (isHub)
             {
                 Registers[0] = 0x51;
@@ -508,28 +678,33 @@ public sealed class StandInDevice : NativeHardwareBackend
         }
 
         public bool IsHub { get; }
-        public bool IsPagedEeprom => !IsHub && _image.Length > PagedEepromPageLength;
+        public bool HasWordRegisters { get; }
+        public bool IsPagedEeprom => !IsHub && !HasWordRegisters && _image.Length > PagedEepromPageLength;
         public byte[] Registers { get; } = new byte[128];
         public int Pointer { get; set; }
 
-        public byte Read(int busPage, int command)
+        public byte Read(int busPage, int command, int index)
         {
-            int offset = Locate(busPage, command, out bool isRegister);
+            int offset = Locate(busPage, command, index, out bool isRegister);
             return isRegister ? Registers[offset] : offset < _image.Length ? _image[offset] : (byte)0xFF;
         }
 
-        public void Write(int busPage, int command, byte value)
+        public void Write(int busPage, int command, int index, byte value)
         {
-            int offset = Locate(busPage, command, out bool isRegister);
+            int offset = Locate(busPage, command, index, out bool isRegister);
             if (isRegister)
                 Registers[offset] = value;
             else if (offset < _image.Length)
                 _image[offset] = value;
         }
 
-        private int Locate(int busPage, int command, out bool isRegister)
+        private int Locate(int busPage, int command, int index, out bool isRegister)
         {
-            command &= 0xFF;
+            isRegister = false;
+            if (HasWordRegisters)
+                return 2 * (command & 0xFF) + index;
+
+            command = (command + index) & 0xFF;
             isRegister = IsHub && command < 0x80;
             if (IsHub)
                 return isRegister ? command : (Registers[HubPageRegister] & 0x07) * HubPageLength + (command & 0x7F);
