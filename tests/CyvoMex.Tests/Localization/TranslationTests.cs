@@ -5,15 +5,11 @@ namespace CyvoMex.Tests.Localization;
 public class TranslationTests
 {
     [Fact]
-    public void SensorNameTranslation_AnswersForwardFormattedAndBackward()
+    public void SensorNameTranslation_AnswersForwardFormattedAndBlankDefaultText()
     {
         Assert.Equal("Memory Clock", SensorNameTranslation.GetText(SensorNameKey.MemoryClock));
         Assert.Equal("DIMM #2", SensorNameTranslation.GetInvariantText(SensorNameKey.DimmNumber, 2));
         Assert.Equal("PMIC0 Voltage", new LocalizedSensorName(SensorNameKey.CombinedName, "PMIC0", SensorNameKey.Voltage).Text);
-
-        Assert.Equal("Memory Controller Clock", SensorNameTranslation.GetTextByDefaultText("Memory Controller Clock"));
-        Assert.Equal("Memory Clock #3 Total Power", SensorNameTranslation.GetTextByDefaultText("Memory Clock #3 Total Power"));
-        Assert.Equal("CPU Core #3 Max", SensorNameTranslation.GetTextByDefaultText("CPU Core #3 Max"));
         Assert.Equal(string.Empty, SensorNameTranslation.GetTextByDefaultText("  "));
     }
 

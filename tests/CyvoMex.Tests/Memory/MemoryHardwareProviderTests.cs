@@ -2,8 +2,6 @@ using CyvoMex.Driver.Devices;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Hardware.Abstractions.Enums;
 using CyvoMex.Hardware.Abstractions.Events;
-using CyvoMex.Hardware.Memory.Access;
-using CyvoMex.Hardware.Memory.Enums;
 using CyvoMex.Hardware.Memory.Hardware;
 using CyvoMex.Hardware.Memory.Provider;
 using CyvoMexDevice;
@@ -71,14 +69,42 @@ public class MemoryHardwareProviderTests
     }
 
     [Fact]
-    public void BlockReadAtAnSPDAddressSelectsTheDDR4Page()
+    public void DDR4ModuleReadsItsThermalSensorTemperatureAndLimits()
     {
-        using var device = new DriverDevice(CreateBackend("ddr4.bin", 0x50));
-        var access = new DriverSMBusAccess(device);
+        var backend = CreateBackend("ddr4.bin", 0x52);
+        // Slot 2's sensor at 0x1A: high limit 85 °C, low limit 1 °C, critical limit 95 °C, and
+        // 45.25 °C with the alarm bit 15 set.
+        foreach ((byte register, ushort value) in new (byte, ushort)[] { (2, 0x0550), (3, 0x0010), (4, 0x05F0), (5, 0x82D4) })
+        {
+            backend.SetThermalSensorRegister(0, 0x1A, register, value);
+        }
 
-        // Offset 320 lies on page 1; the module manufacturer and serial number start there.
-        Assert.True(access.TryReadSMBus(0, 0x50, 320, 32, MemorySMBusAccessKind.BlockRead, MemorySMBusTransferFlags.None, out byte[] data, out _));
+        using var device = new DriverDevice(backend);
 
-        Assert.Equal(SPDDecoderTests.Image("ddr4.bin").Skip(320).Take(32), data);
+        var module = Assert.Single(new MemoryHardwareProvider(device).DiscoverMemoryHardware());
+        module.Refresh();
+
+        double? Reading(string name) => module.Sensors.Single(sensor => sensor.Name == name).Value;
+        Assert.Equal(45.25, module.Sensors.First(sensor => sensor.SensorType == SensorType.Temperature).Value);
+        Assert.Equal(85d, Reading("Thermal Sensor High Limit"));
+        Assert.Equal(1d, Reading("Thermal Sensor Low Limit"));
+        Assert.Equal(95d, Reading("Thermal Sensor Critical Limit"));
+    }
+
+    [Fact]
+    public void DDR5ModuleReadsItsPMICRailAndTotalPower()
+    {
+        var backend = CreateBackend("ddr5.bin", 0x50);
+        // Slot 0's first PMIC at 0x48 answers its revision; its ADC readout holds 80 (1.2 V on the
+        // rail selected first, VDD) and its total power register 40 (5 W).
+        var pmic = new byte[256];
+        (pmic[0x3B], pmic[0x31], pmic[0x0C]) = (0x12, 80, 40);
+        backend.AddSPDImage(0, 0x48, pmic);
+        using var device = new DriverDevice(backend);
+
+        var module = Assert.Single(new MemoryHardwareProvider(device).DiscoverMemoryHardware());
+
+        Assert.Equal(1.2, module.Sensors.Single(sensor => sensor.Name == "VDD (SWA) Voltage").Value!.Value, 6);
+        Assert.Equal(5d, module.Sensors.Single(sensor => sensor.SensorType == SensorType.Power).Value);
     }
 }
