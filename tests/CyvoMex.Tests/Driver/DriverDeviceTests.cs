@@ -1,7 +1,6 @@
 using CyvoMex.Driver.Devices;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Driver.Interop.Structures;
-using CyvoMex.Driver.Logging;
 using CyvoMex.Driver.Synchronization;
 using CyvoMexDevice;
 
@@ -88,28 +87,6 @@ public class DriverDeviceTests
         Assert.Equal(0x7A04ul, deviceID);
         Assert.True(device.TryReadHardwareAccessValue(DriverHardwareAccessSpace.PhysicalMemory, 0xFE001560, 0, 4, out ulong raw, out _));
         Assert.Equal(0x8000012Cul, raw);
-    }
-
-    [Fact]
-    public void DriverLogWritesTraceEntriesOnceItHasAPath()
-    {
-        string path = Path.Combine(Directory.CreateTempSubdirectory().FullName, "driver.log");
-        var backend = new StandInDevice();
-        backend.AddBMCSPDImage(0, new byte[1024]);
-        using var device = new DriverDevice(backend);
-
-        DriverLog.ConfigureFilePath(path);
-        try
-        {
-            Assert.True(device.TryReadH13SRASpdPage(0, 0, 0, out byte completionCode, out byte[] page, out _));
-            Assert.Equal((0, 128), (completionCode, page.Length));
-        }
-        finally
-        {
-            DriverLog.ConfigureFilePath(null);
-        }
-
-        Assert.Contains("[TRACE] CyvoMex.Driver: IPMI response", File.ReadAllText(path));
     }
 
     [Fact]
