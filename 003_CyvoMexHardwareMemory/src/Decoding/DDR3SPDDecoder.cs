@@ -281,8 +281,8 @@ public static class DDR3SPDDecoder
         0x04 => "Micro-DIMM",
         0x05 => "Mini-RDIMM",
         0x06 => "Mini-UDIMM",
-        0x08 => "72b-SO-RDIMM",
-        0x09 => "72b-SO-UDIMM",
+        0x08 => "72b-SO-UDIMM",
+        0x09 => "72b-SO-RDIMM",
         0x0B => "LRDIMM",
         _ => StringUtilities.FormatHex(value),
     };
