@@ -71,7 +71,7 @@ internal static class MemoryHardwareInformationFactory
             HardwareTextKey.GroupIdentification, HardwareInformationKind.Identifier,
             module.ModuleSerialNumber, "");
         Add(result, prefix, HardwareTextKey.ModulePartNumber,
-            HardwareTextKey.GroupIdentification, HardwareInformationKind.Date,
+            HardwareTextKey.GroupIdentification, HardwareInformationKind.Identifier,
             module.ModulePartNumber, "");
         Add(result, prefix, HardwareTextKey.ModuleRevisionCode,
             HardwareTextKey.GroupIdentification, HardwareInformationKind.Identifier,
