@@ -64,9 +64,21 @@ public class UpdateCheckTests
             Assert.False(Directory.Exists(staging));
             Assert.Null(UpdateCheck.TryApplyStaged());
             Assert.False(File.Exists(target + ".old"));
+
+            // A move that fails keeps the manifest, so the next start finishes the install.
+            File.Delete(target);
+            Directory.CreateDirectory(target);
+            Directory.CreateDirectory(staging);
+            File.WriteAllText(Path.Combine(staging, "staged-release-file.txt"), "newer");
+            File.WriteAllText(Path.Combine(staging, "update.json"), JsonSerializer.Serialize(new { ReleaseNotesUrl = "n" }));
+            Assert.Null(UpdateCheck.TryApplyStaged());
+            Directory.Delete(target);
+            Assert.Equal("n", UpdateCheck.TryApplyStaged());
+            Assert.Equal("newer", File.ReadAllText(target));
         }
         finally
         {
+            if (Directory.Exists(target)) Directory.Delete(target);
             File.Delete(target);
             File.Delete(target + ".old");
             if (Directory.Exists(staging)) Directory.Delete(staging, true);

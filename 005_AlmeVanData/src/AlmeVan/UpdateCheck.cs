@@ -69,7 +69,8 @@ namespace AlmeVan
             {
                 var versionJsonUrl = "https://www.updates.example/api/almevan/version.json";
                 var versionContent = await client.GetStringAsync(versionJsonUrl, cts.Token);
-                var versionInfo = JsonSerializer.Deserialize<UpdateInfos>(versionContent);
+                var versionInfo = JsonSerializer.Deserialize<UpdateInfos>(versionContent,
+                    new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower });
                 return versionInfo;
             }
             catch (Exception)
@@ -378,11 +379,12 @@ namespace AlmeVan
 
                 var manifest = JsonSerializer.Deserialize<StagingManifest>(File.ReadAllText(manifestPath));
 
-                File.Delete(manifestPath);
-
                 var baseFolder = Path.GetFullPath(AppContext.BaseDirectory);
                 foreach (var file in Directory.EnumerateFiles(staging, "*", SearchOption.AllDirectories))
                 {
+                    if (string.Equals(file, manifestPath, StringComparison.OrdinalIgnoreCase))
+                        continue;
+
                     var relative = Path.GetRelativePath(staging, file);
                     var destination = Path.GetFullPath(Path.Combine(baseFolder, relative));
 
@@ -396,6 +398,7 @@ namespace AlmeVan
                     File.Move(file, destination, overwrite: true);
                 }
 
+                File.Delete(manifestPath);
                 Directory.Delete(staging, recursive: true);
                 return manifest?.ReleaseNotesUrl ?? string.Empty;
             }
