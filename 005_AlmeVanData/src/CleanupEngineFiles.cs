@@ -834,7 +834,7 @@ namespace AlmeVan.Data
         {
             try
             {
-                if (!Directory.EnumerateFileSystemEntries(path).Any())
+                if (!Directory.EnumerateFileSystemEntries(path).Any() && !string.Equals(path, _appUserTempPath, StringComparison.OrdinalIgnoreCase))
                 {
                     DirectoryInfo info = new(path);
                     // Empty folders get SizeByte 0 and a text label instead of a size. Path is the
@@ -1083,7 +1083,8 @@ namespace AlmeVan.Data
             {
                 Directory.EnumerateDirectories(dir2, "Cache", SearchOption.AllDirectories).ToList<string>().ForEach((s) =>
                 {
-                    edge.Add(s);
+                    if (!edge.Contains(s))
+                        edge.Add(s);
 
                 });
             }
@@ -1850,7 +1851,7 @@ namespace AlmeVan.Data
                     }
                     catch (Exception ex)
                     {
-                        MessageBox.Show(ex.Message);
+                        NewLogs.AddWarning(LogEntry.ActionType.FileClean, ex.Message);
                     }
                 }
             }
@@ -2418,7 +2419,7 @@ namespace AlmeVan.Data
                 Arguments = " /END /TN " + taskname
             };
 
-            Process process = Process.Start(pStop);
+            using Process process = Process.Start(pStop);
             process.WaitForExit(5000);
         }
 
@@ -2441,7 +2442,7 @@ namespace AlmeVan.Data
                 Arguments = " /RUN /TN " + taskname
             };
 
-            _ = Process.Start(pRun);
+            Process.Start(pRun)?.Dispose();
         }
 
         /// <summary>
@@ -2462,7 +2463,7 @@ namespace AlmeVan.Data
                 Arguments = " stop wuauserv"
             };
 
-            Process process = Process.Start(pStop);
+            using Process process = Process.Start(pStop);
             process.WaitForExit(10000);
         }
     }
