@@ -298,16 +298,6 @@ public sealed class Monitoring : IDisposable
     }
 
     /// <summary>
-    /// Divides by 2^20, so 3,145,728 gives 3. A null reading stays null because lifted arithmetic
-    /// on a null float yields null.
-    /// </summary>
-    private static float? BytesToMiB(float? bytes)
-    {
-        const float bytesInMiB = 1_048_576;
-        return bytes / bytesInMiB;
-    }
-
-    /// <summary>
     /// Maps the four memory sensor names to shorter labels; any other name is returned unchanged.
     /// </summary>
     private static string MemoryName(string sensor) => sensor switch
@@ -349,7 +339,8 @@ public sealed class Monitoring : IDisposable
                         // collection is removed from here.
                         if (moboSensor.MoboMemMap.TryGetValue(sensor.Name, out var index))
                         {
-                            var value = BytesToMiB(sensor.Value);
+                            // Memory Data sensors report GiB; times 1024 gives MiB, the unit of the GPU rows.
+                            var value = sensor.Value * 1024;
                             var stats = moboSensor.MotherboardMemory[index];
                             // The value is assigned only when it changed, so readings that stay
                             // the same are not re-set on each tick.
@@ -370,7 +361,7 @@ public sealed class Monitoring : IDisposable
                                 moboSensor.MotherboardMemory.Add(new SensorData
                                 {
                                     Name = sensor.Name,
-                                    Memory = BytesToMiB(sensor.Value)
+                                    Memory = sensor.Value * 1024
                                 });
                                 // Count before the add is the index of the row just appended. For
                                 // example, the third sensor gets index 2.
@@ -813,8 +804,8 @@ public sealed class Monitoring : IDisposable
 
     /// <summary>
     /// Reads sensors from the selected GPU only. Temperatures and clocks share GpuStats, while
-    /// fans, load and memory each have their own list and map, and memory values are converted with
-    /// BytesToMiB.
+    /// fans, load and memory each have their own list and map, and memory values are stored as the
+    /// library reports them, in megabytes.
     /// </summary>
     private void GetGpuInfo(MonitoringTabViewModel monitoringTabViewModel)
     {
@@ -962,14 +953,13 @@ public sealed class Monitoring : IDisposable
                                 }
                             }
                             break;
-                        case SensorType.Data:
+                        case SensorType.SmallData:
                             if (hardware.Identifier == gpu.Identifier)
                             {
                                 if (gpu.GpuMemoryMap.TryGetValue(sensor.Name, out var index))
                                 {
-                                    // GPU memory Data values go through the same 2^20 division as
-                                    // system memory before they are compared and stored.
-                                    var value = BytesToMiB(sensor.Value);
+                                    // GPU memory SmallData values are MiB and are stored as read.
+                                    var value = sensor.Value;
                                     var stats = gpu.GpuMemory[index];
                                     if (stats.Memory != value)
                                     {
@@ -981,7 +971,7 @@ public sealed class Monitoring : IDisposable
                                     gpu.GpuMemory.Add(new SensorData
                                     {
                                         Name = sensor.Name,
-                                        Memory = BytesToMiB(sensor.Value),
+                                        Memory = sensor.Value,
                                     });
                                     gpu.GpuMemoryMap.Add(sensor.Name, gpu.GpuMemoryMap.Count);
                                 }
