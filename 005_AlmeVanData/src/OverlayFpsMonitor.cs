@@ -731,9 +731,9 @@ public sealed class OverlayFpsMonitor : IDisposable
                 case EvMmioFlip or EvMmioFlipMpo:
                 {
                     // These completions are not filtered by pid; a match against the target's
-                    // recorded sequences decides instead. The upper 32 bits of FlipSubmitSequence
-                    // are compared with the recorded values.
-                    ulong seq = Convert.ToUInt64(e.PayloadByName("FlipSubmitSequence")) >> 32;
+                    // recorded sequences decides instead. For the MPO event the upper 32 bits of
+                    // FlipSubmitSequence are compared; the plain event's value is compared as is.
+                    ulong seq = Convert.ToUInt64(e.PayloadByName("FlipSubmitSequence")) >> (id == EvMmioFlipMpo ? 32 : 0);
                     lock (_modeLock)
                     {
                         if (_gameSeq.Contains(seq) || _gameSeqPrev.Contains(seq))
