@@ -155,11 +155,11 @@ public sealed class OverlayMonitor
                     // whichever order the card lists them.
                     if (Is(s, "GPU Package") || Is(s, "GPU Power") || Is(s, "GPU PPT")) { g.Power ??= s.Value; }
                     break;
-                case SensorType.Data:
+                case SensorType.SmallData:
                     // Used memory keeps the first match, while the total is overwritten by any
                     // later match.
-                    if (Is(s, "GPU Memory Used") || Is(s, "D3D Dedicated Memory Used")) { g.VramUsedMb ??= s.Value / (1024f * 1024f); }
-                    else if (Is(s, "GPU Memory Total")) g.VramTotalMb = s.Value / (1024f * 1024f);
+                    if (Is(s, "GPU Memory Used") || Is(s, "D3D Dedicated Memory Used")) { g.VramUsedMb ??= s.Value; }
+                    else if (Is(s, "GPU Memory Total")) g.VramTotalMb = s.Value;
                     break;
             }
         }

@@ -5,15 +5,15 @@ namespace AlmeVan.Tests;
 
 public class OverlayMonitorTests
 {
-    private static Hardware Gpu(string name, HardwareType type, int index, float load, float temp, float usedBytes) =>
+    private static Hardware Gpu(string name, HardwareType type, int index, float load, float temp, float usedMb) =>
         new(name, type, new Identifier("gpu", index.ToString()),
         [
             new Sensor("GPU Core", SensorType.Load, load),
             new Sensor("GPU Core", SensorType.Temperature, temp),
             new Sensor("GPU Core", SensorType.Clock, 1800),
             new Sensor("GPU Power", SensorType.Power, 210),
-            new Sensor("GPU Memory Used", SensorType.Data, usedBytes),
-            new Sensor("GPU Memory Total", SensorType.Data, 8192f * 1024 * 1024)
+            new Sensor("GPU Memory Used", SensorType.SmallData, usedMb),
+            new Sensor("GPU Memory Total", SensorType.SmallData, 8192)
         ]);
 
     [Fact]
@@ -30,8 +30,8 @@ public class OverlayMonitorTests
             new Sensor("Core #2", SensorType.Clock, 4800),
             new Sensor("CPU Package", SensorType.Power, 88)
         ]);
-        var igpu = Gpu("Integrated", HardwareType.GpuIntel, 0, 44, 50, 512f * 1024 * 1024);
-        var dgpu = Gpu("Discrete", HardwareType.GpuNvidia, 1, 40, 70, 2048f * 1024 * 1024);
+        var igpu = Gpu("Integrated", HardwareType.GpuIntel, 0, 44, 50, 512);
+        var dgpu = Gpu("Discrete", HardwareType.GpuNvidia, 1, 40, 70, 2048);
         var computer = new Computer(cpu, igpu, dgpu) { IsCpuEnabled = true, IsGpuEnabled = true };
         var monitor = new OverlayMonitor(computer);
 

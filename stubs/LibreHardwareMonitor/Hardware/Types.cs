@@ -5,7 +5,7 @@ namespace LibreHardwareMonitor.Hardware;
 
 public enum HardwareType { Cpu, GpuAmd, GpuIntel, GpuNvidia, Memory, Motherboard }
 
-public enum SensorType { Clock, Data, Fan, Frequency, Load, Power, Temperature, Voltage }
+public enum SensorType { Clock, Data, Fan, Frequency, Load, Power, SmallData, Temperature, Voltage }
 
 public interface IVisitor
 {
