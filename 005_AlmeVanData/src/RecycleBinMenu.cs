@@ -110,7 +110,9 @@ internal static class RecycleBinMenu {
             if (bin == null) return null;  // Empty parent, nothing to do.
 
             // DeleteSubKeyTree throws when the subkey is absent, hence the existence check first.
-            if (bin.OpenSubKey(VerbName) != null)
+            bool verbExists;
+            using (var verbKey = bin.OpenSubKey(VerbName)) verbExists = verbKey != null;
+            if (verbExists)
                 bin.DeleteSubKeyTree(VerbName);
             // The task is deleted even when the verb key was not there.
             CleaningSchedule.Delete(TaskName);
