@@ -33,9 +33,10 @@ internal class RegTools {
 
             foreach (var subKey in vendorKey.GetSubKeyNames()) {
                 if (string.IsNullOrWhiteSpace(subKey)) continue;
-                if (vendorKey.OpenSubKey(subKey) == null) continue;
+                using var instanceKey = vendorKey.OpenSubKey(subKey);
+                if (instanceKey == null) continue;
                 // A missing Service value reads as an empty string, so that instance is skipped.
-                if (vendorKey.OpenSubKey(subKey)!.GetValue("Service", string.Empty) as string != "nvlddmkm") continue;
+                if (instanceKey.GetValue("Service", string.Empty) as string != "nvlddmkm") continue;
 
                 using var msiKey = MyRegistry.OpenSubKey(vendorKey,
                     subKey + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties", false);
@@ -90,19 +91,20 @@ internal class RegTools {
 
             foreach (var subKey in vendorKey.GetSubKeyNames()) {
                 if (string.IsNullOrWhiteSpace(subKey)) continue;
-                if (vendorKey.OpenSubKey(subKey) == null) continue;
-                if (vendorKey.OpenSubKey(subKey)!.GetValue("Service", string.Empty) as string != "nvlddmkm") continue;
+                using var instanceKey = vendorKey.OpenSubKey(subKey);
+                if (instanceKey == null) continue;
+                if (instanceKey.GetValue("Service", string.Empty) as string != "nvlddmkm") continue;
 
                 using var msiKey = MyRegistry.OpenSubKey(vendorKey,
                     subKey + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties", true);
                 if (msiKey == null) {
                     // Enabling always writes MessageNumberLimit 1 next to MSISupported 1.
-                    vendorKey.CreateSubKey(
-                            subKey + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties")
-                        .SetValue("MSISupported", 1, RegistryValueKind.DWord);
-                    vendorKey.CreateSubKey(
-                            subKey + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties")
-                        .SetValue("MessageNumberLimit", 1, RegistryValueKind.DWord);
+                    using (var supportedKey = vendorKey.CreateSubKey(
+                            subKey + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties"))
+                        supportedKey.SetValue("MSISupported", 1, RegistryValueKind.DWord);
+                    using (var limitKey = vendorKey.CreateSubKey(
+                            subKey + @"\Device Parameters\Interrupt Management\MessageSignaledInterruptProperties"))
+                        limitKey.SetValue("MessageNumberLimit", 1, RegistryValueKind.DWord);
                     NewLogs.AddMessage(LogEntry.ActionType.Tools, "MSI has been Enabled for Nvidia GPU");
                     continue;
                 }
