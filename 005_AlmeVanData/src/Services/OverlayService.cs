@@ -900,6 +900,8 @@ namespace AlmeVan.Data.Services
                 // The overlay may have been closed between gathering and this callback.
                 if (!IsVisible)
                 {
+                    StopOwnDpc();
+                    StopFps();
                     return; // closed while the tick was resolving
                 }
                 // Not displaying means the window is hidden and _wasDisplayed reset, so the next
@@ -993,6 +995,7 @@ namespace AlmeVan.Data.Services
             // Cleared before any early return, so frame generation is only reported on a tick that
             // read a valid pair of rates.
             _frameGenActive = false;
+            _fpsCurrent = 0;
             // Turning FPS off stops the monitor here, on the same tick.
             if (!cfg.ShowFps)
             {
@@ -1578,6 +1581,10 @@ namespace AlmeVan.Data.Services
             }
             // The pid and timestamp are recorded before the work, so a failed or empty resolve
             // also waits the full refresh period before retrying.
+            if (pid != _gameGpuPid)
+            {
+                _gameGpuName = null;
+            }
             _gameGpuPid = pid;
             _gameGpuTicks = Stopwatch.GetTimestamp();
             try
