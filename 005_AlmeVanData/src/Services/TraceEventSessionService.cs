@@ -25,6 +25,7 @@ namespace AlmeVan.Data.Services
         private readonly string _sessionName;
         private TraceEventSession? _session;
         private bool _disposed;
+        private readonly object _sync = new object();
 
         public TraceEventSessionService() : this("DpcLatencyMonitor") { }
         public TraceEventSessionService(string sessionName)
@@ -70,22 +71,27 @@ namespace AlmeVan.Data.Services
         /// </summary>
         public void StartProcessing()
         {
-            if (_disposed) throw new ObjectDisposedException(nameof(TraceEventSessionService));
-            // An active session from an earlier start is stopped and released first, so
-            // InitializeSession can create a session under the same name.
-            if (_session is { IsActive: true })
+            TraceEventSession session;
+            lock (_sync)
             {
-                _session?.Source.StopProcessing();
-                _session.Source.Kernel.ImageLoad -= OnImageLoad;
-                _session.Source.Kernel.All -= OnKernelAll;
-                _session.Stop();
-                _session.Dispose();
-                _session = null;
+                if (_disposed) throw new ObjectDisposedException(nameof(TraceEventSessionService));
+                // An active session from an earlier start is stopped and released first, so
+                // InitializeSession can create a session under the same name.
+                if (_session is { IsActive: true })
+                {
+                    _session?.Source.StopProcessing();
+                    _session.Source.Kernel.ImageLoad -= OnImageLoad;
+                    _session.Source.Kernel.All -= OnKernelAll;
+                    _session.Stop();
+                    _session.Dispose();
+                    _session = null;
+                }
+                InitializeSession();
+                session = _session!;
             }
-            InitializeSession();
             // The kernel handlers, and so all subscribers, run synchronously on this thread, so a
             // slow subscriber delays the next event.
-            _session!.Source.Process();
+            session.Source.Process();
         }
 
         /// <summary>
@@ -95,13 +101,16 @@ namespace AlmeVan.Data.Services
         {
             // A no-op when nothing is running or the service is disposed; clearing _session lets a
             // later StartProcessing build a fresh session.
-            if (_session != null && !_disposed)
+            lock (_sync)
             {
-                _session?.Source.StopProcessing();
-                _session.Source.Kernel.ImageLoad -= OnImageLoad;
-                _session.Source.Kernel.All -= OnKernelAll;
-                _session.Dispose();
-                _session = null;
+                if (_session != null && !_disposed)
+                {
+                    _session?.Source.StopProcessing();
+                    _session.Source.Kernel.ImageLoad -= OnImageLoad;
+                    _session.Source.Kernel.All -= OnKernelAll;
+                    _session.Dispose();
+                    _session = null;
+                }
             }
         }
 
@@ -120,12 +129,15 @@ namespace AlmeVan.Data.Services
         /// </summary>
         public void Dispose()
         {
-            if (!_disposed && _session != null)
+            lock (_sync)
             {
-                _session?.Source.StopProcessing();
-                _session.Source.Kernel.ImageLoad -= OnImageLoad;
-                _session.Source.Kernel.All -= OnKernelAll;
-                _session.Dispose();
+                if (!_disposed && _session != null)
+                {
+                    _session?.Source.StopProcessing();
+                    _session.Source.Kernel.ImageLoad -= OnImageLoad;
+                    _session.Source.Kernel.All -= OnKernelAll;
+                    _session.Dispose();
+                }
                 _disposed = true;
             }
         }

@@ -45,4 +45,12 @@ public class DpcStatisticsTests
         history.Append([1, 2, 3]);
         Assert.Equal(LatencyHistory.Capacity + 1, history.Revision);
     }
+
+    [Fact]
+    public void ADisposedSessionServiceStartsNoSession()
+    {
+        var service = new AlmeVan.Data.Services.TraceEventSessionService("AlmeVanTest");
+        service.Dispose();
+        Assert.Throws<ObjectDisposedException>(service.StartProcessing);
+    }
 }
