@@ -32,7 +32,7 @@ namespace AlmeVan.Data.Theming
         /// </summary>
         private static ResourceDictionary _applied;
 
-        public IReadOnlyList<string> AvailableThemes { get; } = Codes;
+        public IReadOnlyList<string> AvailableThemes => Codes;
 
         /// <summary>
         /// Starts at 0, so the instance reports dark until Current or Apply changes it.
