@@ -598,7 +598,11 @@ internal class Tools
         if (OperatingSystem.IsWindowsVersionAtLeast(10, 0, 10240, 0) && Directory.Exists(dir)) {
             //check if reboot updates exists
             if (Directory.EnumerateDirectories(dir, "Reboot*",
-                SearchOption.TopDirectoryOnly).Any()) return;
+                SearchOption.TopDirectoryOnly).Any()) {
+                Messenger.Instance.EnableMainTabs(true);
+                NewLogs.AddMessage(LogEntry.ActionType.Tools, "Windows Update auto Reboot is now Disabled.");
+                return;
+            }
 
             //rename reboot tasks
             foreach (var file in Directory.EnumerateFiles(dir, "Reboot*",
@@ -655,7 +659,6 @@ internal class Tools
                 // Both branches act on the kernel key that was opened writable. The registry write
                 // needs HKLM write access, and any exception is shown in a message box instead of
                 // propagating.
-                subKey?.CreateSubKey(@"SYSTEM\CurrentControlSet\Control\Session Manager\kernel");
                 // Writes GlobalTimerResolutionRequests as DWORD 1, the value
                 // VerifyGlobalTimerResolution compares against.
                 subKey?.SetValue("GlobalTimerResolutionRequests", 1, RegistryValueKind.DWord);
