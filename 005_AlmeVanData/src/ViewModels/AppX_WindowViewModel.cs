@@ -43,6 +43,7 @@ namespace AlmeVan.Data.ViewModels
         private bool _sortAscending = true;
         private bool _syncingSelection;        // SelectAll <-> item sync guard
         private bool _bulkUpdating;            // suppress per-item notifications
+        private readonly object _itemsLock = new object();
         #endregion
 
         #region Constructor
@@ -61,7 +62,7 @@ namespace AlmeVan.Data.ViewModels
             Refresh = new RelayCommand(LoadAppxAsync, CanLoadAppxAsync);         // register refresh command
             // Lets LoadAppxAsync add rows from its Task.Run worker while the view is bound to
             // Items on the UI thread.
-            BindingOperations.EnableCollectionSynchronization(Items, new object());
+            BindingOperations.EnableCollectionSynchronization(Items, _itemsLock);
             // The initial load starts from the constructor and is not awaited, so the window can
             // open while the list is still empty.
             Refresh.Execute(null);
@@ -232,6 +233,8 @@ namespace AlmeVan.Data.ViewModels
             UnsubscribeAllItems();
             if (Items.Count != 0) Items.Clear();
 
+            try
+            {
             await Task.Run(() =>
             {
                 // On an OS older than that build the list stays empty, and the method still
@@ -264,7 +267,10 @@ namespace AlmeVan.Data.ViewModels
                         // Each row is watched so that a manual check or uncheck refreshes
                         // SelectAll and the remove command.
                         row.PropertyChanged += OnItemPropertyChanged;
-                        Items.Add(row);
+                        lock (_itemsLock)
+                        {
+                            Items.Add(row);
+                        }
                     }
                     catch (COMException)
                     {
@@ -277,12 +283,15 @@ namespace AlmeVan.Data.ViewModels
                     }
                 }
             });
-
+            }
+            finally
+            {
             // This runs after the worker finishes, so the tri-state reflects the rows just loaded.
             SyncSelectAllState();
             _loading = false;
             AnimationVisibility = System.Windows.Visibility.Collapsed;
             AnimationStart = false;
+            }
         }
 
         /// <summary>
