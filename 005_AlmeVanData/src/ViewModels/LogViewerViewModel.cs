@@ -34,11 +34,11 @@ public class LogViewerViewModel : ViewModelBase, ILogViewerViewModel
             Count = count;
             _key = key;
             _args = args;
-            Loc.Instance.PropertyChanged += (_, e) =>
+            PropertyChangedEventManager.AddHandler(Loc.Instance, (_, e) =>
             {
                 if (e.PropertyName == nameof(Loc.CurrentLanguage))
                     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(Label)));
-            };
+            }, string.Empty);
         }
 
         public int Count { get; }
