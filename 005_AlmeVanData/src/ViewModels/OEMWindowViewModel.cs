@@ -51,7 +51,7 @@ namespace AlmeVan.Data.ViewModels
             /// by a comma and a version containing no whitespace at the end of the line.
             /// </summary>
             private static readonly string InfDriverVerPattern = @"^\s*DriverVer\s*=\s*(\d{2}/\d{2}/\d{4})\s*,\s*(\S+)$";
-            private static readonly string InfSourceDisksFilesPattern = @"^\s*SourceDisksFiles\s*=\s*(.*)$";
+            private static readonly string InfSourceDisksFilesPattern = @"^\s*\[SourceDisksFiles(\.[^\]]*)?\]\s*$";
             /// <summary>
             /// Searches only the top level of the INF folder; files whose parsing failed come back
             /// as null and are left out.
@@ -70,9 +70,9 @@ namespace AlmeVan.Data.ViewModels
                 return oemInfDetailsList;
             }
             /// <summary>
-            /// Every line is tested against all five patterns without tracking sections, so for
-            /// each field the last matching line in the file wins; fields with no match keep their
-            /// defaults.
+            /// Every line is tested against all five patterns; only [SourceDisksFiles] sections are
+            /// tracked, so for each other field the last matching line in the file wins; fields
+            /// with no match keep their defaults.
             /// </summary>
             public static OemWindowModel? GetOemInfDetailsFromFile(string infFileName)
             {
@@ -83,6 +83,8 @@ namespace AlmeVan.Data.ViewModels
                     // Built lazily on the first %key% provider and reused for any later provider
                     // lines in the same file.
                     Dictionary<string, string> stringsSection = null;
+                    List<string> sourceDisksFiles = [];
+                    bool inSourceDisksFiles = false;
                     foreach (var lineRaw in lines)
                     {
                         var line = lineRaw.Trim();
@@ -127,11 +129,17 @@ namespace AlmeVan.Data.ViewModels
                             oemInfDetails.DriverDate = driverDateRaw;
                             oemInfDetails.DriverVer = driverVerRaw;
                         }
-                        // The raw text is split on commas only, so each entry keeps its
-                        // surrounding spaces.
+                        // Each entry line of a [SourceDisksFiles] section contributes the file
+                        // name before its '='.
                         if (sourceDisksMatch.Success)
-                            oemInfDetails.SourceDisksFiles = sourceDisksMatch.Groups[1].Value.Split(',');
+                            inSourceDisksFiles = true;
+                        else if (line.StartsWith('['))
+                            inSourceDisksFiles = false;
+                        else if (inSourceDisksFiles && line.Length > 0 && !line.StartsWith(';'))
+                            sourceDisksFiles.Add(line.Split('=')[0].Trim());
                     }
+                    if (sourceDisksFiles.Count > 0)
+                        oemInfDetails.SourceDisksFiles = [.. sourceDisksFiles];
                     return oemInfDetails;
                 }
                 catch (Exception ex)
@@ -228,6 +236,7 @@ namespace AlmeVan.Data.ViewModels
         private bool _sortAscending = true;
         private bool _loading;
         private bool _animationStart;
+        private readonly object _itemsLock = new();
         /// <summary>
         /// Collection synchronization is enabled before Refresh runs, because the load adds to
         /// Items from a thread-pool thread; the AppClosing subscription closes this window together
@@ -243,7 +252,7 @@ namespace AlmeVan.Data.ViewModels
             CloseWindowCommand = new RelayCommand(OnCloseWindow);
             SortCommand = new RelayCommand(ExecuteSortByName);
             Refresh = new RelayCommand(LoadOemsAsync, CanLoadOems);
-            BindingOperations.EnableCollectionSynchronization(Items, new object());
+            BindingOperations.EnableCollectionSynchronization(Items, _itemsLock);
             // Loading starts as soon as the view model is constructed.
             Refresh.Execute(null);
         }
@@ -313,7 +322,7 @@ namespace AlmeVan.Data.ViewModels
                     if (item == null || string.IsNullOrWhiteSpace(item.FileName)) continue;
                     try
                     {
-                        Items.Add(new OemWindowModel
+                        var model = new OemWindowModel
                         {
                             FileName = item.FileName,
                             StoreLocation = SetupAPI.GetDriverStoreLocation(item.FileName),
@@ -323,7 +332,9 @@ namespace AlmeVan.Data.ViewModels
                             DriverVer = item.DriverVer,
                             DriverDate = item.DriverDate,
                             SourceDisksFiles = item.SourceDisksFiles
-                        });
+                        };
+                        lock (_itemsLock)
+                            Items.Add(model);
                     }
                     catch (COMException)
                     { }
