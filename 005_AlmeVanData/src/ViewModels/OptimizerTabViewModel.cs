@@ -240,6 +240,19 @@ public class OptimizerTabViewModel : ViewModelBase, IOptimizerTabViewModel
             Persist();
             RefreshRebootNotice();
         }
+        catch (Exception ex)
+        {
+            _suppress = true;
+            // On failure each box takes the state read back from the system, or, where that cannot
+            // be read, whether its Id is still in the saved applied list.
+            foreach (OptimizationItem item in applied)
+                item.IsApplied = OptimizerEngine.DetectApplied(item) ?? Settings.AppliedItemIds.Contains(item.Id);
+            _suppress = false;
+            Persist();
+            RefreshRebootNotice();
+            MessageBox.Show(Loc.T("Opt_OperationFailed", ex.Message), "AlmeVan",
+                MessageBoxButton.OK, MessageBoxImage.Warning);
+        }
         finally
         {
             IsBusy = false;
