@@ -369,6 +369,8 @@ public class RegistryTabViewModel : ViewModelBase, IRegistryTabViewModel
         // fixed column width.
         CountResult = Visibility.Hidden;
         RegistryView.Clear();
+        Fix = false;
+        AllChecked = false;
         ColumnWidth = 90;
 
         AnimationVisibility = Visibility.Visible;
