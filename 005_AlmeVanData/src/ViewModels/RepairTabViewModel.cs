@@ -199,19 +199,24 @@ namespace AlmeVan.Data.ViewModels
 
             // Task.Run keeps the scan off the UI thread so the window stays responsive.
             // RunRepairProcess receives this instance while it runs.
-            await Task.Run(() =>
+            try
             {
-                Tools.RunRepairProcess(this);
-            });
-            // Runs back on the UI thread only after the scan task has finished, so the log is
-            // written once, after the scan.
-            Logs.RepairLogs(logPath, this);
-
-            Btn_fixWindowsAnimeVisibility = Visibility.Collapsed;
-            // Passing null removes the pulse animation from the brush's Color property before the
-            // normal button is shown again.
-            Btn_fixWindowsAnimeBackground.BeginAnimation(SolidColorBrush.ColorProperty, null);
-            Btn_fixWindows = Visibility.Visible;
+                await Task.Run(() =>
+                {
+                    Tools.RunRepairProcess(this);
+                });
+                // Runs back on the UI thread only after the scan task has finished, so the log is
+                // written once, after the scan.
+                Logs.RepairLogs(logPath, this);
+            }
+            finally
+            {
+                Btn_fixWindowsAnimeVisibility = Visibility.Collapsed;
+                // Passing null removes the pulse animation from the brush's Color property before the
+                // normal button is shown again.
+                Btn_fixWindowsAnimeBackground.BeginAnimation(SolidColorBrush.ColorProperty, null);
+                Btn_fixWindows = Visibility.Visible;
+            }
         }
 
         private void OnOpenDismLog()
