@@ -47,9 +47,11 @@ namespace AlmeVan.Data.ViewModels
             ItemsView = CollectionViewSource.GetDefaultView(Items);
             Process[] App = Process.GetProcessesByName("AlmeVan");
             if (App.Length != 0)
-                _sessionID = App[0].SessionId;
+                _sessionID = Process.GetCurrentProcess().SessionId;
             else
                 _sessionID = 0;
+            foreach (Process p in App)
+                p.Dispose();
             GetProcess();
         }
         public TimerResolutionViewModel(IWindowService windowService)
@@ -58,13 +60,15 @@ namespace AlmeVan.Data.ViewModels
             _windowService = windowService;
             Items = new ObservableCollection<TimerResolutionModel>();
             ItemsView = CollectionViewSource.GetDefaultView(Items);
-            // The session comes from the first process named AlmeVan. If none is found, session 0
-            // is used, and only processes in session 0 are listed.
+            // The session comes from the current process when a process named AlmeVan is found. If
+            // none is found, session 0 is used, and only processes in session 0 are listed.
             Process[] App = Process.GetProcessesByName("AlmeVan");
             if (App.Length != 0)
-                _sessionID = App[0].SessionId;
+                _sessionID = Process.GetCurrentProcess().SessionId;
             else
                 _sessionID = 0;
+            foreach (Process p in App)
+                p.Dispose();
             // Runs before the commands are created, so the list is already filled when the window
             // first binds.
             GetProcess();
@@ -133,6 +137,9 @@ namespace AlmeVan.Data.ViewModels
                     Items.Add(new TimerResolutionModel { Id = p.Id, Name = p.ProcessName });
                 }
             }
+
+            foreach (Process p in _processInfo)
+                p.Dispose();
         }
 
         private void ExecuteRemoveProcess()
