@@ -37,6 +37,8 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
     private bool _animationStart;
     private string _statusText;
     private List<WuHideWindowModel> _selection = new();
+    private readonly object _itemsLock = new();
+    private bool _closed;
 
     public WuHideWindowViewModel(IWindowService windowService)
     {
@@ -49,7 +51,7 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
 
         // Registers Items with WPF's binding engine for cross-thread access, because
         // AddUpdatesFromResult adds rows from the Task.Run worker.
-        BindingOperations.EnableCollectionSynchronization(Items, new object());
+        BindingOperations.EnableCollectionSynchronization(Items, _itemsLock);
         ItemsView = CollectionViewSource.GetDefaultView(Items);
 
         CloseWindowCommand = new RelayCommand(OnCloseWindow);
@@ -202,7 +204,11 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
     private void OnCloseWindow()
     {
         Messenger.Instance.AppClosing -= OnCloseWindow;
-        ReleaseComUpdates();
+        lock (_itemsLock)
+        {
+            _closed = true;
+            ReleaseComUpdates();
+        }
         _windowService.CloseWindow(this);
     }
 
@@ -275,6 +281,8 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
             Items.Clear();
         }
 
+        var failed = false;
+
         await Task.Run(() =>
         {
             dynamic session = null;
@@ -290,6 +298,7 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
                 {
                     // StatusText is set through the dispatcher because this code runs on the
                     // worker thread.
+                    failed = true;
                     System.Windows.Application.Current.Dispatcher.Invoke(() => StatusText = "Windows Update API is not available on this system.");
                     return;
                 }
@@ -303,6 +312,7 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
             }
             catch (Exception ex)
             {
+                failed = true;
                 NewLogs.AddCritical(LogEntry.ActionType.Tools, ex.Message);
                 System.Windows.Application.Current.Dispatcher.Invoke(() => StatusText = "Error: " + ex.Message);
             }
@@ -325,9 +335,11 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
         _loading = false;
         AnimationVisibility = Visibility.Collapsed;
         AnimationStart = false;
-        // This runs on every path and replaces any status set inside the task with the final
-        // counts.
-        UpdateStatusText();
+        // When the search succeeded, this replaces the searching status with the final counts.
+        if (!failed)
+        {
+            UpdateStatusText();
+        }
     }
 
     private void AddUpdatesFromResult(dynamic updates)
@@ -404,16 +416,25 @@ public class WuHideWindowViewModel : ViewModelBase, IWuHideWindowViewModel
 
                 // The live COM update is stored on the row. ReleaseComUpdates releases it later,
                 // and SetHidden writes through it.
-                Items.Add(new WuHideWindowModel
+                lock (_itemsLock)
                 {
-                    Title = update.Title ?? string.Empty,
-                    KBArticle = kbArticle,
-                    UpdateId = updateId,
-                    Category = category,
-                    DriverHardwareID = driverHardwareId,
-                    IsHidden = isHidden,
-                    ComUpdate = update
-                });
+                    if (_closed)
+                    {
+                        Marshal.ReleaseComObject(update);
+                        continue;
+                    }
+
+                    Items.Add(new WuHideWindowModel
+                    {
+                        Title = update.Title ?? string.Empty,
+                        KBArticle = kbArticle,
+                        UpdateId = updateId,
+                        Category = category,
+                        DriverHardwareID = driverHardwareId,
+                        IsHidden = isHidden,
+                        ComUpdate = update
+                    });
+                }
             }
             catch (Exception ex)
             {
