@@ -77,8 +77,9 @@ namespace AlmeVan.Data.Views
                 }
                 else
                 {
-                    var menu = (view.ItemContainerGenerator
-                        .ContainerFromItem(view.SelectedItem) as ListViewItem).ContextMenu;
+                    var menu = GetRealizedSelectedMenu(view);
+                    if (menu == null)
+                        return;
                     if ((menu.Items[0] as MenuItem).Visibility == Visibility.Visible)
                         (menu.Items[0] as MenuItem).Visibility = Visibility.Collapsed;
                     if ((menu.Items[1] as MenuItem).Visibility == Visibility.Collapsed)
@@ -86,6 +87,14 @@ namespace AlmeVan.Data.Views
                     if ((menu.Items[2] as MenuItem).Visibility == Visibility.Collapsed)
                         (menu.Items[2] as MenuItem).Visibility = Visibility.Visible;
                 }
+        }
+
+        private static ContextMenu GetRealizedSelectedMenu(ListView view)
+        {
+            foreach (var item in view.SelectedItems)
+                if (view.ItemContainerGenerator.ContainerFromItem(item) is ListViewItem row)
+                    return row.ContextMenu;
+            return null;
         }
 
         // ctrl + c 复制内容到系统剪贴板
