@@ -157,7 +157,10 @@ public partial class MonitoringTabView : UserControl
 			}
 			else
 			{
-				ContextMenu menu = (view.ItemContainerGenerator.ContainerFromItem(view.SelectedItem) as ListViewItem).ContextMenu;
+				ContextMenu menu = (view.ItemContainerGenerator.ContainerFromItem(view.SelectedItem) as ListViewItem)?.ContextMenu;
+
+				if (menu is null)
+					return;
 
 				if ((menu.Items[0] as MenuItem).Visibility == Visibility.Visible)
 					(menu.Items[0] as MenuItem).Visibility = Visibility.Collapsed;
