@@ -504,7 +504,7 @@ public sealed class MainViewModel : INotifyPropertyChanged, IDisposable
         {
             // A process that has already exited makes the lookup throw, and that failure is
             // reported through Kill_Failed.
-            var proc = System.Diagnostics.Process.GetProcessById(vm.ProcessId);
+            using var proc = System.Diagnostics.Process.GetProcessById(vm.ProcessId);
             proc.Kill();
             // Waits at most 3000 ms on the calling thread before reporting.
             proc.WaitForExit(3000);
