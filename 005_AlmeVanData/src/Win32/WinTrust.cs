@@ -24,10 +24,10 @@ namespace AlmeVan.Data.Win32
 
         private const uint WTD_UI_NONE = 2;
         /// <summary>
-        /// Revocation is not checked, so a revoked but otherwise valid certificate still passes
-        /// Verify.
+        /// Revocation is not checked.
         /// </summary>
         private const uint WTD_REVOKE_NONE = 0x00000000;
+        private const uint WTD_REVOKE_WHOLECHAIN = 0x00000001;
         private const uint WTD_CHOICE_FILE = 1;
         private const uint WTD_STATEACTION_VERIFY = 1;
         private const uint WTD_STATEACTION_CLOSE = 2;
@@ -106,7 +106,7 @@ namespace AlmeVan.Data.Win32
                 {
                     cbStruct = (uint)Marshal.SizeOf<WINTRUST_DATA>(),
                     dwUIChoice = WTD_UI_NONE,
-                    fdwRevocationChecks = WTD_REVOKE_NONE,
+                    fdwRevocationChecks = WTD_REVOKE_WHOLECHAIN,
                     dwUnionChoice = WTD_CHOICE_FILE,
                     pFile = fileInfoPtr,
                     dwStateAction = WTD_STATEACTION_VERIFY,
