@@ -112,6 +112,7 @@ internal sealed class WindowsNativeHardwareBackend : NativeHardwareBackend
         SafeFileHandle? handle = null;
         var createdService = false;
         var startedService = false;
+        var extractedDriver = false;
 
         // Held until the method returns, including through the catch block, so cleanup after a
         // failure also runs under the lock.
@@ -124,6 +125,7 @@ internal sealed class WindowsNativeHardwareBackend : NativeHardwareBackend
             RequireAbsentDevice(options.DevicePath);
             DriverDevice.EnsureDriverExtractionPathIsSafe(extractedDriverPath);
             DriverDevice.ExtractDriver(options, extractedDriverPath);
+            extractedDriver = true;
 
             // The validated source stays open for the whole service start and is disposed before
             // the device is opened.
@@ -199,6 +201,14 @@ internal sealed class WindowsNativeHardwareBackend : NativeHardwareBackend
             diagnosticCollector.Complete(false, ex.FullExceptionString());
             // Cleanup runs before the rethrow, and throw; keeps the original stack trace.
             CleanupFailedOpen(options, handle, extractedDriverPath, createdService, startedService);
+            // No service was created or started, so the file this call extracted is removed here.
+            if (extractedDriver &&
+                !createdService &&
+                !startedService &&
+                options.DeleteExtractedDriverOnDispose)
+            {
+                DriverDevice.TryDeleteExtractedFile(extractedDriverPath);
+            }
 
             backend = null;
             failure = null;
