@@ -53,6 +53,10 @@ public class GameSessionTests
         tracker.Update([Proc(1, "gpuonly", gpu: 60), Proc(2, "small", 1500), Proc(3, "big", 3000), Proc(4, "busy", 500, gpu: 99)]);
         Assert.Equal("big", tracker.CurrentSession?.GameName);
         Assert.Equal(1, ended);
+        // Listed after the game, a busier GPU-only process does not take its place.
+        tracker.Update([Proc(3, "big", 3000), Proc(1, "gpuonly", gpu: 60)]);
+        Assert.Equal("big", tracker.CurrentSession?.GameName);
+        Assert.Equal(1, ended);
     }
 
     [Fact]

@@ -47,7 +47,8 @@ public sealed class GameSessionTracker
             if (!hasVram && !hasGpu) continue;
             if (gameProcess is not null
                 && (!hasVram || (p.DedicatedUsage ?? 0UL) <= (gameProcess.DedicatedUsage ?? 0UL))
-                && (hasVram || p.GpuEnginePercent <= gameProcess.GpuEnginePercent))
+                && (hasVram || gameProcess.DedicatedUsage >= GameStartThreshold
+                    || p.GpuEnginePercent <= gameProcess.GpuEnginePercent))
                 continue;
             gameProcess = p;
         }
