@@ -1,5 +1,6 @@
 using AlmeVan.Data;
 using AlmeVan.Data.Models;
+using AlmeVan.Data.Theming;
 
 namespace AlmeVan.Tests;
 
@@ -30,6 +31,11 @@ public class ManageOptionsTests
         Assert.Equal(["example.com|sid"], loaded.FileClean.CookieWhitelist);
         Assert.Equal(OverlayCorner.BottomRight, loaded.Overlay.Corner);
         Assert.Equal(600, loaded.WindowPlacement["Main"].Height);
+
+        // As at the start: the saved scale is restored, and both pickers list the saved choices.
+        UiScale.Restore(loaded.UiScale);
+        Assert.Contains(UiScale.Instance.Percent, UiScale.Instance.AvailableScales);
+        Assert.Contains(loaded.Theme, Theme.Instance.AvailableThemes);
     }
 
     [Fact]

@@ -19,13 +19,13 @@ namespace AlmeVan.Data.Theming
     // element via a LayoutTransform; the overlay window is skipped.
     public sealed class UiScale : INotifyPropertyChanged
     {
-        public static UiScale Instance { get; } = new();
-
         /// <summary>
         /// Preset percentages used only to build the labels; Scale itself accepts any value in the
         /// clamp range.
         /// </summary>
         private static readonly int[] Steps = { 100, 110, 125, 150 };
+
+        public static UiScale Instance { get; } = new();
 
         public static void Apply(Window window)
         {
