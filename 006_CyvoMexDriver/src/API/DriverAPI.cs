@@ -17,6 +17,7 @@ using CyvoMex.Core.Interop.Windows.Native;
 using OperatingSystem = CyvoMex.Core.Platform.OperatingSystem;
 using CyvoMex.Driver.Backends;
 using CyvoMex.Driver.Backends.Linux;
+using CyvoMex.Driver.Interop;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Driver.Interop.Models;
 using CyvoMex.Driver.Interop.Structures;
@@ -46,7 +47,7 @@ namespace CyvoMex.Driver.API
 
         // ACPI
         private static readonly uint IOCTL_ACPI_THERMAL_TEMPERATURE_READ =
-            Kernel32.CtlCode(32768u, 2272u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_ACPI_THERMAL_BASE, IoControlMethod.Buffered, IoControlAccess.Read);
 
         // CPU
         // AMD
@@ -221,14 +222,14 @@ namespace CyvoMex.Driver.API
 
         // Driver
         private static readonly uint IOCTL_GET_VERSION =
-            Kernel32.CtlCode(32768u, 2049u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_CORE_BASE + 1, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Initialization is sent with no input and returns a DriverInitializationResult.
         /// TryInitialize checks its size, version, state and status.
         /// </summary>
         private static readonly uint IOCTL_HAWK_INITIALIZE =
-            Kernel32.CtlCode(32768u, 2050u, IoControlMethod.Buffered, IoControlAccess.ReadWrite);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_CORE_BASE + 2, IoControlMethod.Buffered, IoControlAccess.ReadWrite);
 
         /// <summary>
         /// Generic hardware access code used by TryHardwareAccessUnlocked for every
@@ -236,7 +237,7 @@ namespace CyvoMex.Driver.API
         /// each space before this code is sent.
         /// </summary>
         private static readonly uint IOCTL_HAWK_HARDWARE_ACCESS =
-            Kernel32.CtlCode(32768u, 2051u, IoControlMethod.Buffered, IoControlAccess.ReadWrite);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_CORE_BASE + 3, IoControlMethod.Buffered, IoControlAccess.ReadWrite);
 
         // SMBus
         private const int SMBusSnapshotMaximumAttempts = 4;
@@ -247,27 +248,27 @@ namespace CyvoMex.Driver.API
         /// identification reader makes.
         /// </summary>
         private static readonly uint IOCTL_SMB_GET =
-            Kernel32.CtlCode(32768u, 2208u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_SMBUS_BASE, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Identify and candidates share one reader, TryReadSMBusIdentificationResults, and return
         /// the same entry layout. Only the control code differs.
         /// </summary>
         private static readonly uint IOCTL_SMB_IDENTIFY =
-            Kernel32.CtlCode(32768u, 2209u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_SMBUS_BASE + 1, IoControlMethod.Buffered, IoControlAccess.Read);
 
         private static readonly uint IOCTL_SMB_SET =
-            Kernel32.CtlCode(32768u, 2210u, IoControlMethod.Buffered, IoControlAccess.Write);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_SMBUS_BASE + 2, IoControlMethod.Buffered, IoControlAccess.Write);
 
         private static readonly uint IOCTL_SMB_CANDIDATES =
-            Kernel32.CtlCode(32768u, 2211u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_SMBUS_BASE + 3, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Sent with no input and no output buffer. TryActivateExperimentalSMBusControllers relies
         /// only on whether the call succeeds.
         /// </summary>
         private static readonly uint IOCTL_SMB_ACTIVATE_EXPERIMENTAL =
-            Kernel32.CtlCode(32768u, 2212u, IoControlMethod.Buffered, IoControlAccess.Write);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_SMBUS_BASE + 4, IoControlMethod.Buffered, IoControlAccess.Write);
 
         // EC
         private static readonly uint IOCTL_EMBEDDED_CONTROLLER_MMIO_READ =
@@ -317,13 +318,13 @@ namespace CyvoMex.Driver.API
 
         // IPMI
         private static readonly uint IOCTL_IPMI_READ =
-            Kernel32.CtlCode(32768u, 2148u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, 2148u, IoControlMethod.Buffered, IoControlAccess.Read);
         /// <summary>
         /// The two adapter-specific IPMI routes use functions 2150 and 2151, which equal the EC
         /// base 2144 plus 6 and 7. Giving those offsets to EC codes would produce the same numbers.
         /// </summary>
         private static readonly uint IOCTL_IPMI_H13SRA_SPD_READ =
-            Kernel32.CtlCode(32768u, 2150u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, 2150u, IoControlMethod.Buffered, IoControlAccess.Read);
         /// <summary>
         /// Number of bytes a successful SPD page response must carry. TryReadIPMIPacket rejects a
         /// completion-code-zero reply whose length differs.
@@ -334,7 +335,7 @@ namespace CyvoMex.Driver.API
         /// register, as mapped in TryReadH13SRASpdThermalRegister.
         /// </summary>
         private static readonly uint IOCTL_IPMI_H13SRA_SPD_THERMAL_READ =
-            Kernel32.CtlCode(32768u, 2151u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, 2151u, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Declared internal rather than private, so other code in the assembly can use it. Offset
@@ -345,24 +346,24 @@ namespace CyvoMex.Driver.API
 
         // Mainboard Chip
         private static readonly uint IOCTL_MAINBOARD_CHIP_DETECT =
-            Kernel32.CtlCode(32768u, 2176u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Identification uses the same two-phase size probe and fetch as the SMBus snapshot, under
         /// the ISA bus lock.
         /// </summary>
         private static readonly uint IOCTL_MAINBOARD_CHIP_IDENTIFY =
-            Kernel32.CtlCode(32768u, 2177u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 1, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// One code serves both register reads and writes. The packet's operation field selects the
         /// direction.
         /// </summary>
         private static readonly uint IOCTL_MAINBOARD_CHIP_REGISTER_ACCESS =
-            Kernel32.CtlCode(32768u, 2178u, IoControlMethod.Buffered, IoControlAccess.ReadWrite);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 2, IoControlMethod.Buffered, IoControlAccess.ReadWrite);
 
         private static readonly uint IOCTL_MAINBOARD_CHIP_CONFIGURATION_READ =
-            Kernel32.CtlCode(32768u, 2179u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 3, IoControlMethod.Buffered, IoControlAccess.Read);
         /// <summary>
         /// Number of probe and fetch rounds the mainboard identification reader makes before it
         /// returns the last retryable failure.
@@ -374,18 +375,18 @@ namespace CyvoMex.Driver.API
         /// with the operation carried in the packet.
         /// </summary>
         private static readonly uint IOCTL_MAINBOARD_CHIP_CONFIGURATION_CTRL =
-            Kernel32.CtlCode(32768u, 2180u, IoControlMethod.Buffered, IoControlAccess.Write);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 4, IoControlMethod.Buffered, IoControlAccess.Write);
 
         /// <summary>
         /// Used by TryRegisterMainboardChipTransport, which sends the chip packet in and reads the
         /// same packet back as the registration result.
         /// </summary>
         private static readonly uint IOCTL_MAINBOARD_CHIP_REGISTER_TRANSPORT =
-            Kernel32.CtlCode(32768u, 2181u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 5, IoControlMethod.Buffered, IoControlAccess.Read);
 
         // Network
         private static readonly uint IOCTL_NETWORK_AQUANTIA_TEMPERATURE_READ =
-            Kernel32.CtlCode(32768u, 2304u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_NETWORK_THERMAL_BASE, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Highest adapter index the indexed network temperature read accepts, so indices 0 through
@@ -395,7 +396,7 @@ namespace CyvoMex.Driver.API
 
         // Storage
         private static readonly uint IOCTL_STORAGE_SMART_READ =
-            Kernel32.CtlCode(32768u, 2336u, IoControlMethod.Buffered, IoControlAccess.Read);
+            Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, InteropConstants.HAWK_IOCTL_STORAGE_BASE, IoControlMethod.Buffered, IoControlAccess.Read);
 
         /// <summary>
         /// Sends a thermal zone device path and reads back one 32-bit value. A path that is blank,
@@ -1086,8 +1087,8 @@ namespace CyvoMex.Driver.API
         private static uint CreateCPUIoctl(uint functionOffset, IoControlAccess access)
         {
             return Kernel32.CtlCode(
-                32768u,
-                2112u + functionOffset,
+                InteropConstants.HAWK_DEVICE_TYPE,
+                InteropConstants.HAWK_IOCTL_CPU_BASE + functionOffset,
                 IoControlMethod.Buffered,
                 access);
         }
@@ -2163,8 +2164,8 @@ namespace CyvoMex.Driver.API
             IoControlAccess access)
         {
             return Kernel32.CtlCode(
-                32768u,
-                2144u + functionOffset,
+                InteropConstants.HAWK_DEVICE_TYPE,
+                InteropConstants.HAWK_IOCTL_EMBEDDED_CONTROLLER_BASE + functionOffset,
                 IoControlMethod.Buffered,
                 access);
         }
@@ -2206,8 +2207,8 @@ namespace CyvoMex.Driver.API
         private static uint CreateGPUIoctl(uint functionOffset, IoControlAccess access)
         {
             return Kernel32.CtlCode(
-                32768u,
-                2240u + functionOffset,
+                InteropConstants.HAWK_DEVICE_TYPE,
+                InteropConstants.HAWK_IOCTL_GPU_BASE + functionOffset,
                 IoControlMethod.Buffered,
                 access);
         }
