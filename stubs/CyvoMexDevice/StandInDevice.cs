@@ -14,6 +14,7 @@ using System.Runtime.InteropServices;
 using CyvoMex.Core.Interop.Windows.Enums;
 using CyvoMex.Core.Interop.Windows.Native;
 using CyvoMex.Driver.Backends;
+using CyvoMex.Driver.Interop;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Driver.Interop.Structures;
 
@@ -21,8 +22,6 @@ namespace CyvoMexDevice;
 
 public sealed class StandInDevice : NativeHardwareBackend
 {
-    private const uint DeviceType = 0x8000;
-    private const int MoreData = 234;
     private const int PagedEepromPageLength = 256;
     private const int HubPageLength = 128;
     private const byte DDR4PageZeroAddress = 0x36;
@@ -36,26 +35,26 @@ public sealed class StandInDevice : NativeHardwareBackend
     /// </summary>
     private const byte BMCDataNotPresent = 0xCB;
 
-    private static readonly uint SMBusRead = Code(2208, IoControlAccess.Read);
-    private static readonly uint SMBusIdentify = Code(2209, IoControlAccess.Read);
-    private static readonly uint SMBusWrite = Code(2210, IoControlAccess.Write);
-    private static readonly uint SMBusActivateExperimental = Code(2212, IoControlAccess.Write);
-    private static readonly uint HardwareAccess = Code(2051, IoControlAccess.ReadWrite);
-    private static readonly uint AmdPciConfigRead = Code(2112 + 2, IoControlAccess.Read);
-    private static readonly uint AmdPmtConfiguration = Code(2112 + 3, IoControlAccess.Read);
-    private static readonly uint AmdPmtRead = Code(2112 + 4, IoControlAccess.ReadWrite);
-    private static readonly uint AmdSmnRead = Code(2112 + 5, IoControlAccess.Read);
-    private static readonly uint Cpuid = Code(2112 + 8, IoControlAccess.Read);
-    private static readonly uint IntelMchbarRead = Code(2112 + 15, IoControlAccess.Read);
-    private static readonly uint MeasureClock = Code(2112 + 21, IoControlAccess.ReadWrite);
-    private static readonly uint ReadMsr = Code(2112 + 24, IoControlAccess.Read);
-    private static readonly uint WriteMsr = Code(2112 + 27, IoControlAccess.Write);
-    private static readonly uint ReadMsrBatch = Code(2112 + 30, IoControlAccess.Read);
+    private static readonly uint SMBusRead = Code(InteropConstants.HAWK_IOCTL_SMBUS_BASE, IoControlAccess.Read);
+    private static readonly uint SMBusIdentify = Code(InteropConstants.HAWK_IOCTL_SMBUS_BASE + 1, IoControlAccess.Read);
+    private static readonly uint SMBusWrite = Code(InteropConstants.HAWK_IOCTL_SMBUS_BASE + 2, IoControlAccess.Write);
+    private static readonly uint SMBusActivateExperimental = Code(InteropConstants.HAWK_IOCTL_SMBUS_BASE + 4, IoControlAccess.Write);
+    private static readonly uint HardwareAccess = Code(InteropConstants.HAWK_IOCTL_CORE_BASE + 3, IoControlAccess.ReadWrite);
+    private static readonly uint AmdPciConfigRead = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 2, IoControlAccess.Read);
+    private static readonly uint AmdPmtConfiguration = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 3, IoControlAccess.Read);
+    private static readonly uint AmdPmtRead = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 4, IoControlAccess.ReadWrite);
+    private static readonly uint AmdSmnRead = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 5, IoControlAccess.Read);
+    private static readonly uint Cpuid = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 8, IoControlAccess.Read);
+    private static readonly uint IntelMchbarRead = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 15, IoControlAccess.Read);
+    private static readonly uint MeasureClock = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 21, IoControlAccess.ReadWrite);
+    private static readonly uint ReadMsr = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 24, IoControlAccess.Read);
+    private static readonly uint WriteMsr = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 27, IoControlAccess.Write);
+    private static readonly uint ReadMsrBatch = Code(InteropConstants.HAWK_IOCTL_CPU_BASE + 30, IoControlAccess.Read);
     private static readonly uint BMCSPDPageRead = Code(2150, IoControlAccess.Read);
     private static readonly uint BMCSPDThermalRead = Code(2151, IoControlAccess.Read);
-    private static readonly uint MainboardChipDetect = Code(2176, IoControlAccess.Read);
-    private static readonly uint MainboardChipIdentify = Code(2177, IoControlAccess.Read);
-    private static readonly uint MainboardChipRegisterAccess = Code(2178, IoControlAccess.ReadWrite);
+    private static readonly uint MainboardChipDetect = Code(InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE, IoControlAccess.Read);
+    private static readonly uint MainboardChipIdentify = Code(InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 1, IoControlAccess.Read);
+    private static readonly uint MainboardChipRegisterAccess = Code(InteropConstants.HAWK_IOCTL_MAINBOARD_CHIP_BASE + 2, IoControlAccess.ReadWrite);
 
     /// <summary>
     /// Error codes as the driver reports them on Windows and the native library on Linux.
@@ -327,7 +326,7 @@ public sealed class StandInDevice : NativeHardwareBackend
     public override void Dispose() => _disposed = true;
 
     private static uint Code(uint function, IoControlAccess access) =>
-        Kernel32.CtlCode(DeviceType, function, IoControlMethod.Buffered, access);
+        Kernel32.CtlCode(InteropConstants.HAWK_DEVICE_TYPE, function, IoControlMethod.Buffered, access);
 
     /// <summary>
     /// Reads the request packet from the input buffer, lets the handler change it, and writes it
@@ -365,7 +364,7 @@ public sealed class StandInDevice : NativeHardwareBackend
         if (entries.Count == 0)
             return 0;
         if (request.OutputSize < request.BytesReturned)
-            return MoreData;
+            return WinError.MORE_DATA;
 
         for (int index = 0; index < entries.Count; index++)
             Marshal.StructureToPtr(entries[index], request.Output + index * entryLength, false);
@@ -374,10 +373,10 @@ public sealed class StandInDevice : NativeHardwareBackend
 
     private (int, SMBusTransferPacket) ReadSMBus(SMBusTransferPacket packet)
     {
-        if (packet.Length is 0 or > 32)
+        if (packet.Length is 0 or > InteropConstants.SMBUS_TRANSFER_MAX_LENGTH)
             return (InvalidParameter, packet);
 
-        byte[] data = new byte[32];
+        byte[] data = new byte[InteropConstants.SMBUS_TRANSFER_MAX_LENGTH];
         int length = packet.AccessKind == SMBusTransferAccessKind.ReceiveByte ? 1 : packet.Length;
         if (_smbusDevices.TryGetValue((packet.Index, packet.Address), out SMBusDevice? device))
         {
@@ -401,7 +400,7 @@ public sealed class StandInDevice : NativeHardwareBackend
 
     private (int, SMBusTransferPacket) WriteSMBus(SMBusTransferPacket packet)
     {
-        if (packet.Length > 32)
+        if (packet.Length > InteropConstants.SMBUS_TRANSFER_MAX_LENGTH)
             return (InvalidParameter, packet);
 
         if (_smbusDevices.TryGetValue((packet.Index, packet.Address), out SMBusDevice? device))
