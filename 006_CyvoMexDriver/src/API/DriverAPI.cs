@@ -1920,7 +1920,7 @@ namespace CyvoMex.Driver.API
                 return false;
 
             data = packet.Data;
-            if (data is null || data.Length != 32)
+            if (data is null || data.Length != ChromeOsEcConstants.SensorMemoryMapLength)
             {
                 uint packetSize = (uint)Marshal.SizeOf<ChromeOsEcReadPacket>();
                 failure = deviceHandle!.ReportInvalidIoctlResponse(
@@ -1968,7 +1968,7 @@ namespace CyvoMex.Driver.API
             if (OperatingSystem.IsLinux())
                 LinuxChromeOsEcAccess.Shared.ResetIoctlFailure();
             // Index 24 and above return false with no driver call and failure null.
-            if (sensorIndex >= 24u)
+            if (sensorIndex >= ChromeOsEcConstants.TemperatureSensorCount)
                 return false;
 
             ChromeOsEcReadPacket packet;
@@ -2000,7 +2000,7 @@ namespace CyvoMex.Driver.API
 
             // A reply of the wrong length returns false without reporting a failure, unlike the
             // memory map read.
-            if (packetData is null || packetData.Length != 32)
+            if (packetData is null || packetData.Length != ChromeOsEcConstants.TemperatureSensorNameLength)
                 return false;
 
             // Without a zero byte the whole 32-byte field counts as the name.

@@ -9,6 +9,7 @@
 using System.Buffers.Binary;
 using System.Runtime.InteropServices;
 using CyvoMex.Core.Extensions;
+using CyvoMex.Driver.Interop;
 using CyvoMex.Driver.Logging;
 using CyvoMex.Driver.Models;
 using System.Threading;
@@ -72,7 +73,7 @@ internal sealed class LinuxChromeOsEcAccess
         {
             var packet = new byte[MemoryMapPacketLength];
             // Offset 4 holds the requested byte count, 32; the other header bytes stay zero.
-            WriteUInt32(packet, 4, 32);
+            WriteUInt32(packet, 4, ChromeOsEcConstants.SensorMemoryMapLength);
 
             var result = _systemCalls.Ioctl(
                 descriptor,
@@ -80,9 +81,9 @@ internal sealed class LinuxChromeOsEcAccess
                 packet);
             // Success means exactly 32 bytes came back; the data start right after the 8-byte
             // header.
-            if (result == 32)
+            if (result == ChromeOsEcConstants.SensorMemoryMapLength)
             {
-                data = new byte[32];
+                data = new byte[ChromeOsEcConstants.SensorMemoryMapLength];
                 Buffer.BlockCopy(
                     packet,
                     MemoryMapHeaderLength,
@@ -98,7 +99,7 @@ internal sealed class LinuxChromeOsEcAccess
             failure = LogFailedIoctl(
                 s_readMemoryMapIoctl,
                 packet.Length,
-                32,
+                ChromeOsEcConstants.SensorMemoryMapLength,
                 result);
 
             // Sends two parameter bytes, 0 and 32, to the command; 32 matches the expected
@@ -106,13 +107,13 @@ internal sealed class LinuxChromeOsEcAccess
             Span<byte> legacyParameters =
             [
                 0,
-                32
+                ChromeOsEcConstants.SensorMemoryMapLength
             ];
             return TryExecuteCommand(
                 descriptor,
                 ReadMemoryMapCommand,
                 legacyParameters,
-                32,
+                ChromeOsEcConstants.SensorMemoryMapLength,
                 out data,
                 out failure);
         }
@@ -132,7 +133,7 @@ internal sealed class LinuxChromeOsEcAccess
         _lastIoctlFailure.Value = null;
         // Indices 24 and above are refused before the device is opened, again with no failure
         // record.
-        if (index >= 24)
+        if (index >= ChromeOsEcConstants.TemperatureSensorCount)
         {
             return false;
         }
@@ -158,7 +159,7 @@ internal sealed class LinuxChromeOsEcAccess
             }
 
             // The command returns 33 bytes, and only the first 32 are kept.
-            data = new byte[32];
+            data = new byte[ChromeOsEcConstants.TemperatureSensorNameLength];
             Buffer.BlockCopy(response, 0, data, 0, data.Length);
             return true;
         }
