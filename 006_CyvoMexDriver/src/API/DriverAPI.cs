@@ -2480,7 +2480,7 @@ namespace CyvoMex.Driver.API
             // The interface index must be below 16, the LUN at most 3 and the request at most 32
             // bytes. A null backend or request fails here with no failure set.
             if (backend is null || index >= 16u ||
-                lun > 3 || request is null || request.Length > 32)
+                lun > 3 || request is null || request.Length > IPMIConstants.MaximumRequestLength)
             {
                 return false;
             }
@@ -2490,14 +2490,14 @@ namespace CyvoMex.Driver.API
             var packet = new IPMIMonitoringPacket
             {
                 Size = (uint)Marshal.SizeOf<IPMIMonitoringPacket>(),
-                Version = 1u,
+                Version = IPMIConstants.PacketVersion,
                 Index = index,
                 NetFn = netFn,
                 Lun = lun,
                 Command = command,
                 RequestLength = (uint)request.Length,
-                Request = new byte[32],
-                Response = new byte[256]
+                Request = new byte[IPMIConstants.MaximumRequestLength],
+                Response = new byte[IPMIConstants.MaximumResponseLength]
             };
             Buffer.BlockCopy(request, 0, packet.Request, 0, request.Length);
 
@@ -2514,14 +2514,14 @@ namespace CyvoMex.Driver.API
             // fails.
             if (bytesReturned != buffer ||
                 packet.Size != buffer ||
-                packet.Version != 1u ||
+                packet.Version != IPMIConstants.PacketVersion ||
                 packet.Index != index ||
                 packet.NetFn != netFn ||
                 packet.Lun != lun ||
                 packet.Command != command ||
                 packet.Response is null ||
-                packet.Response.Length != 256 ||
-                packet.ResponseLength > 256u ||
+                packet.Response.Length != IPMIConstants.MaximumResponseLength ||
+                packet.ResponseLength > IPMIConstants.MaximumResponseLength ||
                 (expectedLength.HasValue &&
                  (packet.RequestLength != request.Length ||
                   packet.Request is null ||
