@@ -557,7 +557,7 @@ namespace CyvoMex.Driver.API
                 *header = new CPUMsrReadBatchHeader
                 {
                     Size = (uint)requestSize,
-                    Version = 1u,
+                    Version = InteropConstants.CPU_ACCESS_VERSION,
                     Target = target,
                     Count = (uint)registers.Length
                 };
@@ -584,7 +584,7 @@ namespace CyvoMex.Driver.API
                 // version 1, the same processor group and number, and the same count. Any
                 // difference is reported as an invalid response.
                 if (returned != requestSize || header->Size != requestSize ||
-                    header->Version != 1u ||
+                    header->Version != InteropConstants.CPU_ACCESS_VERSION ||
                     header->Target.Group != target.Group ||
                     header->Target.Number != target.Number ||
                     header->Count != registers.Length)
@@ -1414,7 +1414,7 @@ namespace CyvoMex.Driver.API
             // A short or malformed result is reported as an invalid response with an input length
             // of zero, because nothing was sent.
             if (returned < packetSize || result.Size != packetSize ||
-                result.Version != 1u)
+                result.Version != InteropConstants.HAWK_INITIALIZATION_RESULT_VERSION)
             {
                 failure = backend.ReportInvalidIoctlResponse(IOCTL_HAWK_INITIALIZE, 0, packetSize, returned);
                 return false;
@@ -2134,7 +2134,7 @@ namespace CyvoMex.Driver.API
                 // the 16-bit check.
                 if (returnedLength != packetSize ||
                     packet.Size != packetSize ||
-                    packet.Version != 1 ||
+                    packet.Version != InteropConstants.LENOVO_LEGION_EC_ACCESS_VERSION ||
                     packet.Operation != operation ||
                     packet.FanIndex != fanIndex ||
                     packet.TargetRaw != targetRaw ||
