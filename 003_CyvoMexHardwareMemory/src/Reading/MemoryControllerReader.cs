@@ -1052,9 +1052,9 @@ namespace CyvoMex.Hardware.Memory.Reading
         /// </summary>
         private bool TryFindAMDMemoryControllerBase(out uint controllerBase)
         {
-            for (int instanceNumber = 0; instanceNumber < 16; instanceNumber++)
+            for (int instanceNumber = 0; instanceNumber < AmdSMNMemoryControllerProbeCount; instanceNumber++)
             {
-                uint instanceBase = 0x00050000u + ((uint)instanceNumber * 0x00100000u);
+                uint instanceBase = AmdSMNMemoryControllerBase + ((uint)instanceNumber * AmdSMNMemoryControllerStride);
 
                 if (_access.TryReadAmdSMN(
                         AmdHostBridgeIndex,
