@@ -206,7 +206,7 @@ public sealed class DriverMemorySMBusTransport
         {
             Index = controller.DriverIndex,
             Type = MapControllerType(controller.Descriptor.Type),
-            IsExperimental = (int)controller.Descriptor.Type is 998 or 1998,
+            IsExperimental = controller.Descriptor.Type is SMBusType.I801_Experimental or SMBusType.Piix4_Experimental,
             Name = DecodeName(controller.Descriptor.Name),
             PCIAddress = controller.PCIAddress,
             VendorID = controller.Descriptor.VendorID,
@@ -226,10 +226,10 @@ public sealed class DriverMemorySMBusTransport
     /// </summary>
     private static MemorySMBusControllerType MapControllerType(SMBusType type)
     {
-        if ((int)type is > 10 and < 999)
+        if (type is > SMBusType.I801_Start and < SMBusType.I801_End)
             return MemorySMBusControllerType.IntelI801;
 
-        if ((int)type is > 1_000 and < 1_999)
+        if (type is > SMBusType.Piix4_Start and < SMBusType.Piix4_End)
             return MemorySMBusControllerType.AmdPiix4;
 
         return type switch
