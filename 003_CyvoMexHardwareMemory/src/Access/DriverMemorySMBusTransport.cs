@@ -14,6 +14,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using CyvoMex.Driver.Devices;
+using CyvoMex.Driver.Interop;
 using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Driver.Interop.Structures;
 using CyvoMex.Driver.Models;
@@ -166,7 +167,7 @@ public sealed class DriverMemorySMBusTransport
 
         // Accepts 1 to 32 bytes, matching the MaximumTransferLength reported for each controller;
         // null, empty or 33+ byte data is rejected as InvalidRequest before the device is touched.
-        if (data == null || data.Length == 0 || data.Length > 32)
+        if (data == null || data.Length == 0 || data.Length > InteropConstants.SMBUS_TRANSFER_MAX_LENGTH)
         {
             error = new MemoryAccessError(MemoryAccessErrorKind.InvalidRequest, 0);
             return false;
@@ -214,7 +215,7 @@ public sealed class DriverMemorySMBusTransport
             IsEnabled = controller.Descriptor.Type == SMBusType.SkylakeIMC || controller.IsIOEnabled,
             HasSPDWriteProtection = controller.HasSPDWriteProtection,
             SMBusBaseAddress = controller.SMBusBaseAddress,
-            MaximumTransferLength = 32
+            MaximumTransferLength = InteropConstants.SMBUS_TRANSFER_MAX_LENGTH
         };
     }
 
