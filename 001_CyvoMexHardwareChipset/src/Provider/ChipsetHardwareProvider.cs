@@ -97,8 +97,8 @@ public sealed class ChipsetHardwareProvider : IHardwareProvider, IPeriodicHardwa
         if (OperatingSystem.IsWindows())
         {
             // The IOCTL fills this packet; the failure detail is not inspected here.
-            CPUIntelPchTemperaturePacket packet = default;
-            DriverIoctlFailure? failure = null;
+            CPUIntelPchTemperaturePacket packet;
+            DriverIoctlFailure? failure;
             if (_driver is null)
             {
                 HardwareAssemblyLog<ChipsetHardwareProvider>.Debug("Intel PCH discovery skipped because the driver access is unavailable.");
@@ -300,8 +300,8 @@ public sealed class ChipsetHardwareProvider : IHardwareProvider, IPeriodicHardwa
 
     private double? ReadWindowsTemperature()
     {
-        CPUIntelPchTemperaturePacket packet = default;
-        DriverIoctlFailure? failure = null;
+        CPUIntelPchTemperaturePacket packet;
+        DriverIoctlFailure? failure;
         // Each Windows refresh issues the same IOCTL used for discovery and decodes the new
         // packet.
         if (_driver is null || !_driver.TryReadIntelPchTemperature(out packet, out failure))

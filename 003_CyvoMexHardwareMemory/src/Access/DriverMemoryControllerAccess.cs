@@ -58,7 +58,7 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
     {
         // The driver fills this packet through the out argument; only
         // its four register fields are read back.
-        DriverCPUCpuidPacket driverRegisters = default;
+        DriverCPUCpuidPacket driverRegisters;
 
         // The memory-layer target is turned into the driver's group/number pair before the call;
         // the failure output comes straight from the device call.
@@ -116,7 +116,7 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
         // Set before the call so the early return below still leaves a defined, zeroed
         // measurement.
         measurement = default;
-        CPUClockMeasurementPacket packet = default;
+        CPUClockMeasurementPacket packet;
 
         // The kind is converted by a numeric cast, so it relies on both enums sharing the same
         // underlying values; no range check happens here, and the duration is passed through
@@ -152,7 +152,7 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
         out MemoryAmdPmtConfiguration? configuration,
         out DriverIoctlFailure? failure)
     {
-        CPUAmdPmtConfigurationPacket driverConfiguration = default;
+        CPUAmdPmtConfigurationPacket driverConfiguration;
 
         if (_device.TryGetAmdPMTConfiguration(hostBridgeIndex, out driverConfiguration, out failure))
         {
@@ -220,9 +220,8 @@ public sealed class DriverMemoryControllerAccess : IMemoryControllerAccess
             request.AddressMessage,
             request.AddressArgument);
 
-        // Starts as null and is passed as out, so the driver supplies the buffer for the table
-        // bytes.
-        byte[]? rawData = default;
+        // Passed as out, so the driver supplies the buffer for the table bytes.
+        byte[]? rawData;
 
         if (!_device.TryReadAmdPMT(ref driverRequest, out rawData, out failure))
             return false;
