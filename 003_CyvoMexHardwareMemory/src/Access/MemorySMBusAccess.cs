@@ -383,7 +383,7 @@ public class MemorySMBusAccess : IMemorySMBusAccess, IMemorySMBusWriteAccess, IM
             // A hub only counts once page 0 is selected and the type byte at command 130 (128 + 2)
             // reports DDR5.
             if (!TrySelectDDR5Page(controller.Index, address, page: 0, controller.HasSPDWriteProtection, out MemoryAccessError pageError)
-                || TryReadMemoryType(controller.Index, address, (ushort)(DDR5EEPROMBase + SPDMemoryTypeOffset)) != MemoryType.DDR5)
+                || TryReadMemoryType(controller.Index, address, DDR5EEPROMBase + SPDMemoryTypeOffset) != MemoryType.DDR5)
             {
               continue;
             }
@@ -897,7 +897,7 @@ public class MemorySMBusAccess : IMemorySMBusAccess, IMemorySMBusWriteAccess, IM
 
     if (!TryGetSPDLayout(memoryType, out ushort spdEepromSize, out ushort pageSize, out ushort eepromBase)
         || !IsSupportedTransferFlags((ushort)data.Length, flags)
-        || (uint)offset + (uint)data.Length > spdEepromSize)
+        || offset + (uint)data.Length > spdEepromSize)
     {
       return false;
     }

@@ -166,6 +166,6 @@ public sealed class SystemMemoryHardware
             return null;
         }
 
-        return (double)value.Value;
+        return value.Value;
     }
 }

@@ -55,7 +55,7 @@ public sealed class SystemMemorySnapshot
             return null;
         }
 
-        return MathEx.Clamp((double)usedBytes.Value * 100d / totalBytes.Value,
+        return MathEx.Clamp(usedBytes.Value * 100d / totalBytes.Value,
             0d,
             100d);
     }

@@ -1180,9 +1180,9 @@ namespace CyvoMex.Hardware.Memory.Reading
                     return false;
                 }
 
-                double? infinityFabricClockHz = TryReadAMDPMTClock(pmtTable.Data, layout.InfinityFabricClockOffset, out double infinityFabricClockValue) ? infinityFabricClockValue : (double?)null;
-                double? memoryControllerClockHz = TryReadAMDPMTClock(pmtTable.Data, layout.MemoryControllerClockOffset, out double memoryControllerClockValue) ? memoryControllerClockValue : (double?)null;
-                double? memoryClockHz = TryReadAMDPMTClock(pmtTable.Data, layout.MemoryClockOffset, out double memoryClockValue) ? memoryClockValue : (double?)null;
+                double? infinityFabricClockHz = TryReadAMDPMTClock(pmtTable.Data, layout.InfinityFabricClockOffset, out double infinityFabricClockValue) ? infinityFabricClockValue : null;
+                double? memoryControllerClockHz = TryReadAMDPMTClock(pmtTable.Data, layout.MemoryControllerClockOffset, out double memoryControllerClockValue) ? memoryControllerClockValue : null;
+                double? memoryClockHz = TryReadAMDPMTClock(pmtTable.Data, layout.MemoryClockOffset, out double memoryClockValue) ? memoryClockValue : null;
 
                 if (infinityFabricClockHz == null && memoryControllerClockHz == null && memoryClockHz == null)
                     return false;

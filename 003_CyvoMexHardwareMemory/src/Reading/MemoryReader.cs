@@ -314,8 +314,8 @@ public sealed class MemoryReader : IMemoryVolatileDataReader
     private MemoryModuleLocation CreateLocation(uint SMBusControllerIndex, int slotIndex, byte localSlotIndex, MemoryType memoryType)
     {
         ushort spdAddress = (ushort)(SPDAddressBegin + localSlotIndex);
-        ushort? thermalAddress = memoryType == MemoryType.DDR3 || memoryType == MemoryType.DDR4 ? (ushort)(ThermalSensorAddressBegin + localSlotIndex) : (ushort?)null;
-        ushort? writeProtectionAddress = memoryType == MemoryType.DDR5 ? spdAddress : (ushort?)null;
+        ushort? thermalAddress = memoryType == MemoryType.DDR3 || memoryType == MemoryType.DDR4 ? (ushort)(ThermalSensorAddressBegin + localSlotIndex) : null;
+        ushort? writeProtectionAddress = memoryType == MemoryType.DDR5 ? spdAddress : null;
         IReadOnlyList<MemoryPMICLocation> pmicLocations = memoryType == MemoryType.DDR5 ? CreateDDR5PMICLocations(localSlotIndex) : Array.Empty<MemoryPMICLocation>();
 
         return new MemoryModuleLocation(
