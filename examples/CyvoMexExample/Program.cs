@@ -12,6 +12,7 @@ using CyvoMex.Driver.Interop.Enums;
 using CyvoMex.Driver.Interop.Structures;
 using CyvoMex.Hardware.Abstractions.Interfaces;
 using CyvoMex.Hardware.Chipset.Provider;
+using CyvoMex.Hardware.Memory.Decoding;
 using CyvoMex.Hardware.Memory.Provider;
 using CyvoMexDevice;
 using LibreHardwareMonitor.KernelDriver.Hawk;
@@ -27,7 +28,7 @@ foreach (string path in args)
     var memoryMachine = new StandInDevice();
     memoryMachine.AddSMBusController(0, SMBusType.I801_Any, 0x8086, 0x7A23, "Intel I801 SMBus");
     memoryMachine.LoadSPDImage(0, 0x50, path);
-    if (new FileInfo(path).Length == 1024)
+    if (new FileInfo(path).Length == DDR5SPDDecoder.SPDLength)
     {
         // The DDR5 SPD hub's thermal sensor: present (capability bit 1), reading 0x0244 = 36.25 °C.
         memoryMachine.SetSPDHubRegister(0, 0x50, 0x05, 0x02);
