@@ -41,7 +41,7 @@ public partial class MonitoringTabView : UserControl
 
 		switch (tab)
 		{
-			case 1:
+			case MenuIndex.CPU:
 				var cpu = viewModel.SelectedCpu;
 
 				if (cpu?.CpuStats is not null)
@@ -56,7 +56,7 @@ public partial class MonitoringTabView : UserControl
 				img_CpuPop.Visibility = Visibility.Visible;
 				break;
 
-			case 2:
+			case MenuIndex.GPU:
 				var gpu = viewModel.SelectedGpu;
 
 				if (gpu?.GpuFan is not null)
@@ -79,7 +79,7 @@ public partial class MonitoringTabView : UserControl
 				img_GpuPop.Visibility = Visibility.Visible;
 				break;
 
-			case 3:
+			case MenuIndex.MoboLogger:
 				var mobo = viewModel.Hardware.MotherboardSensor;
 
 				if (mobo?.MotherboardFan is not null)
