@@ -46,7 +46,7 @@ namespace AlmeVan.Data
                     return true;
                 }
 
-                FileSystemSecurity security = File.Exists(file) ? (FileSystemSecurity)new FileInfo(file).GetAccessControl()
+                FileSystemSecurity security = File.Exists(file) ? new FileInfo(file).GetAccessControl()
                                                                 : new DirectoryInfo(folder).GetAccessControl();
                 // The rules include inherited ones, and identities come back as SIDs so the check
                 // in IsAdministrative can test them.

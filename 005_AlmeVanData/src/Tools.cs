@@ -498,7 +498,7 @@ internal class Tools
         // Dividing by 100m keeps the arithmetic decimal, whereas the integer division 50 / 100
         // would give 0. For example, 200,000,000,000 free bytes at TrimValue 50 gives an offset of
         // 100,000,000,000.
-        decimal fileSize = (decimal)data.FreeSpace * (val / 100m);
+        decimal fileSize = data.FreeSpace * (val / 100m);
         string path = root + "TrimFile.dat";
 
         return Task.Run(() =>

@@ -485,7 +485,7 @@ namespace AlmeVan.Data.ViewModels
             // Zero checked rows always gives false, even if there are no removable rows. For
             // example, with 5 removable rows, 5 checked gives true and 2 checked gives null.
             bool? state = selectedCount == 0 ? false
-                        : selectedCount == removableCount ? (bool?)true
+                        : selectedCount == removableCount ? true
                         : null;
 
             // The guard makes the SelectAll setter update only the check box and not push the
