@@ -151,7 +151,7 @@ public partial class OverlayWpfView : Window, IOverlayWindow, IDisposable
         public System.Collections.Generic.List<(double EmittedMs, double Value)> Pending { get; } = new(512);
         public System.Collections.Generic.List<double> Display { get; } = new(196);
         public double DelayMs { get; set; } = 800;
-        public int MaxPoints { get; set; } = 180;
+        public int MaxPoints { get; set; } = FtDisplayCount;
         private double _cursorMs = -1; // < 0 = not primed yet for this stream
 
         /// <summary>
