@@ -45,8 +45,8 @@ public class FirstLaunchAndInstallTests
     [Fact]
     public async Task ReleaseThatNeedsTheMainProgramIsNotInstalledInApp()
     {
-        var online = new AlmeVan.UpdateCheck.UpdateInfos { LatestVersion = "999.0", MinimumSupportedVersion = "2.0" };
-        var update = new AppUpdater.UpdateInfo(AlmeVan.UpdateCheck.Evaluate(online, typeof(AppUpdater).Assembly.Location, "1.5"));
+        var online = new UpdateCheck.UpdateInfos { LatestVersion = "999.0", MinimumSupportedVersion = "2.0" };
+        var update = new AppUpdater.UpdateInfo(UpdateCheck.Evaluate(online, typeof(AppUpdater).Assembly.Location, "1.5"));
 
         var result = await AppUpdater.DownloadAndInstallAsync(update, new Progress<double>(), CancellationToken.None);
 

@@ -1,5 +1,4 @@
 using System.Text.Json;
-using AlmeVan;
 
 namespace AlmeVan.Tests;
 

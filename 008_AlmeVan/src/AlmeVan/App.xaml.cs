@@ -127,7 +127,7 @@ public partial class App : Application
         services.AddTransient<UpdateWindowView>();
 
         // VRAM and overlay
-        services.AddSingleton<IVramTabViewModel, AlmeVan.Data.ViewModels.VramTabViewModel>();
+        services.AddSingleton<IVramTabViewModel, VramTabViewModel>();
         services.AddSingleton<OverlayService>();
         services.AddSingleton<IOverlayTabViewModel, OverlayTabViewModel>();
     }
