@@ -69,9 +69,8 @@ namespace AlmeVan
             {
                 var versionJsonUrl = "https://www.updates.example/api/almevan/version.json";
                 var versionContent = await client.GetStringAsync(versionJsonUrl, cts.Token);
-                var versionInfo = JsonSerializer.Deserialize<UpdateInfos>(versionContent,
+                return JsonSerializer.Deserialize<UpdateInfos>(versionContent,
                     new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.SnakeCaseLower });
-                return versionInfo;
             }
             catch (Exception)
             {
@@ -268,17 +267,13 @@ namespace AlmeVan
                     dllHasUpdate = true;
             }
 
-            string downloadUrl = onlineVersion.DownloadUrl;
-            string releaseNotesUrl = onlineVersion.ReleaseNotesUrl;
-            string latestVersionStr = onlineVersion.LatestVersion;
-
             return new OnlineCheck
             {
                 MainHasUpdate = mainHasUpdate,
                 DllHasUpdate = dllHasUpdate,
-                DownloadUrl = downloadUrl,
-                ReleaseNotesUrl = releaseNotesUrl,
-                LatestVersion = latestVersionStr
+                DownloadUrl = onlineVersion.DownloadUrl,
+                ReleaseNotesUrl = onlineVersion.ReleaseNotesUrl,
+                LatestVersion = onlineVersion.LatestVersion
             };
         }
 
