@@ -84,7 +84,7 @@ namespace AlmeVan.Data
             {
                 if (check)
                 {
-                    viewModel.ComboFileClean.Add(new CbFC() { Name = key, Img = img, Type = type });
+                    viewModel.ComboFileClean.Add(new ComboFileCleanItem() { Name = key, Img = img, Type = type });
                 }
             }
 
@@ -92,7 +92,7 @@ namespace AlmeVan.Data
             // are listed; with one category the combo holds just that one.
             if (viewModel.ComboFileClean.Count > 1)
             {
-                viewModel.ComboFileClean.Insert(0, new CbFC() { Name = "All Results", Type = 0 });
+                viewModel.ComboFileClean.Insert(0, new ComboFileCleanItem() { Name = "All Results", Type = 0 });
             }
 
             // Selects the first entry, which is "All Results" whenever it was inserted.

@@ -109,7 +109,7 @@ namespace AlmeVan.Data.ViewModels
         public FileTabViewModel()
         {
             // Initialize OC, Command and Settings
-            ComboFileClean = new ObservableCollection<CbFC>();
+            ComboFileClean = new ObservableCollection<ComboFileCleanItem>();
             CountResultFile = Visibility.Hidden;
             AnimationVisibility = Visibility.Collapsed;
             Column1 = 90.0;
@@ -186,7 +186,7 @@ namespace AlmeVan.Data.ViewModels
         public string HeaderImageSource { get; } = "pack://application:,,,/AlmeVan;component/Ressources/Cleaning.png";
         
         public string HeaderText { get; } = "Nav_FileCleaning";
-        private ObservableCollection<CbFC> _comboFileClean = new ObservableCollection<CbFC>();
+        private ObservableCollection<ComboFileCleanItem> _comboFileClean = new ObservableCollection<ComboFileCleanItem>();
         public BitmapImage ImgSys { get; } = new BitmapImage(new Uri("pack://application:,,,/AlmeVan;component/Ressources/win10.png"));
         public BitmapImage ImgIE { get; } = new BitmapImage(new Uri("pack://application:,,,/AlmeVan;component/Ressources/IE.png"));
         public BitmapImage ImgEdge { get; } = new BitmapImage(new Uri("pack://application:,,,/AlmeVan;component/Ressources/edge.png"));
@@ -454,7 +454,7 @@ namespace AlmeVan.Data.ViewModels
         /// null for a view of any other kind.
         /// </summary>
         public ListCollectionView SortFile => CollectionViewSource.GetDefaultView(FileItemsView) as ListCollectionView;
-        public ObservableCollection<CbFC> ComboFileClean
+        public ObservableCollection<ComboFileCleanItem> ComboFileClean
         {
             get => _comboFileClean;
             set => _comboFileClean = value;

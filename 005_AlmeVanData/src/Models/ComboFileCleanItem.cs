@@ -10,7 +10,7 @@ namespace AlmeVan.Data.Models
     /// <summary>
     /// One entry of the File Info card's folder dropdown.
     /// </summary>
-    public class CbFC : ViewModelBase
+    public class ComboFileCleanItem : ViewModelBase
     {
         private string _name;
         private BitmapImage _img;
