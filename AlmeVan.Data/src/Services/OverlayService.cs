@@ -1012,11 +1012,10 @@ namespace AlmeVan.Data.Services
             EnsureFps();
             // intervalMs is the averaging window, equal to the tick period.
             double fps = _fps.ReadFps(_gamePid, intervalMs);
-            // No frames yet: _fpsCurrent goes to 0, which also turns off the bound and
+            // No frames yet: _fpsCurrent stays 0, which also turns off the bound and
             // FPS-per-watt figures in BuildAnalysisLine.
             if (fps <= 0)
             {
-                _fpsCurrent = 0;
                 return null; // no data yet
             }
             _fpsCurrent = fps;
