@@ -942,8 +942,8 @@ namespace AlmeVan.Data.ViewModels
                 if (item.Path.Contains(value))
                 {
                     item.Check = false;
+                    item.Check = false; //certain redundancy to call OnProperty Changed twice
                 }
-                item.Check = false; //certain redundancy to call OnProperty Changed twice
                 if (AllCheckFile) AllCheckFile = false;
                 if (item.Check && !check) check = true; 
             }
@@ -967,8 +967,8 @@ namespace AlmeVan.Data.ViewModels
                 if (item.Path.Contains(value))
                 {
                     item.Check = true;
+                    item.Check = true; //certain redundancy to call OnProperty Changed twice
                 }
-                item.Check = true; //certain redundancy to call OnProperty Changed twice
                 if (!FixFile) FixFile = true;
                 if (!item.Check && !check) check = true;
             }
