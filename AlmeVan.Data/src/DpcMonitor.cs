@@ -271,7 +271,8 @@ namespace AlmeVan.Data
         /// </summary>
         public ConcurrentBag<ModuleInfo> LoadedModules => _loadedModules;
         /// <summary>
-        /// Returns the internal list itself, not a copy.
+        /// Returns the internal list itself, not a copy; readers lock on it, as the trace thread
+        /// does while it adds.
         /// </summary>
         public List<EventInfo> ThresholdEvents2 => _thresholdEvents2;
 
@@ -418,6 +419,7 @@ namespace AlmeVan.Data
                         return existing;
                     });
 
+                lock (_thresholdEvents2)
                 if (micros >= criticalThreshold)
                 {
                     // Each recorded event becomes its own entry carrying its event type, unlike
@@ -467,6 +469,7 @@ namespace AlmeVan.Data
                         return existing;
                     });
 
+                lock (_thresholdEvents2)
                 if (micros >= criticalThreshold)
                     _thresholdEvents2.Add(new EventInfo(micros, foundDriver, baseAddr, isr.Routine, moduleOffset, version, isr.ProcessorNumber, micros >= criticalThreshold, micros >= warningThreshold && micros < criticalThreshold, eventType));
                 else

@@ -202,6 +202,7 @@ public class DpcMonitoringTabViewModel : ViewModelBase, IDpcMonitoringTabViewMod
         // Walking backwards lets RemoveAt(i) run without shifting entries not yet visited.
         // Inserting each event at index 0 keeps the monitor's order at the top: [A,B,C] ends as
         // A,B,C above the older rows.
+        lock (ThresholdEvents)
         for (var i = ThresholdEvents.Count - 1; i >= 0; i--)
         {
             var threadEvent = ThresholdEvents[i];
