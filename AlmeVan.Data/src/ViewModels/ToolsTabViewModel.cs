@@ -70,8 +70,8 @@ namespace AlmeVan.Data.ViewModels
 
         /// <summary>
         /// _isOn backs the automatic-reboot toggle and _updateIsOn the Windows Update toggle. Both
-        /// are set to true in the window-service constructor without calling Tools, so their
-        /// starting state is not read from the system.
+        /// are set to true in the window-service constructor without calling Tools; CheckService
+        /// then reads _updateIsOn from the service each time the tab is selected.
         /// </summary>
         private bool _isOn;
         private bool _updateIsOn;
@@ -469,7 +469,7 @@ namespace AlmeVan.Data.ViewModels
         /// <summary>
         /// Same rule as ExecuteToggle, for Windows Update: UpdateIsOn changes before
         /// Tools.WindowsUpdate is called, and neither happens when the requested state is already
-        /// set.
+        /// set. CheckService then reads the service back, so the toggle shows what took effect.
         /// </summary>
         private void ExecuteUpdateToggle(object parameter)
         {
@@ -478,6 +478,7 @@ namespace AlmeVan.Data.ViewModels
             {
                 UpdateIsOn = status;
                 Tools.WindowsUpdate(status);
+                CheckService();
             }
         }
 
@@ -633,11 +634,13 @@ namespace AlmeVan.Data.ViewModels
             {
                 UpdateEnabled = false;
                 UpdateDisabled = true;
+                UpdateIsOn = false;
             }
             else
             {
                 UpdateEnabled = true;
                 UpdateDisabled = false;
+                UpdateIsOn = true;
             }
         }
 
